@@ -1,0 +1,470 @@
+using Aspose.Email.Storage.Pst;
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace OSTRepairWizard
+{
+    public partial class MainWindow : Form
+    {
+        /// <summary>
+        /// Adds each folder node under the node in the field read below, then recurses into its
+        /// children. Only a call with blNextParse true goes on to walk the following siblings. Each
+        /// level swallows its own exceptions, so a failing node is skipped and the rest carry on.
+        /// </summary>
+        public void MakeTreeViewMenuAdvance(TreeNode treeNodes, TreeNode node, int nodepos, bool blNextParse)
+        {
+            try
+            {
+                PSTRepairCustomTreeNode newNode = (PSTRepairCustomTreeNode)treeNodes;
+
+                string text = treeNodes.Text;
+
+                c8e12f408ecd98ac1f2d9cf9f51523231(text, node, newNode.itemsType);
+
+                // The field is read after the call above, and the children below are attached to
+                // that value, not to the node passed in.
+                TreeNode treeNode = this.c7dca995fd359369e3290e3fb9c096152;
+                treeNode.Tag = newNode.treeItem.Identifier.ToString();
+
+                try
+                {
+                    int count = treeNodes.Nodes.Count;
+                    for (int i = 0; i < count; i++)
+                    {
+                        try
+                        {
+                            if (blStopButton)
+                            {
+                                break;
+                            }
+
+                            // Children get false because this loop already visits each one.
+                            // Passing true would make every child walk its later siblings again,
+                            // adding them more than once.
+                            MakeTreeViewMenuAdvance(treeNodes.Nodes[i], treeNode, nodepos, false);
+                        }
+                        catch
+                        {
+
+                        }
+                    }
+                }
+                catch
+                {
+
+                }
+
+                try
+                {
+                    // Each sibling costs one more nested call, so a long sibling chain makes the
+                    // stack grow with it.
+                    if (treeNodes.NextNode != null && blNextParse)
+                        MakeTreeViewMenuAdvance(treeNodes.NextNode, node, nodepos, true);
+                }
+                catch
+                {
+
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        public void MakeTreeViewMenu(FolderInfo folderInfo, PersonalStorage pst, TreeNode node, int nodepos)
+        {
+            try
+            {
+                // The stop flag is checked on entry and before each subfolder, so a cancel ends
+                // the walk at the next check.
+                if (blStopButton)
+                    return;
+
+                object[] values = new object[] { folderInfo.DisplayName, "\t", folderInfo.ContentCount, " Items." };
+                if (folderInfo.DisplayName.Length == 0)
+                {
+                    values = new object[] { "Empty DisplayName", "\t", folderInfo.ContentCount, " Items." };
+                }
+
+                // The incoming node is replaced by the field value, so every subfolder is given
+                // that node.
+                node = this.c7dca995fd359369e3290e3fb9c096152;
+                if (!folderInfo.HasSubFolders)
+                {
+                    cfc65b383fa1e35a4333bd3789c36d75f = string.Empty;
+                }
+                else
+                {
+                    cfc65b383fa1e35a4333bd3789c36d75f = folderInfo.DisplayName;
+                    // A folder named exactly "Root - Mailbox" is treated like a folder without
+                    // subfolders here, leaving the field empty.
+                    if (cfc65b383fa1e35a4333bd3789c36d75f == "Root - Mailbox")
+                    {
+                        cfc65b383fa1e35a4333bd3789c36d75f = string.Empty;
+                    }
+
+                    foreach (FolderInfo info in folderInfo.GetSubFolders())
+                    {
+                        try
+                        {
+                            if (blStopButton)
+                                break;
+
+                            FolderInfo info2 = folderInfo.GetSubFolder(info.DisplayName);
+                            MakeTreeViewMenu(info2, pst, node, nodepos);
+                        }
+                        catch
+                        {
+
+                        }
+                    }
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        public delegate void Add(TreeNode treeNodes, string strSource, int iImage, int yImage);
+
+        public delegate void AddTree(TreeNode treeNodes, string strSource, int iImage, int yImage);
+
+        public delegate void _FillTree();
+
+        private delegate void SetStatusTextHandler(string Total);
+
+        private delegate void FinishTreeHandler();
+
+        private delegate void ScreenNumberHandler(int iScreenNo);
+
+        private delegate void TotalCountHandler(int Total);
+
+        private delegate void ProgressValueHandler(int Total);
+
+        private delegate void RefreshTreeHandler();
+
+        private delegate void ReloadTreeHandler();
+
+        public void AddNode(string ParentFolder, TreeNodeCollection nodes, string value, FolderInfo folderInfo)
+        {
+            try
+            {
+                // An empty name adds no node and is not recorded in the list.
+                if (value.Length > 0)
+                {
+                    TreeNode newNode = nodes.Add(ParentFolder, value);
+                    // The chain is checked top to bottom and the first match wins. Names are
+                    // lowercased, trimmed and matched as substrings, so "Unsent" takes the sent
+                    // icon and a name holding both "trash" and "deleted" takes 5. Any container
+                    // class starting with "IPF.Note" takes icon 3 before any later name test runs.
+                    if ((value.ToLower().Trim().Contains("inbox")) || (folderInfo.ContainerClass.IndexOf("IPF.Note", 0) == 0))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 3;
+                    }
+                    else if (value.ToLower().Trim().Contains("sent"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 4;
+                    }
+                    else if (value.ToLower().Trim().Contains("trash"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 5;
+                    }
+                    else if (value.ToLower().Trim().Contains("deleted"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 8;
+                    }
+                    else if (value.ToLower().Trim().Contains("outbox") || (folderInfo.ContainerClass == "IPF.Outbox"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 2;
+                    }
+                    else if (value.ToLower().Trim().Contains("contacts"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 14;
+                    }
+                    else if (value.ToLower().Trim().Contains("calendar"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 17;
+                    }
+                    else if (value.ToLower().Trim().Contains("tasks"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 18;
+                    }
+                    else if (value.ToLower().Trim().Contains("conversation"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 9;
+                    }
+                    else if (value.ToLower().Trim().Contains("journal"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 13;
+                    }
+                    else if (value.ToLower().Trim().Contains("remind"))
+                    {
+                        nodes[nodes.Count - 1].ImageIndex = 6;
+                    }
+
+                    //save folder information in a list for future use
+                    FolderInfoClass objFolderStructureValues = new FolderInfoClass();
+                    objFolderStructureValues.FolderName = value;
+                    // Parent holds the full path of the folderInfo passed in. The list is cleared
+                    // on each browse.
+                    objFolderStructureValues.Parent = folderInfo.RetrieveFullPath();
+                    c30d22d6a14bfc9a9b2a34a8f74c1b64b.Add(objFolderStructureValues);
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Called from the worker thread, this re-runs itself on the UI thread through a
+        /// synchronous Invoke and returns once that run ends.
+        /// </summary>
+        private void BindTree()
+        {
+            try
+            {
+                if (!this.cb615af92bb69d8789733a9bd80ebc512.InvokeRequired)
+                {
+                    c55df7bd0ecc23befad1a1902093e809e.Visible = false;
+                    // Resetting the flag here lets the next scan start without a stale cancel.
+                    blStopButton = false;
+                    c459f762f66a8d1e1677bf1c0ee39aa5e.Visible = false;
+                    cb615af92bb69d8789733a9bd80ebc512.Sort();
+
+                    if (cb615af92bb69d8789733a9bd80ebc512.Nodes.Count > 0)
+                    {
+                        c746c00382f01be8d102a357293e7e00c = cb615af92bb69d8789733a9bd80ebc512.Nodes[0].FullPath;
+
+                        cb615af92bb69d8789733a9bd80ebc512.ExpandAll();
+                        cb615af92bb69d8789733a9bd80ebc512.SelectedNode = cb615af92bb69d8789733a9bd80ebc512.Nodes[0];
+                        cb615af92bb69d8789733a9bd80ebc512.Focus();
+                    }
+                    else
+                    {
+                        // With an empty tree the source directory stands in for the first node's
+                        // path.
+                        c746c00382f01be8d102a357293e7e00c = strSourceDirectory;
+                        cb615af92bb69d8789733a9bd80ebc512.ExpandAll();
+                        cb615af92bb69d8789733a9bd80ebc512.Focus();
+                    }
+                }
+                else
+                {
+                    FinishTreeHandler invoker = BindTree;
+                    object target = Invoke(invoker, new object[0]);
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Runs on the worker thread. Exceptions from FillTree are swallowed, so the completed
+        /// event never sees an error.
+        /// </summary>
+        private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        {
+            try
+            {
+                FillTree();
+            }
+            catch
+            {
+
+            }
+        }
+
+        private void buttonBrowse(object sender, EventArgs e)
+        {
+            try
+            {
+                // Cleared before the dialog opens, so the list is empty even if the user cancels.
+                c30d22d6a14bfc9a9b2a34a8f74c1b64b.Clear();
+                DialogResult result = cd9071ada32d25f1a944cdd437b8654df.ShowDialog();
+                if (result != DialogResult.Cancel)
+                {
+                    cf4a5ab6290c2b87a38edeedb9b5257c1 = true;
+                    string[] strFileNames = cd9071ada32d25f1a944cdd437b8654df.FileNames;
+                    int length = strFileNames.Length;
+                    if (length > 0)
+                    {
+                        // Only the first file's folder is shown, e.g. "C:\Mail\a.ost" gives
+                        // "C:\Mail". A name without a backslash leaves the text unchanged.
+                        int count = strFileNames[0].ToString().LastIndexOf('\\');
+                        if (count != -1)
+                        {
+                            string str = strFileNames[0].Substring(0, count);
+                            ce554594bda0110de46656f674c42025f.Text = str;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                c459f762f66a8d1e1677bf1c0ee39aa5e.Visible = false;
+            }
+        }
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+            MessageBoxButtons buttons = MessageBoxButtons.YesNo;
+            DialogResult result2 = MessageBox.Show("Are you sure you want to cancel the process?", c951619873a976c3a4d4c7109f67a1edb, buttons, MessageBoxIcon.Question);
+            // Answering No clears the flag, even if an earlier Yes had set it.
+            if (result2 == DialogResult.Yes)
+                blStopButton = true;
+            else
+                blStopButton = false;
+        }
+
+        private void cmbPrepareSelectPath_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            c3fb6d782d90bdb61a5dd799283927e33 = c98bb1463a83d18590a7d80b5d8f8557b.SelectedIndex;
+        }
+
+        private void chkBoxTest_CheckedChanged(object sender, EventArgs e)
+        {
+            // The path combo is usable only while the test box is checked. Its index is stored
+            // whatever the state.
+            if (cad0b2baf8cf5cd089f0caf386162d2ed.Checked == true)
+                c98bb1463a83d18590a7d80b5d8f8557b.Enabled = true;
+            else
+                c98bb1463a83d18590a7d80b5d8f8557b.Enabled = false;
+        }
+
+        private void AddRootNodeToTree()
+        {
+            cb615af92bb69d8789733a9bd80ebc512.Nodes.Add(cc7e7d0520b8094455b1b42cde27cec70);
+            cb615af92bb69d8789733a9bd80ebc512.Nodes[0].Expand();
+            // The root node must have at least one child, or this throws
+            // ArgumentOutOfRangeException, and nothing here catches it.
+            cb615af92bb69d8789733a9bd80ebc512.Nodes[0].Nodes[0].Expand();
+        }
+
+        public static class TopMostMessageBox
+        {
+            public static DialogResult Show(string message)
+            {
+                return Show(message, string.Empty, MessageBoxButtons.OK);
+            }
+            public static DialogResult Show(string message, string title)
+            {
+                return Show(message, title, MessageBoxButtons.OK);
+            }
+            /// <summary>
+            /// A tiny topmost owner form makes the message box open above other windows. The form
+            /// is disposed once the modal box returns.
+            /// </summary>
+            public static DialogResult Show(string message, string title, MessageBoxButtons buttons)
+            {
+                Form topmostForm = new Form();
+                // Make it as small as possible and put it offscreen
+                topmostForm.Size = new Size(1, 1);
+                topmostForm.StartPosition = FormStartPosition.Manual;
+                System.Drawing.Rectangle rect = SystemInformation.VirtualScreen;
+                topmostForm.Location = new Point(rect.Bottom + 10, rect.Right + 10);
+                topmostForm.Show();
+                // Focus on the topmostForm, but do not Activate()
+                topmostForm.Focus();
+                topmostForm.BringToFront();
+                topmostForm.TopMost = true;
+
+                DialogResult result = MessageBox.Show(topmostForm, message, title, buttons);
+                topmostForm.Dispose();   // clean it up all the way
+                return result;
+            }
+        }
+    }
+
+    public static class TreeViewExtensions
+    {
+        /// <summary>
+        /// Clearing every state-image bit removes the checkbox of this node only. The node must
+        /// already be in a TreeView, since both handles are needed.
+        /// </summary>
+        public static void HideCheckBox(this TreeNode node)
+        {
+            NativeTreeViewItem tvi = new NativeTreeViewItem();
+            tvi.ItemHandle = node.Handle;
+            tvi.Mask = TVIF_STATE;
+            // 0xF000 covers bits 12 to 15, where the state image index is kept. State 0 means no
+            // image is drawn.
+            tvi.StateMask = TVIS_STATEIMAGEMASK;
+            tvi.State = 0;
+            SendMessage(node.TreeView.Handle, TVM_SETITEM, IntPtr.Zero, ref tvi);
+        }
+
+        [DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Auto)]
+        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wp, ref NativeTreeViewItem lp);
+
+        /// <summary>
+        /// Field order must match the native TVITEM layout. Only the state fields are read, because
+        /// Mask names just TVIF_STATE.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = CharSet.Auto)]
+        private struct NativeTreeViewItem
+        {
+            public int Mask;
+            public IntPtr ItemHandle;
+            public int State;
+            public int StateMask;
+            [MarshalAs(UnmanagedType.LPTStr)]
+            public string Text;
+            public int TextMaxLength;
+            public int ImageIndex;
+            public int SelectedImageIndex;
+            public int ChildCount;
+            public IntPtr Param;
+
+        }
+
+        private const int TVIF_STATE = 8;
+        private const int TVIS_STATEIMAGEMASK = 0xF000;
+        private const int TV_FIRST = 0x1100;
+        /// <summary>
+        /// 0x1100 + 63 = 0x113F.
+        /// </summary>
+        private const int TVM_SETITEM = TV_FIRST + 63;
+    }
+
+    public struct _32Bit_LocalDescriptors_Header
+    {
+        public byte signature;
+        public byte nodeLevel;
+        public byte itemsAmount;
+
+        /// <summary>
+        /// The array needs at least 3 bytes, or this throws IndexOutOfRangeException.
+        /// </summary>
+        public _32Bit_LocalDescriptors_Header(byte[] array)
+        {
+            this.signature = array[0];
+            this.nodeLevel = array[1];
+            this.itemsAmount = array[2];
+        }
+    }
+
+    public struct _32Bit_BranchNodeItem
+    {   // Branch Node (intermediate node) item structure
+        public Int32 indexIdentifier;
+        public Int32 backPointer;
+        public Int32 fileOffset; // pointer to a data block or lower B-node
+
+        /// <summary>
+        /// Reads three 32-bit values at offsets 0, 4 and 8 in machine byte order, so the array
+        /// needs at least 12 bytes, or BitConverter throws.
+        /// </summary>
+        public _32Bit_BranchNodeItem(byte[] array)
+        {
+            this.indexIdentifier = BitConverter.ToInt32(array, 0);
+            this.backPointer = BitConverter.ToInt32(array, 4);
+            this.fileOffset = BitConverter.ToInt32(array, 8);
+        }
+    }
+}

@@ -1,0 +1,223 @@
+using System;
+using OSTRepairWizard;
+
+namespace OSTRepairWizard
+{
+    /// <summary>
+    /// Cursor over a byte array. Out-of-range reads return zero-filled arrays or 0 instead of
+    /// throwing.
+    /// </summary>
+    public class PSTRepairArrayManipulation
+    {
+        public byte[] array;
+        private long position;
+        private int length;
+public PSTRepairArrayManipulation(byte[] array)
+{
+    this.array = array;
+    this.position = 0L;
+    this.length = array.Length;
+}
+public long Position
+{
+    get
+    {
+        return this.position;
+    }
+    // Negative values are clamped to 0, but values past the end are stored as given.
+    set
+    {
+        this.position = value;
+        bool flag = value < 0L;
+        if (flag)
+        {
+            this.position = 0L;
+        }
+    }
+}
+/// <summary>
+/// When flag is true the cursor moves forward one byte, otherwise it stays put. Reading past the
+/// end throws.
+/// </summary>
+public byte ReadByte(bool flag)
+{
+    bool flag2 = !flag;
+    byte result;
+    if (flag2)
+    {
+        result = this.array[checked((int)this.position)];
+    }
+    else
+    {
+        byte[] array = this.array;
+        long num = this.position;
+        long num2 = num;
+        this.position = num + 1L;
+        int num3 = checked((int)num2);
+        result = array[num3];
+    }
+    return result;
+}
+/// <summary>
+/// Only whole reads are done. If size bytes do not fit, this returns zeros and leaves the position
+/// unchanged.
+/// </summary>
+public byte[] ReadBytes(int size)
+{
+    byte[] array = new byte[size];
+    byte[] result;
+    if (this.position + (long)size > (long)this.array.Length)
+    {
+        result = array;
+    }
+    else
+    {
+        int num = (int)this.position;
+        Array.Copy(this.array, num, array, 0, size);
+        PSTRepairArrayManipulation pstrepairArrayManipulation = this;
+        pstrepairArrayManipulation.position = pstrepairArrayManipulation.position + (long)size;
+        result = array;
+    }
+    return result;
+}
+/// <summary>
+/// Copies from the given index, not from the position, and never moves the cursor. The position is
+/// used only to check whether the cursor is at the end.
+/// </summary>
+public byte[] ReadBytes(int size, int index)
+{
+    byte[] array = new byte[size];
+    bool flag = this.position >= (long)this.array.Length;
+    byte[] result;
+    if (flag)
+    {
+        result = array;
+    }
+    else
+    {
+        Array.Copy(this.array, index, array, 0, size);
+        result = array;
+    }
+    return result;
+}
+/// <summary>
+/// When flag is true the cursor moves forward by size after the copy. Only the start position is
+/// checked, so a copy that runs past the end throws.
+/// </summary>
+public byte[] ReadBytes(int size, bool flag)
+{
+    bool flag2 = !flag;
+    byte[] array;
+    byte[] result;
+    if (flag2)
+    {
+        array = new byte[size];
+        bool flag3 = this.position >= (long)this.array.Length;
+        if (flag3)
+        {
+            result = array;
+        }
+        else
+        {
+            Array.Copy(this.array, (int)this.position, array, 0, size);
+            result = array;
+        }
+    }
+    else
+    {
+        array = new byte[size];
+        bool flag3 = this.position >= (long)this.array.Length;
+        if (flag3)
+        {
+            result = array;
+        }
+        else
+        {
+            Array.Copy(this.array, (int)this.position, array, 0, size);
+            this.position = this.position + (long)size;
+            result = array;
+        }
+    }
+    return result;
+}
+/// <summary>
+/// Decodes a 4-byte little-endian int and returns 0 at the end. The cursor moves forward by 4
+/// whatever size is, and a size below 4 makes ToInt32 throw.
+/// </summary>
+public int ReadNumber(int size, bool flag)
+{
+    bool flag2 = !flag;
+    byte[] array;
+    int result;
+    if (flag2)
+    {
+        array = new byte[size];
+        bool flag3 = this.position >= (long)this.array.Length;
+        if (flag3)
+        {
+            result = 0;
+        }
+        else
+        {
+            Array.Copy(this.array, (int)this.position, array, 0, size);
+            result = BitConverter.ToInt32(array, 0);
+        }
+    }
+    else
+    {
+        array = new byte[size];
+        bool flag3 = this.position >= (long)this.array.Length;
+        if (flag3)
+        {
+            result = 0;
+        }
+        else
+        {
+            Array.Copy(this.array, (int)this.position, array, 0, size);
+            this.position += 4L;
+            result = BitConverter.ToInt32(array, 0);
+        }
+    }
+    return result;
+}
+/// <summary>
+/// The 8-byte form moves the cursor forward by 8 when flag is true. It needs size to be at least 8.
+/// </summary>
+public long ReadNumber(long size, bool flag)
+{
+    bool flag2 = !flag;
+    byte[] array;
+    long result;
+    if (flag2)
+    {
+        array = new byte[checked((int)size)];
+        bool flag3 = this.position >= (long)this.array.Length;
+        if (flag3)
+        {
+            result = 0L;
+        }
+        else
+        {
+            Array.Copy(this.array, (int)this.position, array, 0, (int)size);
+            result = BitConverter.ToInt64(array, 0);
+        }
+    }
+    else
+    {
+        array = new byte[checked((int)size)];
+        bool flag3 = this.position >= (long)this.array.Length;
+        if (flag3)
+        {
+            result = 0L;
+        }
+        else
+        {
+            Array.Copy(this.array, (int)this.position, array, 0, (int)size);
+            this.position += 8L;
+            result = BitConverter.ToInt64(array, 0);
+        }
+    }
+    return result;
+}
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace OSTRepairWizard.RTFConversion
+{
+    /// <summary>
+    /// Rebuilds the HTML as the text before the styles, then the cleaned style text, then
+    /// everything after _styleEnd. It falls back to the bodyHTMLend marker when no html element is
+    /// found.
+    /// </summary>
+    public class SmartRTFToHTML
+    {
+        byte[] _rtf;
+        /// <summary>
+        /// HTMLBODY
+        /// </summary>
+        public string htmlBody = "";
+        /// <summary>
+        /// Custom Constructor for SmartRTFConvert
+        /// </summary>
+        /// <param name="_rtf"></param>
+        public SmartRTFToHTML(byte[] _rtf)
+        {
+            // Any failure is reported through ShowExceptionMessage and leaves htmlBody as it was,
+            // which may be empty.
+            try
+            {
+                this._rtf = _rtf;
+                int htmlStart = -1;
+                StylePortionManipulator _styleManipulator = new StylePortionManipulator(_rtf);
+                List<int> _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.htmlElement);
+                char[] array1 = null, array2 = null;
+                if (_htmlLocations.Count > 0)
+                {
+                    #region HTML HAS STYLE + RTFBODY PROPERTIES
+                    if (!string.IsNullOrEmpty(_styleManipulator._styleString))//Style HTML
+                    {
+                        htmlStart = _htmlLocations[0];
+                        // This copies from the html start up to the first style element, leaving
+                        // that element out. It relies on htmlStart coming before _styleStart.
+                        array1 = _SubArrayFunc(htmlStart, _styleManipulator._styleStart);
+                        // The +1 skips the '>' that closes the last style block.
+                        array2 = _SubArrayFunc(_styleManipulator._styleEnd + 1);
+                        string top = _HTMLString(array1);
+                        string bottom = _HTMLString(array2);
+                        htmlBody = top + _styleManipulator._styleString + bottom;
+                        htmlBody = _ReplaceTable(htmlBody);
+                    }
+                    else
+                    {
+                        htmlStart = _htmlLocations[0];
+                        htmlBody = _HTMLString(_SubArrayFunc(htmlStart));
+                        htmlBody = _ReplaceTable(htmlBody);
+                    }
+                    #endregion
+                }
+                else
+                {
+                    #region HTML HAS STYLE PROPERTIES ALONE
+                    // With neither an html element nor styles, the text is taken from the first
+                    // bodyHTMLend match to the end.
+                    if (string.IsNullOrEmpty(_styleManipulator._styleString))
+                    {
+                        _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.bodyHTMLend);//Top Values
+                        if (_htmlLocations.Count > 0)
+                        {
+                            array1 = _SubArrayFunc(_htmlLocations[0]);
+                            htmlBody = _HTMLString(array1);//Pushing Top Array - Only Just Below HTML Body String
+                            htmlBody = _HTMLString(array1);
+                            htmlBody = _ReplaceTable(htmlBody);
+                        }
+                    }
+                    else
+                    {
+                        _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.bodyHTMLend);//Style Properties + Top Values
+                        if (_htmlLocations.Count > 0)
+                        {
+                            htmlStart = _htmlLocations[0];
+                            array1 = _SubArrayFunc(htmlStart, _styleManipulator._styleStart);
+                            array2 = _SubArrayFunc(_styleManipulator._styleEnd + 1);
+                            string top = _HTMLString(array1);
+                            string bottom = _HTMLString(array2);
+                            htmlBody = top + _styleManipulator._styleString + bottom;
+                            htmlBody = _ReplaceTable(htmlBody);
+                        }
+                    }
+                    #endregion
+                }
+            }
+            catch (Exception ex)
+            {
+                Constants.ShowExceptionMessage(ex);
+            }
+        }
+        /// <summary>
+        /// Returns Sub Array
+        /// </summary>
+        /// <param name="start">Starting Point</param>
+        /// <param name="end">Ending Point</param>
+        /// <returns></returns>
+        char[] _SubArrayFunc(int start, int end)
+        {
+            char[] returnArray = null;
+            // When start equals end, returnArray stays null and the Array.Copy below throws. The
+            // constructor catches that exception.
+            if (start < end)
+                returnArray = new char[end - start];
+            else if (start > end)
+                returnArray = new char[start - end];
+            // When start is greater than end, the copy still begins at start, so it reads forward
+            // and not toward end.
+            Array.Copy(_rtf, start, returnArray, 0, returnArray.Length);
+            return returnArray;
+        }
+        /// <summary>
+        /// Returns Sub Array till the end of byte passed
+        /// </summary>
+        /// <param name="start">Starting Point</param>
+        /// <returns></returns>
+        char[] _SubArrayFunc(int start)
+        {
+            // A start past _rtf.Length gives a negative size and throws.
+            char[] returnArray = new char[_rtf.Length - start];
+            Array.Copy(_rtf, start, returnArray, 0, returnArray.Length);
+            return returnArray;
+        }
+        /// <summary>
+        /// HTMLBODY
+        /// </summary>
+        /// <param name="_array"></param>
+        /// <returns></returns>
+        private string _HTMLString(char[] _array)
+        {
+            HTMLManipulator _manipulator = new HTMLManipulator(_array);
+            string val = _manipulator._ReturnHTML();
+            return _ReplaceLine(val);
+        }
+        /// <summary>
+        /// Remove Specific Lines in HTML String
+        /// </summary>
+        /// <param name="input"></param>
+        /// <returns></returns>
+        private string _ReplaceLine(string input)
+        {
+            // "PLACE" is removed first, so any "REPLACE" becomes "RE" before the second call runs.
+            input = input.Replace("PLACE", "");
+            input = input.Replace("REPLACE", "");
+            return input;
+        }//End Function
+        /// <summary>
+        /// Replacing Table
+        /// </summary>
+        /// <param name="HTMLString"></param>
+        /// <returns></returns>
+        private string _ReplaceTable(string HTMLString)
+        {
+            List<int> table = ConstantFunctions._PatternMatch(HTMLString, Constants.table), tr = ConstantFunctions._PatternMatch(HTMLString, Constants.tr);
+            if (table.Count > 0 && tr.Count > 0)
+                HTMLString = HTMLString.Remove(table[0], tr[0] - table[0] + 9);
+            return HTMLString;
+        }
+    }//End Class
+}//End Namespace
