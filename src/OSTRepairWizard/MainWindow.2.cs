@@ -1,3 +1,4 @@
+using StringResources;
 using System;
 using System.IO;               
 using System.ComponentModel;

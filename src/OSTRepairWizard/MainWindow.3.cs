@@ -1,4 +1,5 @@
 #region
+using StringResources;
 using Aspose.Email;
 using Aspose.Email.Clients.Exchange;
 using Aspose.Email.Clients.Exchange.WebService;
@@ -29,21 +30,21 @@ namespace OSTRepairWizard
 					c8fed88cd9617e5cb68c704974beed061 = new NotesSession();
 					c8fed88cd9617e5cb68c704974beed061.Initialize("");
 					string version = c8fed88cd9617e5cb68c704974beed061.NotesVersion;
-					version = version.Replace(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11075), "");
+					version = version.Replace(StringTable.GetString(11075), "");
 					// Substring(0, 3) throws if the version string is shorter than three
 					// characters, and that also lands in the catch below.
 					bundle = version.Substring(0, 3);
 					if (bundle.Length > 0)
 					{
-						bundle = bundle.Replace(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(141), "");
-						bundle = bundle.Replace(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11092), "");
+						bundle = bundle.Replace(StringTable.GetString(141), "");
+						bundle = bundle.Replace(StringTable.GetString(11092), "");
 					}
 				}
 				catch
 				{
 					string Lotus_Notes_Message = (string.Concat(new string[]
 					{
-						A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11095)
+						StringTable.GetString(11095)
 					}));
 					DialogResult tupdate = TopMostMessageBox.Show(Lotus_Notes_Message, c951619873a976c3a4d4c7109f67a1edb, MessageBoxButtons.OK);
 					IntermediateError();
@@ -75,15 +76,15 @@ namespace OSTRepairWizard
 						{
 							cd62373cc5f5c47279dcd34918759f08e = null;
 							c3b45625fca3b4739b4b7e5502d6aa562 = null;
-							c392bd6f51c60dc128f2995e81d5309dc = (c4434a6ee421345ef19b8af3276a3240c.Text + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(706) + fileName + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11243));
-							string sbText1 = (c4434a6ee421345ef19b8af3276a3240c.Text + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(706) + fileName + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(7884));
-							string sbText2 = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11264) + bundle + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11273));
+							c392bd6f51c60dc128f2995e81d5309dc = (c4434a6ee421345ef19b8af3276a3240c.Text + StringTable.GetString(706) + fileName + StringTable.GetString(11243));
+							string sbText1 = (c4434a6ee421345ef19b8af3276a3240c.Text + StringTable.GetString(706) + fileName + StringTable.GetString(7884));
+							string sbText2 = (StringTable.GetString(11264) + bundle + StringTable.GetString(11273));
 							NotesDatabase dtempdb = c8fed88cd9617e5cb68c704974beed061.GetDatabase("", sbText2, true);
 							// A new database is created for each source file from the template
 							// opened above. The template name includes the version fragment taken
 							// from the session.
 							c3b45625fca3b4739b4b7e5502d6aa562 = dtempdb.CreateFromTemplate("", sbText1, true, 0);
-							c3b45625fca3b4739b4b7e5502d6aa562.GrantAccess(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11282), ACLLEVEL.ACLLEVEL_READER);
+							c3b45625fca3b4739b4b7e5502d6aa562.GrantAccess(StringTable.GetString(11282), ACLLEVEL.ACLLEVEL_READER);
 							//source file 
 							ReadFolderStructureAdvance(10, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, "", srcMboxFiles[jj].ToString(), "", null, srcMboxFiles[jj].ToString());
 							cd62373cc5f5c47279dcd34918759f08e = null;
@@ -94,7 +95,7 @@ namespace OSTRepairWizard
 						{
 							string ErrorMessage = (string.Concat(new string[]
 							{
-								A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11297)
+								StringTable.GetString(11297)
 							}));
 							DialogResult dialogResult = TopMostMessageBox.Show(ErrorMessage, c951619873a976c3a4d4c7109f67a1edb, MessageBoxButtons.OK);
 							// If database creation or writing fails, one error is shown and the
@@ -118,27 +119,27 @@ namespace OSTRepairWizard
 				string delete;
 				if (c1bf6f5b84477cb920ff52aebf213926c)
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11422));
+					delete = (StringTable.GetString(11422));
 				}
 				else
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11459));
+					delete = (StringTable.GetString(11459));
 				}
 				string toput = this.c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
-				delete += string.Concat(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11526), toput);
+				delete += string.Concat(StringTable.GetString(11526), toput);
 				string text = this.c4434a6ee421345ef19b8af3276a3240c.Text;
 				IntermediateError();
 				DialogResult dialogResult2 = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
 				if (this.c3a0ffe1e4144962d3ba35e08d66e45fc)
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11593));
+					delete = (StringTable.GetString(11593));
 					DialogResult dialogResult3 = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
 				}
 				// The output folder is opened only if it exists.
 				bool flag = Directory.Exists(text);
 				if (flag)
 				{
-					Process process = Process.Start(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11831), text);
+					Process process = Process.Start(StringTable.GetString(11831), text);
 				}
 			}
 			catch
@@ -169,7 +170,7 @@ namespace OSTRepairWizard
 							c596fb152415c8b0e42238610a8863871 = fileName;
 							fileName = fileName.Substring(0, fileName.Length - 4);
 						}
-						string folderToCreate = (c4434a6ee421345ef19b8af3276a3240c.Text.ToString() + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(138) + fileName);
+						string folderToCreate = (c4434a6ee421345ef19b8af3276a3240c.Text.ToString() + StringTable.GetString(138) + fileName);
 						c5d0603c443badc529e5b3fd3955a59fe = folderToCreate;
 						IEWSClient iewsClient = Client;
 						string rootUri = c2f78446d72c09eb7b54529a8dcfbd81c.RootUri;
@@ -196,19 +197,19 @@ namespace OSTRepairWizard
 				string delete;
 				if (c1bf6f5b84477cb920ff52aebf213926c)
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11422));
+					delete = (StringTable.GetString(11422));
 				}
 				else
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11459));
+					delete = (StringTable.GetString(11459));
 				}
 				string toput = this.c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
-				delete += string.Concat(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11856), toput);
+				delete += string.Concat(StringTable.GetString(11856), toput);
 				IntermediateError();
 				DialogResult dialogResult = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
 				if (this.c3a0ffe1e4144962d3ba35e08d66e45fc)
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11593));
+					delete = (StringTable.GetString(11593));
 					DialogResult dialogResult2 = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
 				}
 			}
@@ -261,22 +262,22 @@ namespace OSTRepairWizard
 								this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Dispose();
 							}
 							string namepath = this.c4434a6ee421345ef19b8af3276a3240c.Text.Substring(0, this.c4434a6ee421345ef19b8af3276a3240c.Text.Length - 4);
-							namepath = namepath + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(578) + fileName + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(7844);
+							namepath = namepath + StringTable.GetString(578) + fileName + StringTable.GetString(7844);
 							string baseFileName = fileName;
 							// This tries numbered suffixes 0 to 99 and uses the first path that
 							// does not exist. If all 100 exist, the last candidate is used anyway.
 							for (int i = 0; i < 100; i++)
 							{
 								namepath = this.c4434a6ee421345ef19b8af3276a3240c.Text.Substring(0, this.c4434a6ee421345ef19b8af3276a3240c.Text.Length - 4);
-								fileName = baseFileName + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(578) + i.ToString();
-								namepath = namepath + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(578) + fileName + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(7844);
+								fileName = baseFileName + StringTable.GetString(578) + i.ToString();
+								namepath = namepath + StringTable.GetString(578) + fileName + StringTable.GetString(7844);
 								bool flag3 = File.Exists(namepath);
 								if (!flag3)
 								{
 									break;
 								}
 							}
-							string newDisplayName = this.c892a2a3e9017844c3f80c59efc992e48.FileName + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(578) + fileName;
+							string newDisplayName = this.c892a2a3e9017844c3f80c59efc992e48.FileName + StringTable.GetString(578) + fileName;
 							// Both path fields are reset so that a size split continues from this
 							// file's name.
 							this.c7241ccf62b488ba347a7c3b7e91c340d = namepath;
@@ -294,7 +295,7 @@ namespace OSTRepairWizard
 							}
 							catch
 							{
-								fileName = fileName + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(578) + jj.ToString();
+								fileName = fileName + StringTable.GetString(578) + jj.ToString();
 								folderInfo_Write = this.c0320b9cca02a8ce394d8d70d3e7d5d0c.RootFolder.AddSubFolder(fileName);
 							}
 						}
@@ -313,11 +314,11 @@ namespace OSTRepairWizard
 				string delete;
 				if (c1bf6f5b84477cb920ff52aebf213926c)
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11422));
+					delete = (StringTable.GetString(11422));
 				}
 				else
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11459));
+					delete = (StringTable.GetString(11459));
 				}
 				string toput = this.c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
 				// In either split mode the message shows the base path with its extension
@@ -326,9 +327,9 @@ namespace OSTRepairWizard
 				{
 
 					toput = toput.Substring(0, toput.Length - 4);
-					toput += A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11998);
+					toput += StringTable.GetString(11998);
 				}
-				delete += string.Concat(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11526), toput);
+				delete += string.Concat(StringTable.GetString(11526), toput);
 				string dirNameonly = string.Empty;
 				int lastindex = this.c4434a6ee421345ef19b8af3276a3240c.Text.LastIndexOf('\\');
 				if (lastindex != -1)
@@ -342,13 +343,13 @@ namespace OSTRepairWizard
 				TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
 				if (this.c3a0ffe1e4144962d3ba35e08d66e45fc)
 				{
-					delete = (A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11593));
+					delete = (StringTable.GetString(11593));
 					DialogResult dialogResult = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
 				}
 				bool flag4 = Directory.Exists(dirNameonly);
 				if (flag4)
 				{
-					Process process = Process.Start(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11831), dirNameonly);
+					Process process = Process.Start(StringTable.GetString(11831), dirNameonly);
 				}
 			}
 			catch
@@ -409,10 +410,10 @@ namespace OSTRepairWizard
 					// Four characters are removed, which takes off the extension. This assumes the
 					// base path ends in a four-character extension such as ".pst".
 					NewPstName = NewPstName.Remove(NewPstName.Length - 4, 4);
-					NewPstName = NewPstName + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11069) + cf024e6e756332acac51fff7bcaad22ed.ToString() + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(7844);
+					NewPstName = NewPstName + StringTable.GetString(11069) + cf024e6e756332acac51fff7bcaad22ed.ToString() + StringTable.GetString(7844);
 					ccc3b1d7962fda7790c21848c6ea408c4 = NewPstName;
 					this.c0320b9cca02a8ce394d8d70d3e7d5d0c = PersonalStorage.Create(NewPstName, FileFormatVersion.Unicode);
-					string NewDisplayName = cf8620c0c4542d3f11f55a67ebe4ea3bc + A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(11069) + cf024e6e756332acac51fff7bcaad22ed.ToString();
+					string NewDisplayName = cf8620c0c4542d3f11f55a67ebe4ea3bc + StringTable.GetString(11069) + cf024e6e756332acac51fff7bcaad22ed.ToString();
 					this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Store.ChangeDisplayName(NewDisplayName);
 					string fileName = string.Empty;
 					int filenameindex = cf52600e35630cbc143d3f251ff94819e.LastIndexOf('\\');
@@ -472,7 +473,7 @@ namespace OSTRepairWizard
 									bool flag8 = iImageIndex == 3;
 									if (flag8)
 									{
-										FolderInfo folderInfo = folderInfo_Write.AddSubFolder(StrPath, A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(12013));
+										FolderInfo folderInfo = folderInfo_Write.AddSubFolder(StrPath, StringTable.GetString(12013));
 										folderInfo_Write = folderInfo;
 									}
 									else
@@ -480,7 +481,7 @@ namespace OSTRepairWizard
 										bool flag9 = iImageIndex == 2;
 										if (flag9)
 										{
-											FolderInfo folderInfo = folderInfo_Write.AddSubFolder(StrPath, A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(12036));
+											FolderInfo folderInfo = folderInfo_Write.AddSubFolder(StrPath, StringTable.GetString(12036));
 											folderInfo_Write = folderInfo;
 										}
 										else
@@ -564,7 +565,7 @@ namespace OSTRepairWizard
 						if (flag5)
 						{
 							text = text.Trim();
-							text = text.Replace(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(12067), A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(12076));
+							text = text.Replace(StringTable.GetString(12067), StringTable.GetString(12076));
 							mailMessage.Body = text;
 						}
 					}

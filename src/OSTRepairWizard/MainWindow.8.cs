@@ -432,39 +432,4 @@ namespace OSTRepairWizard
         /// </summary>
         private const int TVM_SETITEM = TV_FIRST + 63;
     }
-
-    public struct _32Bit_LocalDescriptors_Header
-    {
-        public byte signature;
-        public byte nodeLevel;
-        public byte itemsAmount;
-
-        /// <summary>
-        /// The array needs at least 3 bytes, or this throws IndexOutOfRangeException.
-        /// </summary>
-        public _32Bit_LocalDescriptors_Header(byte[] array)
-        {
-            this.signature = array[0];
-            this.nodeLevel = array[1];
-            this.itemsAmount = array[2];
-        }
-    }
-
-    public struct _32Bit_BranchNodeItem
-    {   // Branch Node (intermediate node) item structure
-        public Int32 indexIdentifier;
-        public Int32 backPointer;
-        public Int32 fileOffset; // pointer to a data block or lower B-node
-
-        /// <summary>
-        /// Reads three 32-bit values at offsets 0, 4 and 8 in machine byte order, so the array
-        /// needs at least 12 bytes, or BitConverter throws.
-        /// </summary>
-        public _32Bit_BranchNodeItem(byte[] array)
-        {
-            this.indexIdentifier = BitConverter.ToInt32(array, 0);
-            this.backPointer = BitConverter.ToInt32(array, 4);
-            this.fileOffset = BitConverter.ToInt32(array, 8);
-        }
-    }
 }

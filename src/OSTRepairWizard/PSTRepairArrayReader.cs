@@ -292,13 +292,13 @@ namespace OSTRepairWizard
                         var tempReadArray = new byte[tempOtherBlocks.dataSize];
 
                         // read the block data
-                        if (PSTRepairReader.Reader.readType == OSTRepairWizard.RawReader.PSTRepairReadTypes.FileRead)
+                        if (PSTRepairReader.Reader.readType == OSTRepairWizard.PSTRepairReadTypes.FileRead)
                         {
                             PSTRepairReader.Reader.Position = tempOtherBlocks.startOffset;
                             tempReadArray = PSTRepairReader.Reader.ReadBytes(tempOtherBlocks.dataSize);
                         }
                         else if (PSTRepairReader.Reader.readType ==
-                                 OSTRepairWizard.RawReader.PSTRepairReadTypes.DiskRead)
+                                 OSTRepairWizard.PSTRepairReadTypes.DiskRead)
                         {
                             PSTRepairReader.Reader.Read(ref tempReadArray,
                                                         tempOtherBlocks.startOffset, tempOtherBlocks.dataSize);

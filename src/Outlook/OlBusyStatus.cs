@@ -1,4 +1,4 @@
-namespace Outlook {
+namespace Microsoft.Office.Interop.Outlook {
 	/// <summary>
 	/// Values must match the mail client's numbering, so keep them unchanged.
 	/// </summary>

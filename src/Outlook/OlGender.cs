@@ -1,4 +1,4 @@
-namespace Outlook {
+namespace Microsoft.Office.Interop.Outlook {
 	/// <summary>
 	/// Zero means unspecified, so a default-initialised value reads as no gender set.
 	/// </summary>

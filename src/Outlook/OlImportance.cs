@@ -1,4 +1,4 @@
-namespace Outlook {
+namespace Microsoft.Office.Interop.Outlook {
 	/// <summary>
 	/// Type identifier lets this local enum stand in for the interop type without a reference.
 	/// </summary>

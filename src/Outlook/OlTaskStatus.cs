@@ -1,4 +1,4 @@
-namespace Outlook {
+namespace Microsoft.Office.Interop.Outlook {
 	/// <summary>
 	/// Numbers run 0 to 4 and must match the mail client's own values.
 	/// </summary>

@@ -1,3 +1,4 @@
+using StringResources;
 using OLMConverterWizard.Properties;
 using System.Configuration;
 using System.Diagnostics;
@@ -28,11 +29,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (bool)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19535)];
+                return (bool)base[StringTable.GetString(19535)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19535)] = value;
+                base[StringTable.GetString(19535)] = value;
             }
         }
 
@@ -51,11 +52,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (int)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19574)];
+                return (int)base[StringTable.GetString(19574)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19574)] = value;
+                base[StringTable.GetString(19574)] = value;
             }
         }
 
@@ -66,11 +67,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (int)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19597)];
+                return (int)base[StringTable.GetString(19597)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19597)] = value;
+                base[StringTable.GetString(19597)] = value;
             }
         }
 
@@ -81,11 +82,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (bool)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19622)];
+                return (bool)base[StringTable.GetString(19622)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19622)] = value;
+                base[StringTable.GetString(19622)] = value;
             }
         }
 
@@ -96,11 +97,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (bool)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19671)];
+                return (bool)base[StringTable.GetString(19671)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19671)] = value;
+                base[StringTable.GetString(19671)] = value;
             }
         }
 
@@ -111,11 +112,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (bool)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19704)];
+                return (bool)base[StringTable.GetString(19704)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19704)] = value;
+                base[StringTable.GetString(19704)] = value;
             }
         }
 
@@ -126,11 +127,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (bool)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19737)];
+                return (bool)base[StringTable.GetString(19737)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19737)] = value;
+                base[StringTable.GetString(19737)] = value;
             }
         }
 
@@ -141,11 +142,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (string)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19782)];
+                return (string)base[StringTable.GetString(19782)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19782)] = value;
+                base[StringTable.GetString(19782)] = value;
             }
         }
 
@@ -156,11 +157,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (string)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19819)];
+                return (string)base[StringTable.GetString(19819)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19819)] = value;
+                base[StringTable.GetString(19819)] = value;
             }
         }
 
@@ -171,11 +172,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (decimal)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19844)];
+                return (decimal)base[StringTable.GetString(19844)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19844)] = value;
+                base[StringTable.GetString(19844)] = value;
             }
         }
 
@@ -186,11 +187,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (bool)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19903)];
+                return (bool)base[StringTable.GetString(19903)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19903)] = value;
+                base[StringTable.GetString(19903)] = value;
             }
         }
 
@@ -201,11 +202,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (string)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19942)];
+                return (string)base[StringTable.GetString(19942)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19942)] = value;
+                base[StringTable.GetString(19942)] = value;
             }
         }
 
@@ -216,11 +217,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (decimal)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19981)];
+                return (decimal)base[StringTable.GetString(19981)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19981)] = value;
+                base[StringTable.GetString(19981)] = value;
             }
         }
 
@@ -231,11 +232,11 @@ namespace OLMConverterWizard.Properties
         {
             get
             {
-                return (decimal)base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(20000)];
+                return (decimal)base[StringTable.GetString(20000)];
             }
             set
             {
-                base[A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(20000)] = value;
+                base[StringTable.GetString(20000)] = value;
             }
         }
     }

@@ -1,3 +1,4 @@
+using StringResources;
 using OSTRepairWizard;
 using System;
 
@@ -24,8 +25,8 @@ namespace OSTRepairWizard.RTFConversion
 		{
 			string text = "";
 			text = ConstantFunctions._ConvertToString(rtf);
-			text = text.Replace(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(19248), "");
-			return text.Replace(A.cb07a64047704832ac08d401c22126bf6.c862198b20a88e81b94cd68af2abc6177(17832), "");
+			text = text.Replace(StringTable.GetString(19248), "");
+			return text.Replace(StringTable.GetString(17832), "");
 		}
 
 		/// <summary>

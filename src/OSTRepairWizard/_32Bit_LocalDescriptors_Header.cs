@@ -1,0 +1,21 @@
+using System;
+
+namespace OSTRepairWizard
+{
+    public struct _32Bit_LocalDescriptors_Header
+    {
+        public byte signature;
+        public byte nodeLevel;
+        public byte itemsAmount;
+
+        /// <summary>
+        /// The array needs at least 3 bytes, or this throws IndexOutOfRangeException.
+        /// </summary>
+        public _32Bit_LocalDescriptors_Header(byte[] array)
+        {
+            this.signature = array[0];
+            this.nodeLevel = array[1];
+            this.itemsAmount = array[2];
+        }
+    }
+}
