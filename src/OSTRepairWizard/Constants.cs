@@ -19,6 +19,37 @@ namespace OSTRepairWizard
         private static bool debugEnabled = false;
         public static String del = "Hellothere";
         public static bool Storagefile = true;
+        /// <summary>
+        /// Kind of mailbox file being read; only PST files are handled.
+        /// </summary>
+        public static PSTRepairOutlookFileTypes FileType = PSTRepairOutlookFileTypes.PST;
+        /// <summary>
+        /// Parts of the status line shown while a file is searched, e.g.
+        /// "Searching 4194304 / 10485760 bytes".
+        /// </summary>
+        public const string CONS_SearchPSTStatus = "Searching ";
+        public const string CONS_EmptySpace = " ";
+        public const string CONS_SignOf = "/";
+        public const string CONS_DataSearchinFile = "bytes";
+        /// <summary>
+        /// Message classes (property 0x1A) that decide an item's kind.
+        /// </summary>
+        public const string messageClass_Email = "IPM.Note";
+        public const string messageClass_Email2 = "IPM.Post";
+        public const string messageClass_Contact = "IPM.Contact";
+        public const string messageClass_Contact2 = "IPM.DistList";
+        public const string messageClass_Task = "IPM.Task";
+        public const string messageClass_Appointment = "IPM.Appointment";
+        public const string messageClass_Activity = "IPM.Activity";
+        /// <summary>
+        /// Lower-case markers searched for in an HTML body wrapped in RTF.
+        /// </summary>
+        public const string htmlElement = "<html";
+        public const string bodyHTMLend = "<body";
+        public const string table = "<table";
+        public const string tr = "<tr";
+        public const string StyleElement = "<style";
+        public const string stylesheet = "</style";
         public static System.Drawing.Color SelectedColor = System.Drawing.Color.FromArgb(255, 140, 198, 255);
         public static System.Drawing.Color WhiteColor = System.Drawing.Color.White;
 

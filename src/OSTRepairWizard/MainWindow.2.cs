@@ -17,6 +17,9 @@ namespace OSTRepairWizard
 {
     public partial class MainWindow : Form
     {              
+        private IEWSClient Client;
+        private ExchangeMailboxInfo mailboxInfo;
+
         /// <summary>
         /// Shows export state from any thread: -1 means completed, -2 failed, 0 connecting, 1
         /// connected, and values above 1 are shown as a count and used as the progress value.
@@ -294,7 +297,7 @@ namespace OSTRepairWizard
         /// Builds an output name from the message in the layout picked by fileNameFormat. An
         /// unknown format returns an empty string.
         /// </summary>
-        private string BuildFileName(Aspose.Email.MailMessage msg, int saveAs)
+        private string getSubjectFileNameForMailExtractor(Aspose.Email.MailMessage msg, int saveAs)
         {
             string subfolder = string.Empty;
             string MailSubject = string.Empty;
@@ -474,7 +477,7 @@ namespace OSTRepairWizard
         }
 
         /// <summary>
-        /// Starts MailConvertorThread on the UI thread so the controls can change first.
+        /// Starts ExportToExchange on the UI thread so the controls can change first.
         /// ActionButton stays enabled and gets new text, while the browse button and credential
         /// boxes are locked until ResetControls.
         /// </summary>
@@ -485,7 +488,7 @@ namespace OSTRepairWizard
                 if (!this.mainPanel.InvokeRequired)
                 {
                     this.ActionButton.Enabled = true;
-                    WorkerThread = new Thread(new ThreadStart(this.MailConvertorThread));
+                    WorkerThread = new Thread(new ThreadStart(this.ExportToExchange));
                     if (WorkerThread != null)
                     {
                         this.ActionButton.Text = StringResources.StringTable.GetString(1685);

@@ -17,6 +17,23 @@ namespace OSTRepairWizard
 {
 	public partial class MainWindow : Form
 	{
+		private NotesSession dominoSession;
+		private NotesDatabase dominoDatabase;
+		private NotesDatabase dominoContactDatabase;
+		private string strDominoContactFile;
+		private string strOffice365RootPath;
+		private FolderInfo rootFolderInfo;
+		private string c596fb152415c8b0e42238610a8863871;
+		private ExchangeFolderInfo c97686077eccd77e2b9b122832bb9d348;
+		// Output store of ConvertToPst and its split state, read by CheckPstSize.
+		private PersonalStorage c0320b9cca02a8ce394d8d70d3e7d5d0c;
+		private string c7241ccf62b488ba347a7c3b7e91c340d;
+		private string ccc3b1d7962fda7790c21848c6ea408c4;
+		private string cf8620c0c4542d3f11f55a67ebe4ea3bc;
+		private string cf52600e35630cbc143d3f251ff94819e;
+		private int cf024e6e756332acac51fff7bcaad22ed;
+		private bool cb56fb8df7211923eca44038441abe1d5;
+
 		private void ConvertToNsf()
 		{
 			try
@@ -27,9 +44,9 @@ namespace OSTRepairWizard
 					UpdateProgress(-1);
 					// The Notes session must be initialised before any database call. A failure
 					// here goes to the catch below, which aborts the whole conversion.
-					c8fed88cd9617e5cb68c704974beed061 = new NotesSession();
-					c8fed88cd9617e5cb68c704974beed061.Initialize("");
-					string version = c8fed88cd9617e5cb68c704974beed061.NotesVersion;
+					dominoSession = new NotesSession();
+					dominoSession.Initialize("");
+					string version = dominoSession.NotesVersion;
 					version = version.Replace(StringTable.GetString(11075), "");
 					// Substring(0, 3) throws if the version string is shorter than three
 					// characters, and that also lands in the catch below.
@@ -46,19 +63,19 @@ namespace OSTRepairWizard
 					{
 						StringTable.GetString(11095)
 					}));
-					DialogResult tupdate = TopMostMessageBox.Show(Lotus_Notes_Message, c951619873a976c3a4d4c7109f67a1edb, MessageBoxButtons.OK);
-					IntermediateError();
+					DialogResult tupdate = TopMostMessageBox.Show(Lotus_Notes_Message, messageCaption, MessageBoxButtons.OK);
+					ResetControls();
 					return;
 				}
 				for (int jj = 0; jj < srcMboxFiles.Count; jj++)
 				{
 					try
 					{
-						ReadFolderStructure(srcMboxFiles[jj].ToString());
+						ConvertPstMails(srcMboxFiles[jj].ToString());
 						// This flag is checked after each source file is read, and when it is set
 						// the loop stops. The same flag later selects which final message is
 						// shown.
-						if (c1bf6f5b84477cb920ff52aebf213926c)
+						if (isRestore)
 						{
 							break;
 						}
@@ -74,21 +91,21 @@ namespace OSTRepairWizard
 						}
 						try
 						{
-							cd62373cc5f5c47279dcd34918759f08e = null;
-							c3b45625fca3b4739b4b7e5502d6aa562 = null;
-							c392bd6f51c60dc128f2995e81d5309dc = (c4434a6ee421345ef19b8af3276a3240c.Text + StringTable.GetString(706) + fileName + StringTable.GetString(11243));
-							string sbText1 = (c4434a6ee421345ef19b8af3276a3240c.Text + StringTable.GetString(706) + fileName + StringTable.GetString(7884));
+							dominoContactDatabase = null;
+							dominoDatabase = null;
+							strDominoContactFile = (OutputTextBox.Text + StringTable.GetString(706) + fileName + StringTable.GetString(11243));
+							string sbText1 = (OutputTextBox.Text + StringTable.GetString(706) + fileName + StringTable.GetString(7884));
 							string sbText2 = (StringTable.GetString(11264) + bundle + StringTable.GetString(11273));
-							NotesDatabase dtempdb = c8fed88cd9617e5cb68c704974beed061.GetDatabase("", sbText2, true);
+							NotesDatabase dtempdb = dominoSession.GetDatabase("", sbText2, true);
 							// A new database is created for each source file from the template
 							// opened above. The template name includes the version fragment taken
 							// from the session.
-							c3b45625fca3b4739b4b7e5502d6aa562 = dtempdb.CreateFromTemplate("", sbText1, true, 0);
-							c3b45625fca3b4739b4b7e5502d6aa562.GrantAccess(StringTable.GetString(11282), ACLLEVEL.ACLLEVEL_READER);
+							dominoDatabase = dtempdb.CreateFromTemplate("", sbText1, true, 0);
+							dominoDatabase.GrantAccess(StringTable.GetString(11282), ACLLEVEL.ACLLEVEL_READER);
 							//source file 
-							ReadFolderStructureAdvance(10, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, "", srcMboxFiles[jj].ToString(), "", null, srcMboxFiles[jj].ToString());
-							cd62373cc5f5c47279dcd34918759f08e = null;
-							c3b45625fca3b4739b4b7e5502d6aa562 = null;
+							ReadFolderStructureAdvance(10, parentFormController._PstObj.PstTree, null, null, "", srcMboxFiles[jj].ToString(), "", null, srcMboxFiles[jj].ToString());
+							dominoContactDatabase = null;
+							dominoDatabase = null;
 							dtempdb = null;
 						}
 						catch
@@ -97,7 +114,7 @@ namespace OSTRepairWizard
 							{
 								StringTable.GetString(11297)
 							}));
-							DialogResult dialogResult = TopMostMessageBox.Show(ErrorMessage, c951619873a976c3a4d4c7109f67a1edb, MessageBoxButtons.OK);
+							DialogResult dialogResult = TopMostMessageBox.Show(ErrorMessage, messageCaption, MessageBoxButtons.OK);
 							// If database creation or writing fails, one error is shown and the
 							// remaining source files are skipped.
 							break;
@@ -111,13 +128,13 @@ namespace OSTRepairWizard
 				{
 					// Dropping the reference lets the COM session be released once the loop is
 					// done.
-					c8fed88cd9617e5cb68c704974beed061 = null;
+					dominoSession = null;
 				}
 				catch
 				{
 				}
 				string delete;
-				if (c1bf6f5b84477cb920ff52aebf213926c)
+				if (isRestore)
 				{
 					delete = (StringTable.GetString(11422));
 				}
@@ -125,15 +142,15 @@ namespace OSTRepairWizard
 				{
 					delete = (StringTable.GetString(11459));
 				}
-				string toput = this.c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+				string toput = this.OutputTextBox.Text.Trim();
 				delete += string.Concat(StringTable.GetString(11526), toput);
-				string text = this.c4434a6ee421345ef19b8af3276a3240c.Text;
-				IntermediateError();
-				DialogResult dialogResult2 = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
-				if (this.c3a0ffe1e4144962d3ba35e08d66e45fc)
+				string text = this.OutputTextBox.Text;
+				ResetControls();
+				DialogResult dialogResult2 = TopMostMessageBox.Show(delete, messageCaption);
+				if (this.blNewName)
 				{
 					delete = (StringTable.GetString(11593));
-					DialogResult dialogResult3 = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
+					DialogResult dialogResult3 = TopMostMessageBox.Show(delete, messageCaption);
 				}
 				// The output folder is opened only if it exists.
 				bool flag = Directory.Exists(text);
@@ -144,7 +161,7 @@ namespace OSTRepairWizard
 			}
 			catch
 			{
-				IntermediateError();
+				ResetControls();
 			}
 		}
 
@@ -157,8 +174,8 @@ namespace OSTRepairWizard
 				{
 					try
 					{
-						ReadFolderStructure(srcMboxFiles[jj].ToString());
-						if (c1bf6f5b84477cb920ff52aebf213926c)
+						ConvertPstMails(srcMboxFiles[jj].ToString());
+						if (isRestore)
 						{
 							break;
 						}
@@ -170,23 +187,23 @@ namespace OSTRepairWizard
 							c596fb152415c8b0e42238610a8863871 = fileName;
 							fileName = fileName.Substring(0, fileName.Length - 4);
 						}
-						string folderToCreate = (c4434a6ee421345ef19b8af3276a3240c.Text.ToString() + StringTable.GetString(138) + fileName);
-						c5d0603c443badc529e5b3fd3955a59fe = folderToCreate;
+						string folderToCreate = (OutputTextBox.Text.ToString() + StringTable.GetString(138) + fileName);
+						strOffice365RootPath = folderToCreate;
 						IEWSClient iewsClient = Client;
-						string rootUri = c2f78446d72c09eb7b54529a8dcfbd81c.RootUri;
+						string rootUri = mailboxInfo.RootUri;
 						// One server folder is created per source file, named after the file
 						// without its extension. It is created under the root URI, and writes for
 						// that file go into it.
 						c97686077eccd77e2b9b122832bb9d348 = iewsClient.CreateFolder(rootUri, folderToCreate);
 						cf52600e35630cbc143d3f251ff94819e = srcMboxFiles[jj].ToString();
 						//source file
-						ReadFolderStructureAdvance(11, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, "", srcMboxFiles[jj].ToString(), "", c97686077eccd77e2b9b122832bb9d348, srcMboxFiles[jj].ToString());
+						ReadFolderStructureAdvance(11, parentFormController._PstObj.PstTree, null, null, "", srcMboxFiles[jj].ToString(), "", c97686077eccd77e2b9b122832bb9d348, srcMboxFiles[jj].ToString());
 					}
 					catch
 					{
 						// Unlike the other exports, any failure on one file aborts the whole
 						// upload.
-						IntermediateError();
+						ResetControls();
 						return;
 					}
 				}
@@ -195,7 +212,7 @@ namespace OSTRepairWizard
 					c0320b9cca02a8ce394d8d70d3e7d5d0c.Dispose();
 				}
 				string delete;
-				if (c1bf6f5b84477cb920ff52aebf213926c)
+				if (isRestore)
 				{
 					delete = (StringTable.GetString(11422));
 				}
@@ -203,19 +220,19 @@ namespace OSTRepairWizard
 				{
 					delete = (StringTable.GetString(11459));
 				}
-				string toput = this.c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+				string toput = this.OutputTextBox.Text.Trim();
 				delete += string.Concat(StringTable.GetString(11856), toput);
-				IntermediateError();
-				DialogResult dialogResult = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
-				if (this.c3a0ffe1e4144962d3ba35e08d66e45fc)
+				ResetControls();
+				DialogResult dialogResult = TopMostMessageBox.Show(delete, messageCaption);
+				if (this.blNewName)
 				{
 					delete = (StringTable.GetString(11593));
-					DialogResult dialogResult2 = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
+					DialogResult dialogResult2 = TopMostMessageBox.Show(delete, messageCaption);
 				}
 			}
 			catch
 			{
-				IntermediateError();
+				ResetControls();
 			}
 		}
 
@@ -226,21 +243,21 @@ namespace OSTRepairWizard
 			{
 				// With per-file splitting off, a single output store is created up front, and each
 				// source file becomes a subfolder of its root.
-				bool flag = !this.ca5ed40d3ea0bc068f084ba4521663206.Checked;
+				bool flag = !this.UseSourceCheckBox.Checked;
 				if (flag)
 				{
-					this.c7241ccf62b488ba347a7c3b7e91c340d = this.c4434a6ee421345ef19b8af3276a3240c.Text;
+					this.c7241ccf62b488ba347a7c3b7e91c340d = this.OutputTextBox.Text;
 					this.ccc3b1d7962fda7790c21848c6ea408c4 = this.c7241ccf62b488ba347a7c3b7e91c340d;
-					this.cf8620c0c4542d3f11f55a67ebe4ea3bc = this.c892a2a3e9017844c3f80c59efc992e48.FileName;
-					this.c0320b9cca02a8ce394d8d70d3e7d5d0c = PersonalStorage.Create(this.c4434a6ee421345ef19b8af3276a3240c.Text.Trim(), FileFormatVersion.Unicode);
+					this.cf8620c0c4542d3f11f55a67ebe4ea3bc = this.saveDialog.FileName;
+					this.c0320b9cca02a8ce394d8d70d3e7d5d0c = PersonalStorage.Create(this.OutputTextBox.Text.Trim(), FileFormatVersion.Unicode);
 					this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Store.ChangeDisplayName(this.cf8620c0c4542d3f11f55a67ebe4ea3bc);
 				}
 				for (int jj = 0; jj < srcMboxFiles.Count; jj++)
 				{
 					try
 					{
-						ReadFolderStructure(srcMboxFiles[jj].ToString());
-						if (c1bf6f5b84477cb920ff52aebf213926c)
+						ConvertPstMails(srcMboxFiles[jj].ToString());
+						if (isRestore)
 						{
 							break;
 						}
@@ -253,7 +270,7 @@ namespace OSTRepairWizard
 						}
 						FolderInfo folderInfo_Write = null;
 						//destination file
-						if (this.ca5ed40d3ea0bc068f084ba4521663206.Checked)
+						if (this.UseSourceCheckBox.Checked)
 						{
 							// In split mode, any previous store is disposed before the next file's
 							// store is created, so only one store is open at a time.
@@ -261,14 +278,14 @@ namespace OSTRepairWizard
 							{
 								this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Dispose();
 							}
-							string namepath = this.c4434a6ee421345ef19b8af3276a3240c.Text.Substring(0, this.c4434a6ee421345ef19b8af3276a3240c.Text.Length - 4);
+							string namepath = this.OutputTextBox.Text.Substring(0, this.OutputTextBox.Text.Length - 4);
 							namepath = namepath + StringTable.GetString(578) + fileName + StringTable.GetString(7844);
 							string baseFileName = fileName;
 							// This tries numbered suffixes 0 to 99 and uses the first path that
 							// does not exist. If all 100 exist, the last candidate is used anyway.
 							for (int i = 0; i < 100; i++)
 							{
-								namepath = this.c4434a6ee421345ef19b8af3276a3240c.Text.Substring(0, this.c4434a6ee421345ef19b8af3276a3240c.Text.Length - 4);
+								namepath = this.OutputTextBox.Text.Substring(0, this.OutputTextBox.Text.Length - 4);
 								fileName = baseFileName + StringTable.GetString(578) + i.ToString();
 								namepath = namepath + StringTable.GetString(578) + fileName + StringTable.GetString(7844);
 								bool flag3 = File.Exists(namepath);
@@ -277,7 +294,7 @@ namespace OSTRepairWizard
 									break;
 								}
 							}
-							string newDisplayName = this.c892a2a3e9017844c3f80c59efc992e48.FileName + StringTable.GetString(578) + fileName;
+							string newDisplayName = this.saveDialog.FileName + StringTable.GetString(578) + fileName;
 							// Both path fields are reset so that a size split continues from this
 							// file's name.
 							this.c7241ccf62b488ba347a7c3b7e91c340d = namepath;
@@ -301,7 +318,7 @@ namespace OSTRepairWizard
 						}
 						cf52600e35630cbc143d3f251ff94819e = srcMboxFiles[jj].ToString();
 						//source file
-						ReadFolderStructureAdvance(0, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, folderInfo_Write, "", srcMboxFiles[jj].ToString(), "", null, srcMboxFiles[jj].ToString());
+						ReadFolderStructureAdvance(0, parentFormController._PstObj.PstTree, null, folderInfo_Write, "", srcMboxFiles[jj].ToString(), "", null, srcMboxFiles[jj].ToString());
 					}
 					catch
 					{
@@ -312,7 +329,7 @@ namespace OSTRepairWizard
 					c0320b9cca02a8ce394d8d70d3e7d5d0c.Dispose();
 				}
 				string delete;
-				if (c1bf6f5b84477cb920ff52aebf213926c)
+				if (isRestore)
 				{
 					delete = (StringTable.GetString(11422));
 				}
@@ -320,10 +337,10 @@ namespace OSTRepairWizard
 				{
 					delete = (StringTable.GetString(11459));
 				}
-				string toput = this.c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+				string toput = this.OutputTextBox.Text.Trim();
 				// In either split mode the message shows the base path with its extension
 				// replaced, because several files were written.
-				if (this.ca5ed40d3ea0bc068f084ba4521663206.Checked || this.cad0b2baf8cf5cd089f0caf386162d2ed.Checked)
+				if (this.UseSourceCheckBox.Checked || this.verifyCheckBox.Checked)
 				{
 
 					toput = toput.Substring(0, toput.Length - 4);
@@ -331,20 +348,20 @@ namespace OSTRepairWizard
 				}
 				delete += string.Concat(StringTable.GetString(11526), toput);
 				string dirNameonly = string.Empty;
-				int lastindex = this.c4434a6ee421345ef19b8af3276a3240c.Text.LastIndexOf('\\');
+				int lastindex = this.OutputTextBox.Text.LastIndexOf('\\');
 				if (lastindex != -1)
 				{
 					// Everything after the last backslash is removed, leaving the output directory
 					// with its trailing separator.
-					dirNameonly = this.c4434a6ee421345ef19b8af3276a3240c.Text.Substring(0);
+					dirNameonly = this.OutputTextBox.Text.Substring(0);
 					dirNameonly = dirNameonly.Remove(lastindex + 1);
 				}
-				IntermediateError();
-				TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
-				if (this.c3a0ffe1e4144962d3ba35e08d66e45fc)
+				ResetControls();
+				TopMostMessageBox.Show(delete, messageCaption);
+				if (this.blNewName)
 				{
 					delete = (StringTable.GetString(11593));
-					DialogResult dialogResult = TopMostMessageBox.Show(delete, c951619873a976c3a4d4c7109f67a1edb);
+					DialogResult dialogResult = TopMostMessageBox.Show(delete, messageCaption);
 				}
 				bool flag4 = Directory.Exists(dirNameonly);
 				if (flag4)
@@ -354,7 +371,7 @@ namespace OSTRepairWizard
 			}
 			catch
 			{
-				IntermediateError();
+				ResetControls();
 			}
 		}
 
@@ -428,7 +445,7 @@ namespace OSTRepairWizard
 					{
 						FolderInfo folderInfo = this.c0320b9cca02a8ce394d8d70d3e7d5d0c.RootFolder.AddSubFolder(fileName);
 						folderInfo_Write = folderInfo;
-						this.cdd8a674538e3aac05d051dbc6f545bc0 = folderInfo_Write;
+						this.rootFolderInfo = folderInfo_Write;
 					}
 					catch
 					{

@@ -633,10 +633,10 @@ namespace OSTRepairWizard
             {
                 // Handles are closed before the file list is walked. Any exception, here or in the
                 // loop, is swallowed, so the caller gets no sign of failure.
-                c6fe3be8d7acf5b611e806a3879aa2cdc._CloseFileHandles();
-                for (int iFiles = 0; iFiles < c6fe3be8d7acf5b611e806a3879aa2cdc._FilesList.Count; iFiles++)
+                parentFormController._CloseFileHandles();
+                for (int iFiles = 0; iFiles < parentFormController._FilesList.Count; iFiles++)
                 {
-                    string strPath = c6fe3be8d7acf5b611e806a3879aa2cdc._FilesList[iFiles].location;
+                    string strPath = parentFormController._FilesList[iFiles].location;
                     // Every entry whose location matches is processed, not just the first, so
                     // duplicate entries each trigger a reload.
                     if (strFilePath == strPath)
@@ -644,7 +644,7 @@ namespace OSTRepairWizard
                         // The item getter is keyed by the list index as a decimal string, for
                         // example "2" for the third entry. The returned node is not used after
                         // this call.
-                        PSTRepairCustomTreeNode tmpFile = c6fe3be8d7acf5b611e806a3879aa2cdc._GetPSTItemsFromFile(iFiles.ToString());
+                        PSTRepairCustomTreeNode tmpFile = parentFormController._GetPSTItemsFromFile(iFiles.ToString());
                     }
                 }
             }

@@ -36,11 +36,15 @@ using Aspose.Email.Clients.EAS;
 using iTextSharp;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using SautinSoft.UseOffice;
+using static SautinSoft.UseOffice;
 namespace OSTRepairWizard
 {
 	public partial class MainWindow : Form
 	{
+        private bool bMaintainFolderHierarchy;
+        private System.Windows.Forms.CheckBox cbCreateUniquesubfolders = new System.Windows.Forms.CheckBox();
+        private string strMboxFilePath;
+
         /// <summary>
         /// Recursively exports one tree node and then its children. The node is exported only when
         /// its path lies below strTreePath, and its items only when its path exactly matches an
@@ -127,7 +131,7 @@ namespace OSTRepairWizard
                         tempCurrent = tempCurrent.Remove(0, tempCurrent.Length - 40);
                         tempCurrent = "..." + tempCurrent;
                     }
-                    strProgressFolder = tempCurrent;
+                    progressErrorPrefix = tempCurrent;
 
                     // strTreePath is extended with the untrimmed label, so it has to use the same
                     // form as the strings in ListSelectedPath.
@@ -300,13 +304,13 @@ namespace OSTRepairWizard
                                 {
                                     string str1 = parentFolderPath.Replace("\\", "/");
                                     string str2 = strOffice365RootPath + @"/" + str1;
-                                    cFolder = Client.CreateFolder(RootFolder.RootUri, str2, null, "Appointment");
+                                    cFolder = Client.CreateFolder(mailboxInfo.RootUri, str2, null, "Appointment");
                                 }
                                 else if (treeNode.ImageIndex != 3)
                                 {
                                     string str1 = parentFolderPath.Replace("\\", "/");
                                     string str2 = strOffice365RootPath + @"/" + str1;
-                                    cFolder = Client.CreateFolder(RootFolder.RootUri, str2);
+                                    cFolder = Client.CreateFolder(mailboxInfo.RootUri, str2);
                                 }
                             }
                             catch { }
@@ -454,7 +458,7 @@ namespace OSTRepairWizard
                             // tree item stored on the custom node. Any failure leaves items null,
                             // and the folder's items are then skipped while its children are still
                             // visited.
-                            items = new PSTRepairMessageItems(ref GlobalVariable._PstObj, tNode.treeItem);
+                            items = new PSTRepairMessageItems(ref parentFormController._PstObj, tNode.treeItem);
 
                             if (items != null)
                             {
@@ -495,7 +499,7 @@ namespace OSTRepairWizard
                             // The stop flag and the demo cap are checked both before and after the
                             // split check, so a stop that arrives during CheckPstSize takes effect
                             // before the next item.
-                            if (bStopProcess)
+                            if (CancelRequested)
                             {
                                 break;
                             }
@@ -506,7 +510,7 @@ namespace OSTRepairWizard
                             {
                                 break;
                             }
-                            if (cbCreateSplitPst.Checked)
+                            if (verifyCheckBox.Checked)
                             {
                                 // When split output is on, the target is checked before each item.
                                 // The folder reference is passed by ref so that the item can be
@@ -516,7 +520,7 @@ namespace OSTRepairWizard
 
                             try
                             {
-                                if (bStopProcess)
+                                if (CancelRequested)
                                 {
                                     break;
                                 }
@@ -541,7 +545,7 @@ namespace OSTRepairWizard
                                     {
                                         PSTRepairEmailItemsReader r = new PSTRepairEmailItemsReader(ref items, items.EmailItems[index]);
 
-                                        ExportMapiMessage(r, strTempMapiFileName);
+                                        SaveEmailAsMsg(r, strTempMapiFileName);
                                         // Only a file that exists on disk marks the item as a mail
                                         // to convert. Contacts and appointments are written
                                         // directly in their own branches and never reach the mail
@@ -557,7 +561,7 @@ namespace OSTRepairWizard
                                     {
                                         PSTRepairContactReader r = new PSTRepairContactReader(items.EmailItems[index]);
 
-                                        maContact = GetMapiContact(r);
+                                        maContact = _ConvertPstContacts(r);
                                         if (maContact != null)
                                         {
                                             if (iSavingType == 0)
@@ -591,7 +595,7 @@ namespace OSTRepairWizard
                                     try
                                     {
                                         PSTRepairAppointmentReader r = new PSTRepairAppointmentReader(items.EmailItems[index]);
-                                        Aspose.Email.Calendar.Appointment appointment = GetAppointment(r);
+                                        Aspose.Email.Calendar.Appointment appointment = _ConvertPstAppointments(r);
                                         if (appointment != null)
                                         {
                                             // The appointment is rebuilt from location, summary,
@@ -643,7 +647,7 @@ namespace OSTRepairWizard
                                 // failed, so the numbers used in file names can have gaps but
                                 // never repeat within a folder.
                                 i++;
-                                ItemExtractProgress(i);
+                                UpdateProgress(i);
 
                                 try
                                 {
@@ -713,7 +717,7 @@ namespace OSTRepairWizard
                                             // Format index 7 writes MHTML with a ".multipart"
                                             // extension. Every other index writes HTML with a
                                             // header block in front.
-                                            if (iEmailFormatIndex == 7)
+                                            if (OperationType == 7)
                                             {
                                                 string fileName = string.Empty;
                                                 string fileWhole = string.Empty;
@@ -934,7 +938,7 @@ namespace OSTRepairWizard
                                                 fileWhole = folderPath + '\\' + i + ".eml";
                                             }
 
-                                            if (iEmailFormatIndex == 3)
+                                            if (OperationType == 3)
                                             {
                                                 // With format index 3 a second ".eml" is added, so
                                                 // the file ends in ".eml.eml".
@@ -1210,7 +1214,7 @@ namespace OSTRepairWizard
                                                         PdfGState gState = new PdfGState();
                                                         gState.FillOpacity = 0.4f;
                                                         cb2.SetGState(gState);
-                                                        cb2.SetColorFill(BaseColor.BLUE);
+                                                        cb2.SetColorFill(BaseColor.Blue);
 
                                                         //start writing the text into PDF
                                                         cb2.BeginText();
@@ -1905,7 +1909,7 @@ namespace OSTRepairWizard
                                                         catch
                                                         {
                                                             string strMessage = "Unable to create the contacts database.";
-                                                            TopMostMessageBox.Show(strMessage, strMessageTitle, MessageBoxButtons.OK);
+                                                            TopMostMessageBox.Show(strMessage, messageCaption, MessageBoxButtons.OK);
                                                         }
 
                                                         try
@@ -2373,7 +2377,7 @@ namespace OSTRepairWizard
                     {
                         try
                         {
-                            if (bStopProcess)
+                            if (CancelRequested)
                             {
                                 break;
                             }

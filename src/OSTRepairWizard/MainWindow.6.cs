@@ -11,6 +11,7 @@ namespace OSTRepairWizard
 {
     public partial class MainWindow : Form
     {
+        private SautinSoft.UseOffice objOfficeMData;
 
         #region New Methods
 
@@ -28,12 +29,12 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        // setSingleEmlAdvance runs first for every file, and the flag it may set
+                        // ConvertPstMails runs first for every file, and the flag it may set
                         // is tested straight after. When that flag is true, the loop stops before
                         // this file and any later file is exported, and the summary is labelled
                         // "EML" instead of "MBOX".
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -52,11 +53,11 @@ namespace OSTRepairWizard
                         // When this box is checked, every mailbox writes straight into the output
                         // folder with no per-file subfolder. Same-named messages from different
                         // mailboxes then share one folder.
-                        if (c31007dc1332c4d56309ea8e31dc89d0a.Checked)
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text;
+                        if (runCheckBox.Checked)
+                            eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                            eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                             // CreateDirectory does nothing if the folder already exists, so a
                             // rerun writes into the existing folder without error.
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
@@ -65,7 +66,7 @@ namespace OSTRepairWizard
                         // The source path is passed twice, and the two nulls, the empty string and
                         // the last null are passed in the same positions by every exporter here.
                         // Only the leading mode number changes between them.
-                        ReadFolderStructureAdvance(2, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(2, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
                     catch
                     { }
@@ -73,7 +74,7 @@ namespace OSTRepairWizard
                 }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
@@ -81,24 +82,24 @@ namespace OSTRepairWizard
 
                 // The summary shows the trimmed folder text, while path below keeps the untrimmed
                 // text for the existence check and for opening the folder.
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                // SetMessageTo runs before the summary dialog, so any status it sets is in place
+                string path = OutputTextBox.Text;
+                // ResetControls runs before the summary dialog, so any status it sets is in place
                 // while the dialog is open.
-                SetMessageTo();
-                TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                ResetControls();
+                TopMostMessageBox.Show(label, messageCaption);
 
 
                 // This second notice depends on a flag that none of the shown methods set. It is
                 // shown after the summary, and only when that flag is already true.
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 
@@ -132,8 +133,8 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -146,15 +147,15 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (c31007dc1332c4d56309ea8e31dc89d0a.Checked)
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text;
+                        if (runCheckBox.Checked)
+                            eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                            eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
 
                         }
-                        ReadFolderStructureAdvance(1, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(1, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
                     catch
                     { }
@@ -162,26 +163,26 @@ namespace OSTRepairWizard
                 }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                SetMessageTo();
-                DialogResult result = TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                string path = OutputTextBox.Text;
+                ResetControls();
+                DialogResult result = TopMostMessageBox.Show(label, messageCaption);
 
 
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 
@@ -213,8 +214,8 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -227,15 +228,15 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (c31007dc1332c4d56309ea8e31dc89d0a.Checked)
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text;
+                        if (runCheckBox.Checked)
+                            eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                            eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
 
                         }
-                        ReadFolderStructureAdvance(5, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(5, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
                     catch
                     { }
@@ -243,26 +244,26 @@ namespace OSTRepairWizard
                 }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                SetMessageTo();
-                TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                string path = OutputTextBox.Text;
+                ResetControls();
+                TopMostMessageBox.Show(label, messageCaption);
 
 
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 
@@ -292,8 +293,8 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -306,15 +307,15 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (c31007dc1332c4d56309ea8e31dc89d0a.Checked)
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text;
+                        if (runCheckBox.Checked)
+                            eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                            eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
 
                         }
-                        ReadFolderStructureAdvance(6, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(6, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
                     catch
                     { }
@@ -322,26 +323,26 @@ namespace OSTRepairWizard
                 }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                SetMessageTo();
-                DialogResult result = TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                string path = OutputTextBox.Text;
+                ResetControls();
+                DialogResult result = TopMostMessageBox.Show(label, messageCaption);
 
 
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 
@@ -367,11 +368,11 @@ namespace OSTRepairWizard
             {
                 try
                 {
-                    cfd14d798c5f970a4ec370043eace3113 = new SautinSoft.UseOffice();
+                    objOfficeMData = new SautinSoft.UseOffice();
                     // If creating the converter fails, the exception is swallowed here. The
                     // InitWord call below then throws and is swallowed too, and the loop still
                     // runs.
-                    cfd14d798c5f970a4ec370043eace3113.Serial = "YOUR-USEOFFICE-SERIAL";
+                    objOfficeMData.Serial = "YOUR-USEOFFICE-SERIAL";
                 }
                 catch
                 {
@@ -379,13 +380,13 @@ namespace OSTRepairWizard
                 } 
                 try
                 {
-                    int retValue = cfd14d798c5f970a4ec370043eace3113.InitWord();
+                    int retValue = objOfficeMData.InitWord();
                     // A return value of 4 aborts the whole export after the install notice, before
                     // any mailbox is touched. Any other value is treated as usable.
                     if (retValue == 4)
                     {
                         string wordLabel = "Please install Ms Word for generating PDF files.\n・Ms Word 2000-2003; Ms Word 2007 (32-bit) or Ms Word 2010 (32-bit) should be installed.\n・Ms Word 2007 (64-bit) or 2010 (64-bit) is NOT supported!\n・Ms Word Web App is NOT supported!";
-                        DialogResult wordResult = TopMostMessageBox.Show(wordLabel, c951619873a976c3a4d4c7109f67a1edb);
+                        DialogResult wordResult = TopMostMessageBox.Show(wordLabel, messageCaption);
                         
                         return;
                     }
@@ -399,8 +400,8 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -413,15 +414,15 @@ namespace OSTRepairWizard
                         }
                         
                         string eMLspecifiedLocation = string.Empty;
-                        if (c31007dc1332c4d56309ea8e31dc89d0a.Checked)
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text;
+                        if (runCheckBox.Checked)
+                            eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                            eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
 
                         }
-                        ReadFolderStructureAdvance(7, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(7, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
 
                     }
                     catch
@@ -435,31 +436,31 @@ namespace OSTRepairWizard
                     // CloseWord sits in its own try block so that a failure here still lets the
                     // summary and folder-open steps run. If an exception escapes the outer try
                     // during the loop, Word is not closed.
-                    cfd14d798c5f970a4ec370043eace3113.CloseWord();
+                    objOfficeMData.CloseWord();
 
                 }
                 catch { }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                SetMessageTo();
-                DialogResult result = TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                string path = OutputTextBox.Text;
+                ResetControls();
+                DialogResult result = TopMostMessageBox.Show(label, messageCaption);
 
 
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 
@@ -484,8 +485,8 @@ namespace OSTRepairWizard
             {
                 try
                 {
-                    cfd14d798c5f970a4ec370043eace3113 = new SautinSoft.UseOffice();
-                    cfd14d798c5f970a4ec370043eace3113.Serial = "YOUR-USEOFFICE-SERIAL";
+                    objOfficeMData = new SautinSoft.UseOffice();
+                    objOfficeMData.Serial = "YOUR-USEOFFICE-SERIAL";
                 }
                 catch
                 {
@@ -493,11 +494,11 @@ namespace OSTRepairWizard
                 }
                 try
                 {
-                    int retValue = cfd14d798c5f970a4ec370043eace3113.InitWord();
+                    int retValue = objOfficeMData.InitWord();
                     if (retValue == 4)
                     {
                         string wordLabel = "Please install Ms Word for generating PDF files.\n・Ms Word 2000-2003; Ms Word 2007 (32-bit) or Ms Word 2010 (32-bit) should be installed.\n・Ms Word 2007 (64-bit) or 2010 (64-bit) is NOT supported!\n・Ms Word Web App is NOT supported!";
-                        DialogResult wordResult = TopMostMessageBox.Show(wordLabel, c951619873a976c3a4d4c7109f67a1edb);
+                        DialogResult wordResult = TopMostMessageBox.Show(wordLabel, messageCaption);
                         
                         return;
                     }
@@ -511,8 +512,8 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -525,15 +526,15 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (c31007dc1332c4d56309ea8e31dc89d0a.Checked)
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text;
+                        if (runCheckBox.Checked)
+                            eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                            eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
 
                         }
-                        ReadFolderStructureAdvance(8, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(8, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
 
                     }
                     catch
@@ -544,31 +545,31 @@ namespace OSTRepairWizard
                 try
                 {
 
-                    cfd14d798c5f970a4ec370043eace3113.CloseWord();
+                    objOfficeMData.CloseWord();
 
                 }
                 catch { }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                SetMessageTo();
-                DialogResult result = TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                string path = OutputTextBox.Text;
+                ResetControls();
+                DialogResult result = TopMostMessageBox.Show(label, messageCaption);
 
 
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 
@@ -595,8 +596,8 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -609,15 +610,15 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (c31007dc1332c4d56309ea8e31dc89d0a.Checked)
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text;
+                        if (runCheckBox.Checked)
+                            eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
-                            eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                            eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
 
                         }
-                        ReadFolderStructureAdvance(4, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(4, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
                     catch
                     { }
@@ -625,26 +626,26 @@ namespace OSTRepairWizard
                 }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                SetMessageTo();
-                DialogResult result = TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                string path = OutputTextBox.Text;
+                ResetControls();
+                DialogResult result = TopMostMessageBox.Show(label, messageCaption);
 
 
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 
@@ -672,8 +673,8 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -686,21 +687,21 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                        eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                         System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
                         // Mode 9 selects the gz export inside ReadFolderStructureAdvance. The
                         // staging folder must be filled before the tar step below reads it.
-                        ReadFolderStructureAdvance(9, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(9, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
 
                         string gzPath = eMLspecifiedLocation;
                         string newMboxFileName = fileName;
                         #region gz archive
                         try
                         {
-                            // The -1 and -2 passed to setMessageTo come before archiving and after
+                            // The -1 and -2 passed to UpdateProgress come before archiving and after
                             // a successful write. They bracket the archive step for whatever
-                            // status setMessageTo shows.
-                            setMessageTo(-1);
+                            // status UpdateProgress shows.
+                            UpdateProgress(-1);
 
 
                             Chilkat.Tar tar = new Chilkat.Tar();
@@ -724,13 +725,13 @@ namespace OSTRepairWizard
                                     if (dotName != -1)
                                         newMboxFileName = newMboxFileName.Remove(dotName, newMboxFileName.Length - dotName);
 
-                                    string tarGzPath = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + newMboxFileName + ".tar.gz";
+                                    string tarGzPath = OutputTextBox.Text + @"\" + newMboxFileName + ".tar.gz";
 
 
                                     success = tar.WriteTarGz(tarGzPath);
                                     if (success)
                                     {
-                                        setMessageTo(-2);
+                                        UpdateProgress(-2);
                                         // The staging folder is removed only after WriteTarGz
                                         // reports success. If unlocking, adding the folder or
                                         // writing fails, the unpacked files stay in the output
@@ -754,26 +755,26 @@ namespace OSTRepairWizard
                 }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                SetMessageTo();
-                DialogResult result = TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                string path = OutputTextBox.Text;
+                ResetControls();
+                DialogResult result = TopMostMessageBox.Show(label, messageCaption);
 
 
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 
@@ -803,8 +804,8 @@ namespace OSTRepairWizard
                 {
                     try
                     {
-                        setSingleEmlAdvance(srcMboxFiles[i].ToString());
-                        if (c1bf6f5b84477cb920ff52aebf213926c)
+                        ConvertPstMails(srcMboxFiles[i].ToString());
+                        if (isRestore)
                         {
                             break;
                         }
@@ -820,9 +821,9 @@ namespace OSTRepairWizard
                             c596fb152415c8b0e42238610a8863871 = fileName;
                         }
 
-                        string eMLspecifiedLocation = c4434a6ee421345ef19b8af3276a3240c.Text + @"\" + fileName;
+                        string eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;
                         System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
-                        ReadFolderStructureAdvance(3, c6fe3be8d7acf5b611e806a3879aa2cdc._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
+                        ReadFolderStructureAdvance(3, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
                     catch
                     { }
@@ -830,26 +831,26 @@ namespace OSTRepairWizard
                 }
 
                 string label = string.Empty;
-                if (c1bf6f5b84477cb920ff52aebf213926c)
+                if (isRestore)
                     label = "EML";
                 else
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + c4434a6ee421345ef19b8af3276a3240c.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
 
 
 
-                string path = c4434a6ee421345ef19b8af3276a3240c.Text;
-                SetMessageTo();
-                DialogResult result = TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                string path = OutputTextBox.Text;
+                ResetControls();
+                DialogResult result = TopMostMessageBox.Show(label, messageCaption);
 
 
-                if (c3a0ffe1e4144962d3ba35e08d66e45fc)
+                if (blNewName)
                 {
 
                     label = "All messages are in same folder";
-                    TopMostMessageBox.Show(label, c951619873a976c3a4d4c7109f67a1edb);
+                    TopMostMessageBox.Show(label, messageCaption);
 
                 }
 

@@ -27,10 +27,10 @@ namespace OSTRepairWizard
                     try
                     {
 
-                        // ExecuteSingle runs first for each file and may set isRestore; once it is
+                        // ConvertPstMails runs first for each file and may set isRestore; once it is
                         // true the loop stops before building an output folder, and the summary
                         // below picks the restore message instead of the completion message.
-                        ExecuteSingle(srcMboxFiles[i].ToString());
+                        ConvertPstMails(srcMboxFiles[i].ToString());
                         if (isRestore == true)
                         {
                             break;
@@ -47,14 +47,14 @@ namespace OSTRepairWizard
                             strFileName = srcMboxFiles[i].ToString().Substring(intFileIndex + 1);
                             // The output folder is named after the source file plus the restore
                             // extension, e.g. "D:\Out" and "box.ost" give "D:\Out\box.ost.<ext>".
-                            DirectoryPath = edtDestFolderPath.Text + "\\" + strFileName + "." + ApplicationDetails.StrRestoreExtensionAdvance;
+                            DirectoryPath = OutputTextBox.Text + "\\" + strFileName + "." + ApplicationDetails.StrRestoreExtensionAdvance;
                             if (!System.IO.Directory.Exists(DirectoryPath))
                             {
                                 DirectoryInfo DestDirectoryPath = System.IO.Directory.CreateDirectory(DirectoryPath);
                                 // An empty file with the bare source name is created next to the
                                 // folder, but only when the folder did not exist yet. The returned
                                 // stream is never closed here, so the file stays open.
-                                text5 = edtDestFolderPath.Text + "\\" + strFileName;
+                                text5 = OutputTextBox.Text + "\\" + strFileName;
                                 System.IO.FileStream strmFile2 = System.IO.File.Create(text5);
                             }
                         }
@@ -75,16 +75,16 @@ namespace OSTRepairWizard
                 {
                     strbackupText = ApplicationDetails.strBackupCompleted;
                 }
-                strbackupText = strbackupText + "\nDestination folder: " + edtDestFolderPath.Text.Trim();
+                strbackupText = strbackupText + "\nDestination folder: " + OutputTextBox.Text.Trim();
                 // The path is read before ResetControls so the Explorer step still gets the folder
                 // chosen for this run.
-                string strFolderPath = edtDestFolderPath.Text;
+                string strFolderPath = OutputTextBox.Text;
                 ResetControls();
-                System.Windows.Forms.DialogResult Result = TopMostMessageBox.Show(strbackupText, strProductName);
+                System.Windows.Forms.DialogResult Result = TopMostMessageBox.Show(strbackupText, messageCaption);
                 if (blNewName == true)
                 {
                     string strRecoveryEmailsText = ApplicationDetails.strRecoveryEmailsText;
-                    System.Windows.Forms.DialogResult Result1 = TopMostMessageBox.Show(strRecoveryEmailsText, strProductName);
+                    System.Windows.Forms.DialogResult Result1 = TopMostMessageBox.Show(strRecoveryEmailsText, messageCaption);
                 }
 
                 // Explorer opens only if the destination exists; the path is quoted so spaces in
@@ -123,7 +123,7 @@ namespace OSTRepairWizard
                 if (threadToBuildTree != null)
                 {
                     threadToBuildTree.Suspend();
-                    System.Windows.Forms.DialogResult Result = MessageBox.Show(ApplicationDetails.strProcessRunning, strProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    System.Windows.Forms.DialogResult Result = MessageBox.Show(ApplicationDetails.strProcessRunning, messageCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     threadToBuildTree.Resume();
                     e.Cancel = true;
                     return;
@@ -131,7 +131,7 @@ namespace OSTRepairWizard
                 // On Yes, every running process whose lower-case name contains strProcessName is
                 // killed, which may include this one. The storage file is deleted first, once per
                 // match, when storage-file mode is on.
-                System.Windows.Forms.DialogResult Result1 = MessageBox.Show(ApplicationDetails.strExitConfirmation, strProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                System.Windows.Forms.DialogResult Result1 = MessageBox.Show(ApplicationDetails.strExitConfirmation, messageCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (Result1 == System.Windows.Forms.DialogResult.Yes)
                 {
                     Process[] processes = Process.GetProcesses();
@@ -206,15 +206,15 @@ namespace OSTRepairWizard
         public void Add1(TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
             lblStatusInfo.Text = strSource + "...";
-            if (treeViewSource.Nodes.Count == 0)
+            if (FolderTreeView.Nodes.Count == 0)
             {
-                strOut = treeViewSource.Nodes.Add(strSource, strSource, iImage, yImage);
-                treeViewSource.SelectedNode = treeViewSource.Nodes[0];
-                treeViewSource.Focus();
+                strOut = FolderTreeView.Nodes.Add(strSource, strSource, iImage, yImage);
+                FolderTreeView.SelectedNode = FolderTreeView.Nodes[0];
+                FolderTreeView.Focus();
             }
             else
                 strOut = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
-            treeViewSource.ExpandAll();
+            FolderTreeView.ExpandAll();
         }
         /// <summary>
         /// A null node only updates the panel text; FillTree and EnumerateFilesInFolder use that to
@@ -222,10 +222,10 @@ namespace OSTRepairWizard
         /// </summary>
         public void AddTree1(TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
-            panel1.Text = strSource + "...";
+            ProgressGroupBox.Text = strSource + "...";
             if (treeNodes != null)
             {
-                int intNodeIndex = treeViewSource.Nodes.Add(treeNodes);
+                int intNodeIndex = FolderTreeView.Nodes.Add(treeNodes);
             }
         }
         /// <summary>
@@ -255,7 +255,7 @@ namespace OSTRepairWizard
                         }
                         // strOut is read here but trnNode is not used afterwards.
                         TreeNode trnNode = strOut;
-                        object objInvoker = this.treeViewSource.Invoke(new AddTree(AddTree1), new object[] { null, strFileName, 0, 0 });
+                        object objInvoker = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { null, strFileName, 0, 0 });
                         try
                         {
                             PSTRepairFileStructure objPstObjectNode = null;
@@ -286,7 +286,7 @@ namespace OSTRepairWizard
                             objPstObjectNode.reader.Dispose();
                             objPstObjectNode.pstFile.pstObj.PstTree.Text = strFilePath;
                             PSTRepairCustomTreeNode treeNode = objPstObjectNode.pstFile.pstObj.PstTree;
-                            object result = this.treeViewSource.Invoke(new AddTree(AddTree1), new object[] { treeNode, strSourceDirectory, 0, 0 });
+                            object result = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { treeNode, strSourceDirectory, 0, 0 });
                             if (objPstObjectNode != null)
                             {
                                 filesList.Add(objPstObjectNode);
@@ -309,7 +309,7 @@ namespace OSTRepairWizard
                         }
                         catch (System.Exception e1)
                         {
-                            System.Windows.Forms.DialogResult Result1 = MessageBox.Show(e1.Message, strErrorCaption, System.Windows.Forms.MessageBoxButtons.OK);
+                            System.Windows.Forms.DialogResult Result1 = MessageBox.Show(e1.Message, messageCaption, System.Windows.Forms.MessageBoxButtons.OK);
                         }
                     }
                 }
@@ -433,7 +433,7 @@ namespace OSTRepairWizard
                     {
                         // Add1 runs on the UI thread and stores the new node in strOut, which is
                         // read right after Invoke returns.
-                        object objInvoker1 = this.treeViewSource.Invoke(new Add(Add1), new object[] { ParentTreeNode, parentKey, imageIndex, selectedImageIndex });
+                        object objInvoker1 = this.FolderTreeView.Invoke(new Add(Add1), new object[] { ParentTreeNode, parentKey, imageIndex, selectedImageIndex });
                         expectedNode = strOut;
                     }
                     else
@@ -482,6 +482,7 @@ namespace OSTRepairWizard
         /// </summary>
         public void FillTree()
         {
+            scanStartTime = DateTime.Now;
             String tempPath = Path.GetTempPath();
             tempPath += ApplicationDetails.StrTempPathExtension;
             try
@@ -510,7 +511,7 @@ namespace OSTRepairWizard
                         GUI.StorageFile.InitializeVramWriting();
                     }
                     filesList = new List<PSTRepairFileStructure>();
-                    EnumerateFilesInFolder(edtSourceFolderPath.Text);
+                    EnumerateFilesInFolder(DirectoryTextBox.Text);
                     DisplayTotalTime();
                 }
                 else
@@ -550,7 +551,7 @@ namespace OSTRepairWizard
                                     if (strLastCharacter == ".lost")
                                         strFileName = strFileName.Replace(".lost", "");
                                 }
-                                object objInvoker1 = this.treeViewSource.Invoke(new AddTree(AddTree1), new object[] { null, strFileName, 0, 0 });
+                                object objInvoker1 = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { null, strFileName, 0, 0 });
                                 try
                                 {
                                     PSTRepairFileStructure objPstObjectNode = null;
@@ -583,7 +584,7 @@ namespace OSTRepairWizard
                                     blStopButton = false;
                                     objPstObjectNode.pstFile.pstObj.PstTree.Text = sourceFilePath;
                                     PSTRepairCustomTreeNode treeNode = objPstObjectNode.pstFile.pstObj.PstTree;
-                                    object result = this.treeViewSource.Invoke(new AddTree(AddTree1), new object[] { treeNode, strSourceDirectory, 0, 0 });
+                                    object result = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { treeNode, strSourceDirectory, 0, 0 });
                                     if (objPstObjectNode != null)
                                     {
                                         filesList.Add(objPstObjectNode);
@@ -602,7 +603,7 @@ namespace OSTRepairWizard
                                 }
                                 catch (System.Exception e1)
                                 {
-                                    System.Windows.Forms.DialogResult Result1 = MessageBox.Show(e1.Message, strErrorCaption, System.Windows.Forms.MessageBoxButtons.OK);
+                                    System.Windows.Forms.DialogResult Result1 = MessageBox.Show(e1.Message, messageCaption, System.Windows.Forms.MessageBoxButtons.OK);
                                 }
                             }
                         }
@@ -674,9 +675,9 @@ namespace OSTRepairWizard
         }
         private void btnSource_Click(object sender, EventArgs e)
         {
-            if (cbViewMerge.Visible == true)
+            if (sourceCheckBox.Visible == true)
             {
-                if (cbViewMerge.Checked == true)
+                if (sourceCheckBox.Checked == true)
                 {
                     // In merge mode output goes to the source's parent folder and the button is
                     // locked. Otherwise a new timestamped folder on the Desktop is proposed, so
@@ -684,12 +685,12 @@ namespace OSTRepairWizard
                     int intFileIndex1 = strSourceDirectory.ToString().LastIndexOf('\\');
                     if (intFileIndex1 != -1)
                     {
-                        edtDestFolderPath.Text = strSourceDirectory.Substring(0, intFileIndex1);
+                        OutputTextBox.Text = strSourceDirectory.Substring(0, intFileIndex1);
                     }
                     else
-                        edtDestFolderPath.Text = strSourceDirectory;
+                        OutputTextBox.Text = strSourceDirectory;
                     strDateTime = ApplicationDetails.strTrue;
-                    btnSource.Enabled = false;
+                    browseButton.Enabled = false;
                 }
                 else
                 {
@@ -699,12 +700,46 @@ namespace OSTRepairWizard
                     String strDate = strDt.ToString("hh_mm_ss_dd_MMM_yyyy");
                     string landingFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                     landingFolder = landingFolder + "//"+ApplicationDetails.strOutlookEMails+"_" + strDate;
-                    edtDestFolderPath.Text = landingFolder;
+                    OutputTextBox.Text = landingFolder;
                     strDateTime = ApplicationDetails.strTrue;
-                    btnSource.Enabled = true;
+                    browseButton.Enabled = true;
                 }
             }
         }
+        private DateTime scanStartTime;
+
+        /// <summary>
+        /// Shows in the status line how long the scan started by FillTree has taken.
+        /// </summary>
+        private void DisplayTotalTime()
+        {
+            TimeSpan totalTime = DateTime.Now - scanStartTime;
+            DisplayStatus("Total time: " + totalTime.ToString(@"hh\:mm\:ss"));
+        }
+
+        /// <summary>
+        /// Ends the shown scan result before the tree is filled again.
+        /// </summary>
+        private void StartEnding()
+        {
+            blStopButton = false;
+            FolderTreeView.Nodes.Clear();
+        }
+
+        /// <summary>
+        /// Scans the source again, as Next does on entering the folder step. False while a scan
+        /// is still running.
+        /// </summary>
+        private bool RefreshTree()
+        {
+            if (ScanWorker.IsBusy)
+                return false;
+            ProgressGroupBox.Visible = true;
+            StopButton.Visible = true;
+            ScanWorker.RunWorkerAsync();
+            return true;
+        }
+
         private void btnTool_Click(object sender, EventArgs e)
         {
             if (System.IO.File.Exists(ApplicationDetails.avenutoolBatchexe))

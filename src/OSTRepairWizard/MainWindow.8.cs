@@ -22,11 +22,11 @@ namespace OSTRepairWizard
 
                 string text = treeNodes.Text;
 
-                c8e12f408ecd98ac1f2d9cf9f51523231(text, node, newNode.itemsType);
+                FolderDFiles(text, node, newNode.itemsType);
 
                 // The field is read after the call above, and the children below are attached to
                 // that value, not to the node passed in.
-                TreeNode treeNode = this.c7dca995fd359369e3290e3fb9c096152;
+                TreeNode treeNode = this.strOut;
                 treeNode.Tag = newNode.treeItem.Identifier.ToString();
 
                 try
@@ -92,7 +92,7 @@ namespace OSTRepairWizard
 
                 // The incoming node is replaced by the field value, so every subfolder is given
                 // that node.
-                node = this.c7dca995fd359369e3290e3fb9c096152;
+                node = this.strOut;
                 if (!folderInfo.HasSubFolders)
                 {
                     cfc65b383fa1e35a4333bd3789c36d75f = string.Empty;
@@ -149,6 +149,8 @@ namespace OSTRepairWizard
         private delegate void RefreshTreeHandler();
 
         private delegate void ReloadTreeHandler();
+
+        public delegate void DisplayStatusDelegate(string strStatus);
 
         public void AddNode(string ParentFolder, TreeNodeCollection nodes, string value, FolderInfo folderInfo)
         {
@@ -213,7 +215,7 @@ namespace OSTRepairWizard
                     // Parent holds the full path of the folderInfo passed in. The list is cleared
                     // on each browse.
                     objFolderStructureValues.Parent = folderInfo.RetrieveFullPath();
-                    c30d22d6a14bfc9a9b2a34a8f74c1b64b.Add(objFolderStructureValues);
+                    folderInfoList.Add(objFolderStructureValues);
                 }
             }
             catch
@@ -229,29 +231,29 @@ namespace OSTRepairWizard
         {
             try
             {
-                if (!this.cb615af92bb69d8789733a9bd80ebc512.InvokeRequired)
+                if (!this.FolderTreeView.InvokeRequired)
                 {
-                    c55df7bd0ecc23befad1a1902093e809e.Visible = false;
+                    StopButton.Visible = false;
                     // Resetting the flag here lets the next scan start without a stale cancel.
                     blStopButton = false;
-                    c459f762f66a8d1e1677bf1c0ee39aa5e.Visible = false;
-                    cb615af92bb69d8789733a9bd80ebc512.Sort();
+                    ProgressGroupBox.Visible = false;
+                    FolderTreeView.Sort();
 
-                    if (cb615af92bb69d8789733a9bd80ebc512.Nodes.Count > 0)
+                    if (FolderTreeView.Nodes.Count > 0)
                     {
-                        c746c00382f01be8d102a357293e7e00c = cb615af92bb69d8789733a9bd80ebc512.Nodes[0].FullPath;
+                        c746c00382f01be8d102a357293e7e00c = FolderTreeView.Nodes[0].FullPath;
 
-                        cb615af92bb69d8789733a9bd80ebc512.ExpandAll();
-                        cb615af92bb69d8789733a9bd80ebc512.SelectedNode = cb615af92bb69d8789733a9bd80ebc512.Nodes[0];
-                        cb615af92bb69d8789733a9bd80ebc512.Focus();
+                        FolderTreeView.ExpandAll();
+                        FolderTreeView.SelectedNode = FolderTreeView.Nodes[0];
+                        FolderTreeView.Focus();
                     }
                     else
                     {
                         // With an empty tree the source directory stands in for the first node's
                         // path.
                         c746c00382f01be8d102a357293e7e00c = strSourceDirectory;
-                        cb615af92bb69d8789733a9bd80ebc512.ExpandAll();
-                        cb615af92bb69d8789733a9bd80ebc512.Focus();
+                        FolderTreeView.ExpandAll();
+                        FolderTreeView.Focus();
                     }
                 }
                 else
@@ -267,7 +269,7 @@ namespace OSTRepairWizard
 
         /// <summary>
         /// Runs on the worker thread. Exceptions from FillTree are swallowed, so the completed
-        /// event never sees an error.
+        /// event never sees an error. BindTree then shows the result on the UI thread.
         /// </summary>
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -279,6 +281,7 @@ namespace OSTRepairWizard
             {
 
             }
+            BindTree();
         }
 
         private void buttonBrowse(object sender, EventArgs e)
@@ -286,12 +289,12 @@ namespace OSTRepairWizard
             try
             {
                 // Cleared before the dialog opens, so the list is empty even if the user cancels.
-                c30d22d6a14bfc9a9b2a34a8f74c1b64b.Clear();
-                DialogResult result = cd9071ada32d25f1a944cdd437b8654df.ShowDialog();
+                folderInfoList.Clear();
+                DialogResult result = openFileDialog1.ShowDialog();
                 if (result != DialogResult.Cancel)
                 {
-                    cf4a5ab6290c2b87a38edeedb9b5257c1 = true;
-                    string[] strFileNames = cd9071ada32d25f1a944cdd437b8654df.FileNames;
+                    isFileMode = true;
+                    string[] strFileNames = openFileDialog1.FileNames;
                     int length = strFileNames.Length;
                     if (length > 0)
                     {
@@ -301,21 +304,21 @@ namespace OSTRepairWizard
                         if (count != -1)
                         {
                             string str = strFileNames[0].Substring(0, count);
-                            ce554594bda0110de46656f674c42025f.Text = str;
+                            DirectoryTextBox.Text = str;
                         }
                     }
                 }
             }
             catch
             {
-                c459f762f66a8d1e1677bf1c0ee39aa5e.Visible = false;
+                ProgressGroupBox.Visible = false;
             }
         }
 
         private void button1_Click(object sender, EventArgs e)
         {
             MessageBoxButtons buttons = MessageBoxButtons.YesNo;
-            DialogResult result2 = MessageBox.Show("Are you sure you want to cancel the process?", c951619873a976c3a4d4c7109f67a1edb, buttons, MessageBoxIcon.Question);
+            DialogResult result2 = MessageBox.Show("Are you sure you want to cancel the process?", messageCaption, buttons, MessageBoxIcon.Question);
             // Answering No clears the flag, even if an earlier Yes had set it.
             if (result2 == DialogResult.Yes)
                 blStopButton = true;
@@ -325,26 +328,26 @@ namespace OSTRepairWizard
 
         private void cmbPrepareSelectPath_SelectedIndexChanged(object sender, EventArgs e)
         {
-            c3fb6d782d90bdb61a5dd799283927e33 = c98bb1463a83d18590a7d80b5d8f8557b.SelectedIndex;
+            c3fb6d782d90bdb61a5dd799283927e33 = SourceComboBox.SelectedIndex;
         }
 
         private void chkBoxTest_CheckedChanged(object sender, EventArgs e)
         {
             // The path combo is usable only while the test box is checked. Its index is stored
             // whatever the state.
-            if (cad0b2baf8cf5cd089f0caf386162d2ed.Checked == true)
-                c98bb1463a83d18590a7d80b5d8f8557b.Enabled = true;
+            if (verifyCheckBox.Checked == true)
+                SourceComboBox.Enabled = true;
             else
-                c98bb1463a83d18590a7d80b5d8f8557b.Enabled = false;
+                SourceComboBox.Enabled = false;
         }
 
         private void AddRootNodeToTree()
         {
-            cb615af92bb69d8789733a9bd80ebc512.Nodes.Add(cc7e7d0520b8094455b1b42cde27cec70);
-            cb615af92bb69d8789733a9bd80ebc512.Nodes[0].Expand();
+            FolderTreeView.Nodes.Add(PstRootNode);
+            FolderTreeView.Nodes[0].Expand();
             // The root node must have at least one child, or this throws
             // ArgumentOutOfRangeException, and nothing here catches it.
-            cb615af92bb69d8789733a9bd80ebc512.Nodes[0].Nodes[0].Expand();
+            FolderTreeView.Nodes[0].Nodes[0].Expand();
         }
 
         public static class TopMostMessageBox

@@ -18,6 +18,13 @@ namespace OSTRepairWizard
     {
         #region Constructor / Deconstructor
 
+        public MainWindow()
+        {
+            InitializeComponent();
+            _MainWindowForm = this;
+            ShowStep(CurrentStep);
+        }
+
         /// <summary>
         ///     Dispose the controls.
         /// </summary>
@@ -32,6 +39,290 @@ namespace OSTRepairWizard
         }
 
         #endregion Constructor / Deconstructor
+
+        #region Windows Form Designer generated code
+
+        private System.Windows.Forms.TabPage StartPage;
+        private System.Windows.Forms.TabPage SourcePage;
+        private System.Windows.Forms.TabPage FoldersPage;
+        private System.Windows.Forms.TabPage OutputPage;
+        private System.Windows.Forms.Button backButton;
+        private System.Windows.Forms.Button browseFolderButton;
+        private System.Windows.Forms.Button browseFilesButton;
+        private System.Windows.Forms.LinkLabel releaseNotesLink;
+        private System.Windows.Forms.LinkLabel documentationLink;
+        private System.Windows.Forms.LinkLabel supportLink;
+        private System.Windows.Forms.LinkLabel helpdeskLink;
+
+        /// <summary>
+        ///     One tab page a wizard step: start, source, folders, output. Back and Next sit below
+        ///     the pages.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.Components = new System.ComponentModel.Container();
+            this.MainTabs = new System.Windows.Forms.TabControl();
+            this.StartPage = new System.Windows.Forms.TabPage();
+            this.SourcePage = new System.Windows.Forms.TabPage();
+            this.FoldersPage = new System.Windows.Forms.TabPage();
+            this.OutputPage = new System.Windows.Forms.TabPage();
+            this.releaseNotesLink = new System.Windows.Forms.LinkLabel();
+            this.documentationLink = new System.Windows.Forms.LinkLabel();
+            this.supportLink = new System.Windows.Forms.LinkLabel();
+            this.helpdeskLink = new System.Windows.Forms.LinkLabel();
+            this.DirectoryTextBox = new System.Windows.Forms.TextBox();
+            this.browseFolderButton = new System.Windows.Forms.Button();
+            this.browseFilesButton = new System.Windows.Forms.Button();
+            this.FolderTreeView = new System.Windows.Forms.TreeView();
+            this.ProgressGroupBox = new System.Windows.Forms.GroupBox();
+            this.lblStatusInfo = new System.Windows.Forms.Label();
+            this.StopButton = new System.Windows.Forms.Button();
+            this.mainPanel = new System.Windows.Forms.Panel();
+            this.SecondaryComboBox = new System.Windows.Forms.ComboBox();
+            this.OptionComboBox = new System.Windows.Forms.ComboBox();
+            this.outputLabel = new System.Windows.Forms.Label();
+            this.OutputTextBox = new System.Windows.Forms.TextBox();
+            this.browseButton = new System.Windows.Forms.Button();
+            this.folderLabel = new System.Windows.Forms.Label();
+            this.FirstInputTextBox = new System.Windows.Forms.TextBox();
+            this.fileLabel = new System.Windows.Forms.Label();
+            this.SecondInputTextBox = new System.Windows.Forms.TextBox();
+            this.sourceCheckBox = new System.Windows.Forms.CheckBox();
+            this.runCheckBox = new System.Windows.Forms.CheckBox();
+            this.UseSourceCheckBox = new System.Windows.Forms.CheckBox();
+            this.verifyCheckBox = new System.Windows.Forms.CheckBox();
+            this.SourceComboBox = new System.Windows.Forms.ComboBox();
+            this.progressBar = new System.Windows.Forms.ProgressBar();
+            this.statusLabel = new System.Windows.Forms.Label();
+            this.backButton = new System.Windows.Forms.Button();
+            this.ActionButton = new System.Windows.Forms.Button();
+            this.saveDialog = new System.Windows.Forms.SaveFileDialog();
+            this.folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+            this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
+            this.ScanWorker = new System.ComponentModel.BackgroundWorker();
+            this.ProcessWorker = new System.ComponentModel.BackgroundWorker();
+            this.MainTabs.SuspendLayout();
+            this.SuspendLayout();
+            //
+            // MainTabs
+            //
+            this.MainTabs.Controls.Add(this.StartPage);
+            this.MainTabs.Controls.Add(this.SourcePage);
+            this.MainTabs.Controls.Add(this.FoldersPage);
+            this.MainTabs.Controls.Add(this.OutputPage);
+            this.MainTabs.Location = new System.Drawing.Point(8, 8);
+            this.MainTabs.Size = new System.Drawing.Size(664, 420);
+            // The steps are changed by Back and Next only, so the tab headers are kept out of
+            // sight.
+            this.MainTabs.Appearance = System.Windows.Forms.TabAppearance.FlatButtons;
+            this.MainTabs.ItemSize = new System.Drawing.Size(0, 1);
+            this.MainTabs.SizeMode = System.Windows.Forms.TabSizeMode.Fixed;
+            //
+            // StartPage
+            //
+            this.StartPage.Controls.Add(this.releaseNotesLink);
+            this.StartPage.Controls.Add(this.documentationLink);
+            this.StartPage.Controls.Add(this.supportLink);
+            this.StartPage.Controls.Add(this.helpdeskLink);
+            this.releaseNotesLink.Location = new System.Drawing.Point(16, 300);
+            this.releaseNotesLink.AutoSize = true;
+            this.releaseNotesLink.Text = "Release notes";
+            this.releaseNotesLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnReleaseNotesLinkClicked);
+            this.documentationLink.Location = new System.Drawing.Point(16, 324);
+            this.documentationLink.AutoSize = true;
+            this.documentationLink.Text = "Documentation";
+            this.documentationLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnDocumentationLinkClicked);
+            this.supportLink.Location = new System.Drawing.Point(16, 348);
+            this.supportLink.AutoSize = true;
+            this.supportLink.Text = "Support";
+            this.supportLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnSupportLinkClicked);
+            this.helpdeskLink.Location = new System.Drawing.Point(16, 372);
+            this.helpdeskLink.AutoSize = true;
+            this.helpdeskLink.Text = "Help desk";
+            this.helpdeskLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lblLink_LinkClicked);
+            //
+            // SourcePage
+            //
+            this.SourcePage.Controls.Add(this.DirectoryTextBox);
+            this.SourcePage.Controls.Add(this.browseFolderButton);
+            this.SourcePage.Controls.Add(this.browseFilesButton);
+            this.DirectoryTextBox.Location = new System.Drawing.Point(16, 40);
+            this.DirectoryTextBox.Size = new System.Drawing.Size(440, 20);
+            this.browseFolderButton.Location = new System.Drawing.Point(464, 38);
+            this.browseFolderButton.Size = new System.Drawing.Size(88, 24);
+            this.browseFolderButton.Text = "Folder...";
+            this.browseFolderButton.Click += new System.EventHandler(this.OnBrowseClicked);
+            this.browseFilesButton.Location = new System.Drawing.Point(560, 38);
+            this.browseFilesButton.Size = new System.Drawing.Size(88, 24);
+            this.browseFilesButton.Text = "Files...";
+            this.browseFilesButton.Click += new System.EventHandler(this.buttonBrowse);
+            //
+            // FoldersPage
+            //
+            this.FoldersPage.Controls.Add(this.FolderTreeView);
+            this.FoldersPage.Controls.Add(this.ProgressGroupBox);
+            this.FolderTreeView.CheckBoxes = true;
+            this.FolderTreeView.Location = new System.Drawing.Point(8, 8);
+            this.FolderTreeView.Size = new System.Drawing.Size(640, 300);
+            this.FolderTreeView.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.OnTreeNodeAfterCheck);
+            this.ProgressGroupBox.Controls.Add(this.lblStatusInfo);
+            this.ProgressGroupBox.Controls.Add(this.StopButton);
+            this.ProgressGroupBox.Location = new System.Drawing.Point(8, 316);
+            this.ProgressGroupBox.Size = new System.Drawing.Size(640, 72);
+            this.ProgressGroupBox.Visible = false;
+            this.lblStatusInfo.Location = new System.Drawing.Point(8, 24);
+            this.lblStatusInfo.Size = new System.Drawing.Size(520, 40);
+            this.StopButton.Location = new System.Drawing.Point(544, 24);
+            this.StopButton.Size = new System.Drawing.Size(88, 24);
+            this.StopButton.Text = "Stop";
+            this.StopButton.Visible = false;
+            this.StopButton.Click += new System.EventHandler(this.button1_Click);
+            //
+            // OutputPage
+            //
+            this.OutputPage.Controls.Add(this.mainPanel);
+            this.mainPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.mainPanel.Controls.Add(this.SecondaryComboBox);
+            this.mainPanel.Controls.Add(this.OptionComboBox);
+            this.mainPanel.Controls.Add(this.outputLabel);
+            this.mainPanel.Controls.Add(this.OutputTextBox);
+            this.mainPanel.Controls.Add(this.browseButton);
+            this.mainPanel.Controls.Add(this.folderLabel);
+            this.mainPanel.Controls.Add(this.FirstInputTextBox);
+            this.mainPanel.Controls.Add(this.fileLabel);
+            this.mainPanel.Controls.Add(this.SecondInputTextBox);
+            this.mainPanel.Controls.Add(this.sourceCheckBox);
+            this.mainPanel.Controls.Add(this.runCheckBox);
+            this.mainPanel.Controls.Add(this.UseSourceCheckBox);
+            this.mainPanel.Controls.Add(this.verifyCheckBox);
+            this.mainPanel.Controls.Add(this.SourceComboBox);
+            this.mainPanel.Controls.Add(this.progressBar);
+            this.mainPanel.Controls.Add(this.statusLabel);
+            this.SecondaryComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.SecondaryComboBox.Location = new System.Drawing.Point(16, 16);
+            this.SecondaryComboBox.Size = new System.Drawing.Size(300, 21);
+            // One item an output type; the index is OperationType and picks the export in
+            // HandleNextClick.
+            this.SecondaryComboBox.Items.AddRange(new object[] {
+            "PST",
+            "MSG",
+            "EML",
+            "EML (.eml.eml)",
+            "PDF",
+            "MBOX (one a folder)",
+            "HTML",
+            "MHTML",
+            "TXT",
+            "DOCX",
+            "RTF",
+            "Office 365 mailbox",
+            "Notes database (NSF)",
+            "EML and VCS (tar.gz)",
+            "MBOX (added to the mail profile)"});
+            this.SecondaryComboBox.SelectedIndexChanged += new System.EventHandler(this.OnModeChanged);
+            this.OptionComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.OptionComboBox.Location = new System.Drawing.Point(332, 16);
+            this.OptionComboBox.Size = new System.Drawing.Size(300, 21);
+            // The file-name formats of BuildFileName, in the order of its cases.
+            this.OptionComboBox.Items.AddRange(new object[] {
+            "Subject_D-M-Y",
+            "From_Subject_Y-M-D",
+            "From_Subject_D-M-Y",
+            "D-M-Y_From_Subject",
+            "Y-M-D h_m_s_From_Subject",
+            "Y-M-D-hm",
+            "From_Y-M-D-hm",
+            "M-D-Y_Subject_From",
+            "Y-M-D_From_Subject",
+            "Number"});
+            this.OptionComboBox.SelectedIndexChanged += new System.EventHandler(this.OnSourceIndexChanged2);
+            this.outputLabel.Location = new System.Drawing.Point(16, 56);
+            this.outputLabel.Size = new System.Drawing.Size(120, 20);
+            this.outputLabel.Text = "Output:";
+            this.OutputTextBox.Location = new System.Drawing.Point(136, 56);
+            this.OutputTextBox.Size = new System.Drawing.Size(400, 20);
+            this.browseButton.Location = new System.Drawing.Point(544, 54);
+            this.browseButton.Size = new System.Drawing.Size(88, 24);
+            this.browseButton.Text = "Browse...";
+            this.browseButton.Click += new System.EventHandler(this.OnBrowseClick2);
+            this.folderLabel.Location = new System.Drawing.Point(16, 88);
+            this.folderLabel.Size = new System.Drawing.Size(120, 20);
+            this.folderLabel.Text = "Email:";
+            this.folderLabel.Visible = false;
+            this.FirstInputTextBox.Location = new System.Drawing.Point(136, 88);
+            this.FirstInputTextBox.Size = new System.Drawing.Size(400, 20);
+            this.FirstInputTextBox.Visible = false;
+            this.fileLabel.Location = new System.Drawing.Point(16, 120);
+            this.fileLabel.Size = new System.Drawing.Size(120, 20);
+            this.fileLabel.Text = "Password:";
+            this.fileLabel.Visible = false;
+            this.SecondInputTextBox.Location = new System.Drawing.Point(136, 120);
+            this.SecondInputTextBox.Size = new System.Drawing.Size(400, 20);
+            this.SecondInputTextBox.PasswordChar = '*';
+            this.SecondInputTextBox.Visible = false;
+            this.sourceCheckBox.Location = new System.Drawing.Point(16, 152);
+            this.sourceCheckBox.Size = new System.Drawing.Size(300, 20);
+            this.sourceCheckBox.Text = "Save next to the source";
+            this.sourceCheckBox.CheckedChanged += new System.EventHandler(this.btnSource_Click);
+            this.runCheckBox.Location = new System.Drawing.Point(332, 152);
+            this.runCheckBox.Size = new System.Drawing.Size(300, 20);
+            this.runCheckBox.Text = "All files in one folder";
+            this.UseSourceCheckBox.Location = new System.Drawing.Point(16, 184);
+            this.UseSourceCheckBox.Size = new System.Drawing.Size(300, 20);
+            this.UseSourceCheckBox.Text = "One file a source file";
+            this.verifyCheckBox.Location = new System.Drawing.Point(16, 216);
+            this.verifyCheckBox.Size = new System.Drawing.Size(300, 20);
+            this.verifyCheckBox.Text = "Split by size";
+            this.verifyCheckBox.CheckedChanged += new System.EventHandler(this.chkBoxTest_CheckedChanged);
+            this.SourceComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.SourceComboBox.Location = new System.Drawing.Point(332, 216);
+            this.SourceComboBox.Size = new System.Drawing.Size(120, 21);
+            // The size limits CheckPstSize knows, in the order of its selector.
+            this.SourceComboBox.Items.AddRange(new object[] {
+            "2 GB",
+            "5 GB",
+            "10 GB"});
+            this.SourceComboBox.SelectedIndexChanged += new System.EventHandler(this.cmbPrepareSelectPath_SelectedIndexChanged);
+            this.progressBar.Location = new System.Drawing.Point(16, 320);
+            this.progressBar.Size = new System.Drawing.Size(616, 20);
+            this.progressBar.Visible = false;
+            this.statusLabel.Location = new System.Drawing.Point(16, 348);
+            this.statusLabel.Size = new System.Drawing.Size(616, 20);
+            this.statusLabel.Visible = false;
+            //
+            // backButton, ActionButton
+            //
+            this.backButton.Location = new System.Drawing.Point(488, 440);
+            this.backButton.Size = new System.Drawing.Size(88, 26);
+            this.backButton.Text = "Back";
+            this.backButton.Click += new System.EventHandler(this.HandleBackClick);
+            this.ActionButton.Location = new System.Drawing.Point(584, 440);
+            this.ActionButton.Size = new System.Drawing.Size(88, 26);
+            this.ActionButton.Text = "Next";
+            this.ActionButton.Click += new System.EventHandler(this.HandleNextClick);
+            //
+            // dialogs and workers
+            //
+            this.openFileDialog1.Multiselect = true;
+            this.openFileDialog1.Filter = "Outlook data files (*.ost;*.pst)|*.ost;*.pst|All files (*.*)|*.*";
+            this.ScanWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker1_DoWork);
+            this.ProcessWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.OnWorkerDoWork);
+            //
+            // MainWindow
+            //
+            this.ClientSize = new System.Drawing.Size(680, 476);
+            this.Controls.Add(this.MainTabs);
+            this.Controls.Add(this.backButton);
+            this.Controls.Add(this.ActionButton);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+            this.MaximizeBox = false;
+            this.Load += new System.EventHandler(this.HandleFormLoad);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainWindow_FormClosing);
+            this.MainTabs.ResumeLayout(false);
+            this.ResumeLayout(false);
+        }
+
+        #endregion Windows Form Designer generated code
 
         #region Global_Event
 
@@ -149,35 +440,35 @@ namespace OSTRepairWizard
                                     //Get Selected Index
                                     if ((OperationType == 2) || (OperationType == 3))
                                     {
-                                        WorkerThread = new Thread(OST_to_PST);
+                                        WorkerThread = new Thread(TopToNormal);
                                     }
                                     else if (OperationType == 1)
                                     {
-                                        WorkerThread = new Thread(OST_to_Outlook_2013);
+                                        WorkerThread = new Thread(SubToNormal);
                                     }
                                     else if (OperationType == 4)
                                     {
-                                        WorkerThread = new Thread(MBOX_to_Outlook_2011);
+                                        WorkerThread = new Thread(CYToNormal);
                                     }
                                     else if (OperationType == 5)
                                     {
-                                        WorkerThread = new Thread(OST_to_EML);
+                                        WorkerThread = new Thread(HTMLtoNormal);
                                     }
                                     else if ((OperationType == 6) || (OperationType == 7))
                                     {
-                                        WorkerThread = new Thread(OST_to_Outlook_97_2000_2002_2003);
+                                        WorkerThread = new Thread(NamedFolderToNormal);
                                     }
                                     else if (OperationType == 8)
                                     {
-                                        WorkerThread = new Thread(OST_to_MSG);
+                                        WorkerThread = new Thread(ORXToNormal);
                                     }
                                     else if (OperationType == 9)
                                     {
-                                        WorkerThread = new Thread(MBOX_to_OST);
+                                        WorkerThread = new Thread(XPSToPDF);
                                     }
                                     else if (OperationType == 10)
                                     {
-                                        WorkerThread = new Thread(MBOX_to_HTML);
+                                        WorkerThread = new Thread(XLStoPDF);
                                     }
                                     else if (OperationType == 13)
                                     {
@@ -190,7 +481,7 @@ namespace OSTRepairWizard
 
                                         DirectoryInfo dInfo = Directory.CreateDirectory(OutputTextBox.Text);
 
-                                        WorkerThread = new Thread(PSTtoMIME);
+                                        WorkerThread = new Thread(GZToNormal);
                                     }
                                     else if (OperationType == 14)
                                     {
@@ -211,7 +502,7 @@ namespace OSTRepairWizard
                                             DirectoryInfo dInfo = Directory.CreateDirectory(OutputFilePath);
 
                                             OutputTextBox.Text = OutputFilePath;
-                                            WorkerThread = new Thread(Yahoo_to_OST);
+                                            WorkerThread = new Thread(ExecuteB);
                                         }
                                     }
                                     //Execute Method .......
@@ -227,9 +518,9 @@ namespace OSTRepairWizard
                                 else if (ModeName == StringTable.GetString(2105))
                                 {
                                     if (OperationType == 0)
-                                        WorkerThread = new Thread(OST_to_Gmail);
+                                        WorkerThread = new Thread(ConvertToPst);
                                     else if (OperationType == 12)
-                                        WorkerThread = new Thread(OST_to_Yahoo);
+                                        WorkerThread = new Thread(ConvertToNsf);
 
                                     if (WorkerThread != null)
                                     {
@@ -349,6 +640,31 @@ namespace OSTRepairWizard
 
         #endregion Global_Method
 
+        /// <summary>
+        ///     Shows the page of the given step (1 start, 2 source, 3 folders, 4 output). There is
+        ///     no step before the first, so Back is off there.
+        /// </summary>
+        private void ShowStep(int step)
+        {
+            MainTabs.SelectedIndex = step - 1;
+            backButton.Enabled = step > 1;
+        }
+
+        /// <summary>
+        ///     Looks for this program's registration. The registration record and its check are not
+        ///     part of this source, so none is found and the program runs as an unregistered trial:
+        ///     the whole output list stays (InitializeOptions) and the demo limits of
+        ///     ReadFolderStructureAdvance apply.
+        /// </summary>
+        private bool CheckRegisters()
+        {
+            bool blRegistered = false;
+            restrictedMode = !blRegistered;
+            isTrialMode = !blRegistered;
+            isDemoVersion = !blRegistered;
+            return blRegistered;
+        }
+
         private void HandleNoOpClick(object sender, EventArgs e)
         {
         }
@@ -357,6 +673,7 @@ namespace OSTRepairWizard
         {
             bool _flag = CheckRegisters();
             ApplyLicense();
+            InitializeOptions();
         }
     }
 

@@ -16,8 +16,73 @@ namespace OSTRepairWizard
         private System.Windows.Forms.GroupBox ProgressGroupBox;
         private System.Windows.Forms.CheckBox UseSourceCheckBox;
         private System.Windows.Forms.ComboBox SourceComboBox;
-        private List<FolderInfoClass> folderInfoList;
+        private List<FolderInfoClass> folderInfoList = new List<FolderInfoClass>();
         private string messageCaption;
+        private System.ComponentModel.IContainer Components;
+        private System.Windows.Forms.TabControl MainTabs;
+        private System.Windows.Forms.Panel mainPanel;
+        private System.Windows.Forms.TreeView FolderTreeView;
+        private System.Windows.Forms.TextBox OutputTextBox;
+        private System.Windows.Forms.TextBox FirstInputTextBox;
+        private System.Windows.Forms.TextBox SecondInputTextBox;
+        private System.Windows.Forms.Button browseButton;
+        private System.Windows.Forms.Button ActionButton;
+        private System.Windows.Forms.Button StopButton;
+        private System.Windows.Forms.CheckBox sourceCheckBox;
+        private System.Windows.Forms.CheckBox verifyCheckBox;
+        private System.Windows.Forms.CheckBox runCheckBox;
+        private System.Windows.Forms.ComboBox SecondaryComboBox;
+        private System.Windows.Forms.ComboBox OptionComboBox;
+        private System.Windows.Forms.Label outputLabel;
+        private System.Windows.Forms.Label folderLabel;
+        private System.Windows.Forms.Label fileLabel;
+        private System.Windows.Forms.Label statusLabel;
+        private System.Windows.Forms.Label lblStatusInfo;
+        private System.Windows.Forms.SaveFileDialog saveDialog;
+        private System.Windows.Forms.FolderBrowserDialog folderDialog;
+        private System.Windows.Forms.OpenFileDialog openFileDialog1;
+        private System.Windows.Forms.ProgressBar progressBar;
+        private System.ComponentModel.BackgroundWorker ScanWorker;
+        private System.ComponentModel.BackgroundWorker ProcessWorker;
+        public static MainWindow _MainWindowForm;
+        public static bool blStopButton;
+
+        private int CurrentStep = 1;
+        private int OperationType;
+        private int fileNameFormat;
+        private string ModeName;
+        private bool IsReady;
+        private bool CancelRequested;
+        private System.Threading.Thread WorkerThread;
+        private System.Threading.Thread threadToBuildTree;
+        private string BaseOutputDirectory;
+        private string OutputFilePath;
+        private string TimestampedPath;
+        private string LastSourceDirectory;
+        private string strSourceDirectory = string.Empty;
+        private string strFilePath;
+        private string strRestorePath;
+        private string strDateTime;
+        private string text5;
+        private string progressErrorPrefix = string.Empty;
+        private string SearchPattern = "*";
+        private bool sourceSelected;
+        private bool isFileMode;
+        private bool isRestore;
+        private bool blNewName;
+        private bool restrictedMode;
+        private bool isTrialMode;
+        private bool isDemoVersion;
+        private List<string> srcMboxFiles = new List<string>();
+        private List<string> ListSelectedPath = new List<string>();
+        private List<PSTRepairFileStructure> filesList;
+        private PSTRepairParentFormController parentFormController = new PSTRepairParentFormController();
+        private TreeNode PstRootNode;
+        private TreeNode strOut;
+        // Size-split selection read by CheckPstSize, and the walk state of the tree builders.
+        private int c3fb6d782d90bdb61a5dd799283927e33;
+        private string c746c00382f01be8d102a357293e7e00c;
+        private string cfc65b383fa1e35a4333bd3789c36d75f;
 
         private void HandleHelpLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
@@ -463,6 +528,27 @@ namespace OSTRepairWizard
         {
             // Stores the selected option index as is; -1 means nothing is selected.
             fileNameFormat = OptionComboBox.SelectedIndex;
+        }
+
+        /// <summary>
+        /// Puts the form back in its idle state when an export ends or fails (ResetControls).
+        /// </summary>
+        private void IntermediateError()
+        {
+            ResetControls();
+        }
+
+        private void SetMessageTo()
+        {
+            ResetControls();
+        }
+
+        /// <summary>
+        /// Shows a progress code from any thread, as UpdateProgress does.
+        /// </summary>
+        private void setMessageTo(int value)
+        {
+            UpdateProgress(value);
         }
 
         /// <summary>

@@ -197,7 +197,9 @@ namespace OSTRepairWizard
                                 }
                             }
 
-                            if (_BC_Leaf_Entires.itemEntryValue > arrayObj.array.Length)
+                            // A value that is no in-block reference and points beyond this
+                            // block is held elsewhere.
+                            else if (_BC_Leaf_Entires.itemEntryValue > arrayObj.array.Length)
                             {
                                 _BC_Leaf_Entires.externalFlag = true;
                             }

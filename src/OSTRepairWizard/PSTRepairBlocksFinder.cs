@@ -937,15 +937,16 @@ namespace OSTRepairWizard
                             }
                         }
                     }
-                    else if (tableTypeReturn == PSTRepairEncryptionType.Compressed)
+                    else if (tableTypeReturn != PSTRepairEncryptionType.Compressed)
                     {
 
-                        // Compressed tables are checked from this slot's own last 16 bytes, so
-                        // lltype comes from the trailer, not from the offsets.
+                        // Any other slot may be the last slot of a cyclic-encoded table, checked
+                        // from this slot's own last 16 bytes, so lltype comes from the trailer, not
+                        // from the offsets.
                         bCOffset = bCTableArray.Length - 16;
                         lltype = BitConverter.ToInt16(bCTableArray, bCOffset);
                         if (lltype <= 8176
-                        && lltype >= 64)
+                        && lltype > 0)
                         {
                             // The 64-bit value is passed to ReadCompress as itemSize and then used
                             // as the record key.
@@ -968,7 +969,7 @@ namespace OSTRepairWizard
                         byte[] bCTableArray1 = new byte[4];
                         Buffer.BlockCopy(bCTableArray, 0, bCTableArray1, 0, bCTableArray1.Length);
 
-                        // Undecoded pairs are decoded first, using only the first four bytes,
+                        // Permuted tables are decoded first, using only the first four bytes,
                         // before the offset is read.
                         int decryptionFactor = (BitConverter.ToInt16(PSTRepairCompressedPST.ReturnUnEncryptedArray(bCTableArray1, 0, 1), 0));
                         if (decryptionFactor > 0)
@@ -1023,13 +1024,14 @@ namespace OSTRepairWizard
                             }
                         }
                     }
-                    else if (tableTypeReturn == PSTRepairEncryptionType.Compressed)
+                    else if (tableTypeReturn != PSTRepairEncryptionType.Compressed)
                     {
+                        // As in the newer layout, any other slot may end a cyclic-encoded table.
                         // Older-layout trailer: the last 12 bytes, type at 52 and size at 56.
                         bCOffset = bCTableArray.Length - 12;
                         lltype = BitConverter.ToInt16(bCTableArray, bCOffset);
                         if (lltype <= 8180 &&
-                            lltype >= 64)
+                            lltype > 0)
                         {
                             int blockLength = BitConverter.ToInt32(bCTableArray, bCOffset + 4);
                             if (blockLength % 2 == 0 && blockLength > 0)

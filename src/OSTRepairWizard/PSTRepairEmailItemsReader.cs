@@ -538,7 +538,7 @@ namespace OSTRepairWizard
                             }
                             else if (write)
                             {
-                                string text = System.Text.Encoding.ASCII.GetString(tableItem.tableData);
+                                string text = PSTRepairTableItemName.GetTableItemName(tableItem.tableData, tableItem.itemDataType);
                                 return text.Replace(Convert.ToChar(532).ToString(), "");
                             }
                             else if (tableItem.tableData != null)

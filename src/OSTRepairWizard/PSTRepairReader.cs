@@ -367,17 +367,16 @@ namespace OSTRepairWizard
                     enctypehighcompressed++;
                 }
             }
-            // Majority vote across table blocks. A strict majority of Simple or Compressed picks
-            // that type, a strict majority of HighlyCompressed maps to None, and any tie or an
-            // empty table maps to HighlyCompressed.
+            // Majority vote across table blocks. A strict majority picks that type, and any tie
+            // or an empty table maps to None.
             if (enctypesimple > enctypecompressed && enctypesimple > enctypehighcompressed)
                 PSTRepairEncryptionType = PSTRepairEncryptionType.Simple;
             else if (enctypecompressed > enctypesimple && enctypecompressed > enctypehighcompressed)
                 PSTRepairEncryptionType = PSTRepairEncryptionType.Compressed;
             else if (enctypehighcompressed > enctypesimple && enctypehighcompressed > enctypecompressed)
-                PSTRepairEncryptionType = PSTRepairEncryptionType.None;
-            else
                 PSTRepairEncryptionType = PSTRepairEncryptionType.HighlyCompressed;
+            else
+                PSTRepairEncryptionType = PSTRepairEncryptionType.None;
         }
 
         /***

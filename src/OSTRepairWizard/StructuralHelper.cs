@@ -49,6 +49,28 @@ namespace OSTRepairWizard
         }
     }
 
+    /// <summary>
+    /// This structure reads a block with offset items of the 32-bit layout
+    /// </summary>
+    public struct _32Bit_OffsetItem
+    {
+        public int identifier;
+        public long dataOffset;
+        public short size;
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="array">Accepts long array with data</param>
+        public _32Bit_OffsetItem(byte[] array)
+        {
+            // Needs at least 10 bytes: two 32-bit values and a 16-bit size.
+            this.identifier = BitConverter.ToInt32(array, 0);
+            this.dataOffset = BitConverter.ToInt32(array, 4);
+            this.size = BitConverter.ToInt16(array, 8);
+        }
+    }
+
     public struct PSTRepairArrayBlocks
     {
         public List<long> arrayItems;

@@ -11,6 +11,28 @@ namespace OSTRepairWizard.RTFConversion
         }
 
         /// <summary>
+        /// Makes a string of the given characters.
+        /// </summary>
+        public static string _ConvertToString(char[] input)
+        {
+            if (input == null)
+                return "";
+            return new string(input);
+        }
+
+        /// <summary>
+        /// Gets the index positions of the pattern in the given bytes, each byte read as one
+        /// character.
+        /// </summary>
+        public static List<int> _PatternMatch(byte[] input, string patternString)
+        {
+            char[] chars = new char[input.Length];
+            for (int i = 0; i < input.Length; i++)
+                chars[i] = (char)input[i];
+            return _PatternMatch(new string(chars), patternString);
+        }
+
+        /// <summary>
         /// Gets the index positions of the pattern in the given string.
         /// </summary>
         /// <param name="inputString"></param>

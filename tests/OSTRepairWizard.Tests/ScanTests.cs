@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using OSTRepairWizard.RawReader;
+using Xunit;
+
+namespace OSTRepairWizard.Tests
+{
+    public class ScanTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "ostrepair-scan-" + Guid.NewGuid().ToString("N"));
+
+        public ScanTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        /// <summary>The steps MainWindow.FillTree takes for one picked file.</summary>
+        static PSTRepairTreeBuilder Scan(string path, out PSTRepairReader pst)
+        {
+            if (Constants.Storagefile == true)
+            {
+                GUI.StorageFile.InitializeVramWriting();
+            }
+            using (FileStream file = File.Open(path, FileMode.Open, FileAccess.Read))
+            {
+                PSTRepairFileReader objPstReader = new PSTRepairFileReader(file);
+                PSTRepairReader objPstRepairReader = new PSTRepairReader(objPstReader);
+                PSTRepairTreeBuilder objTreeBuilder = new PSTRepairTreeBuilder(ref objPstRepairReader);
+                objPstRepairReader.PstTree = objTreeBuilder.BuildTree();
+                if (Constants.Storagefile == true)
+                {
+                    GUI.StorageFile.SaveRecord(ref objPstRepairReader, "0");
+                }
+                pst = objPstRepairReader;
+                return objTreeBuilder;
+            }
+        }
+
+        [Fact]
+        public void ScanShowsTheFolderTreeWithTheEmailCountedInItsFolder()
+        {
+            string path = Path.Combine(dir, "mailbox.pst");
+            PstFileWriter.Write(path, SampleMailboxes.OneEmail());
+            MainWindow window = new MainWindow();
+            MainWindow._MainWindowForm = window;
+            MainWindow.blStopButton = false;
+
+            PSTRepairReader pst;
+            PSTRepairTreeBuilder builder = Scan(path, out pst);
+
+            TreeNode root = pst.PstTree;
+            Assert.Equal(SampleMailboxes.StoreName, root.Text);
+            TreeNode top = Assert.Single(root.Nodes.Cast<TreeNode>());
+            Assert.Equal("Top of Personal Folders", top.Text);
+            Assert.Equal(new[] { "Inbox (1)", "Sent Items", "Deleted Items" },
+                top.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+            Assert.Equal(1, builder.emailsCount);
+            window.Dispose();
+        }
+    }
+}
