@@ -15,14 +15,19 @@ namespace OSTRepairWizard.Tests
     //   LTP  - heap-on-node (HN), BTree-on-heap (BTH), property contexts (PC), table contexts (TC).
     //   Messaging - message store, name-to-id map, folders with hierarchy/contents/FAI tables,
     //          messages with recipient and attachment tables and attachment objects.
-    // Now: Unicode layout (64-bit ids), no block encoding (bCryptMethod 0).
-    // Room left for: ANSI layout, permutative/cyclic encoding (see Encode), unlinked messages
-    // (PstMessage.Unlinked), damaged pages (PstFile.Damage), contacts/appointments/tasks (message
-    // class plus extra properties in PstMessage.Properties).
+    // Written: Unicode layout (64-bit ids); block encodings none, permutative and cyclic
+    // (PstFile.CryptMethod); unlinked messages (blocks present, no NBT entry); damaged messages and
+    // overwritten regions; other item kinds through MessageClass plus PstMessage.Properties.
+    // Not written yet: the ANSI layout (32-bit ids).
 
     internal sealed class PstFile
     {
+        public const byte CryptNone = 0, CryptPermute = 1, CryptCyclic = 2;
         public string DisplayName = "Personal Folders";
+        /// <summary>bCryptMethod: how data blocks are encoded ([MS-PST] 5.1, 5.2).</summary>
+        public byte CryptMethod = CryptNone;
+        /// <summary>Regions (file offset, length) overwritten with junk after the file is written.</summary>
+        public List<KeyValuePair<long, int>> Damage = new List<KeyValuePair<long, int>>();
         /// <summary>The root folder (NID 0x122). Its first subfolder is the IPM subtree.</summary>
         public PstFolder Root = new PstFolder("");
     }
@@ -86,6 +91,10 @@ namespace OSTRepairWizard.Tests
         public string Body;
         public string HtmlBody;
         public List<PstAttachment> Attachments = new List<PstAttachment>();
+        /// <summary>Written with no NBT entry and no contents-table row: a lost item.</summary>
+        public bool Unlinked;
+        /// <summary>The block of its property context is overwritten with junk.</summary>
+        public bool Damaged;
         /// <summary>Further properties of the message's property context (contacts, tasks...).</summary>
         public List<PstProp> Properties = new List<PstProp>();
     }
@@ -148,10 +157,14 @@ namespace OSTRepairWizard.Tests
 
         public static byte[] Build(PstFile file)
         {
-            var ndb = new Ndb();
+            var ndb = new Ndb(file.CryptMethod);
             var w = new MessagingWriter(ndb);
             w.WriteStore(file);
-            return ndb.Serialize();
+            byte[] bytes = ndb.Serialize();
+            foreach (var d in file.Damage)
+                for (long i = d.Key; i < d.Key + d.Value; i++)
+                    bytes[i] = (byte)(0xA5 ^ i);
+            return bytes;
         }
 
         #region Messaging layer
@@ -293,7 +306,8 @@ namespace OSTRepairWizard.Tests
                 {
                     uint mnid = Nid(nextMessageIndex++, NidTypeNormalMessage);
                     List<PstProp> mprops = WriteMessage(m, mnid, nid);
-                    contentRows.Add(new Tc.Row(mnid, mprops.Where(p => ContentsColumns.Any(c => c.Tag == p.Tag)).ToList()));
+                    if (!m.Unlinked)
+                        contentRows.Add(new Tc.Row(mnid, mprops.Where(p => ContentsColumns.Any(c => c.Tag == p.Tag)).ToList()));
                 }
                 AddTableNode(Nid(index, NidTypeContentsTable), ContentsColumns, contentRows);
                 AddTableNode(Nid(index, NidTypeAssocContentsTable), AssocColumns, new List<Tc.Row>());
@@ -420,7 +434,12 @@ namespace OSTRepairWizard.Tests
                 props.Add(PstProp.Int(0x0E08, size));
 
                 byte[] pc = Pc.Build(props, v => AddValueSubnode(sub, v));
-                ndb.AddNode(nid, ndb.AddData(pc), ndb.AddSubnodes(sub), folderNid);
+                ulong bidPc = ndb.AddData(pc);
+                ulong bidSub = ndb.AddSubnodes(sub);
+                if (m.Damaged)
+                    ndb.Damage(bidPc);
+                if (!m.Unlinked)
+                    ndb.AddNode(nid, bidPc, bidSub, folderNid);
                 return props;
             }
 
@@ -717,6 +736,12 @@ namespace OSTRepairWizard.Tests
             const int PageSize = 512;
             readonly List<Block> blocks = new List<Block>();
             readonly List<NbtEntry> nodes = new List<NbtEntry>();
+            readonly HashSet<ulong> damaged = new HashSet<ulong>();
+            readonly byte cryptMethod;
+
+            public Ndb(byte cryptMethod) { this.cryptMethod = cryptMethod; }
+
+            public void Damage(ulong bid) { damaged.Add(bid); }
             ulong nextBidIndex = 1;
             ulong nextPageBid = 1;
 
@@ -841,7 +866,12 @@ namespace OSTRepairWizard.Tests
                 var file = new byte[eof];
 
                 foreach (Block b in blocks)
-                    WriteBlock(file, b);
+                {
+                    WriteBlock(file, b, cryptMethod);
+                    if (damaged.Contains(b.Bid))
+                        for (long i = b.Ib; i < b.Ib + BlockSize(b.Data.Length); i++)
+                            file[i] = (byte)(0x5A ^ i);
+                }
                 foreach (Page p in pages)
                     WritePage(file, p);
 
@@ -921,9 +951,10 @@ namespace OSTRepairWizard.Tests
                 return p;
             }
 
-            static void WriteBlock(byte[] file, Block b)
+            static void WriteBlock(byte[] file, Block b, byte cryptMethod)
             {
-                byte[] data = Encode(b.Data, b.Bid);
+                // Only external (data) blocks are encoded; XBLOCKs and SLBLOCKs are stored as they are.
+                byte[] data = (b.Bid & 2) == 0 ? Encode(b.Data, b.Bid, cryptMethod) : b.Data;
                 int size = BlockSize(data.Length);
                 Buffer.BlockCopy(data, 0, file, (int)b.Ib, data.Length);
                 int t = (int)b.Ib + size - 16;
@@ -1000,7 +1031,7 @@ namespace OSTRepairWizard.Tests
                 h.Write(0u);                                     // dwAlign
                 for (int i = 0; i < 256; i++) h.Write((byte)0xFF); // rgbFM, rgbFP
                 h.Write((byte)0x80);                             // bSentinel
-                h.Write(CryptMethod);                            // bCryptMethod
+                h.Write(cryptMethod);                            // bCryptMethod
                 h.Write((ushort)0);                              // rgbReserved
                 h.Write(nextBidIndex << 2);                      // bidNextB
                 h.Flush();
@@ -1009,15 +1040,73 @@ namespace OSTRepairWizard.Tests
             }
         }
 
-        /// <summary>bCryptMethod written to the header; only NDB_CRYPT_NONE (0) is written so far.</summary>
-        const byte CryptMethod = 0;
-
-        /// <summary>Block data as stored for the file's bCryptMethod (permutative 1 / cyclic 2 go here).</summary>
-        static byte[] Encode(byte[] data, ulong bid)
+        /// <summary>Block data as stored for the file's bCryptMethod.</summary>
+        static byte[] Encode(byte[] data, ulong bid, byte cryptMethod)
         {
-            if (CryptMethod != 0)
-                throw new NotSupportedException("block encodings are not written yet");
-            return data;
+            var e = (byte[])data.Clone();
+            if (cryptMethod == PstFile.CryptPermute)
+            {
+                // [MS-PST] 5.1 CryptPermute, encoding direction: table R.
+                for (int i = 0; i < e.Length; i++)
+                    e[i] = MpbbR[e[i]];
+            }
+            else if (cryptMethod == PstFile.CryptCyclic)
+            {
+                // [MS-PST] 5.2 CryptCyclic with the low 32 bits of the block id as key.
+                uint key = (uint)bid;
+                ushort w = (ushort)(key ^ (key >> 16));
+                for (int i = 0; i < e.Length; i++)
+                {
+                    byte b = e[i];
+                    b = (byte)(b + (byte)w);
+                    b = MpbbR[b];
+                    b = (byte)(b + (byte)(w >> 8));
+                    b = MpbbS[b];
+                    b = (byte)(b - (byte)(w >> 8));
+                    b = MpbbI[b];
+                    b = (byte)(b - (byte)w);
+                    e[i] = b;
+                    w++;
+                }
+            }
+            return e;
+        }
+
+        // mpbbCrypt of [MS-PST] 5.1: R and S; I is the inverse of R.
+        static readonly byte[] MpbbR = Hex(
+            "41361362A8216EBBF416CC047F64E85D1EF2CB2A74C55E35D295479E962D9A88" +
+            "4C7D843FDBAC31B6485FF6C4D8398BE7233B388EC8C1DF25B120A546604E9CFB" +
+            "AAD35651457C550007C92B9D859B09A08FADB30F63AB894BD7A7155A716642BF" +
+            "264A6B98FAEA7753B270052CFD593A867ECE06EB827857C78D43AFB41CD45BCD" +
+            "E2E9274FC3087280CFB0EFF5286DBE304D3492D50E3C2232E5E4F99FC2D10A81" +
+            "12E1EE918376E397E6618A1779A4B7DC907A5C8C02A6CA69DE501A1193B95287" +
+            "58FCED1D37491B6AE0293399BD6CD994F340546FF0C673B8D63E6518441FDD67" +
+            "10F10C19ECAE03A1147BA90BFFF8A3C0A201F72EBC2468750DFEBA2FB5D0DA3D");
+        static readonly byte[] MpbbS = Hex(
+            "14530F56B3C87A9CEB65481716159F02CC547C83000D0C0BA262A876DBD9EDC7" +
+            "C5A4DCAC8574D6D0A79BAE9A967166C36399B8DD73928E847DA55ED15D93B157" +
+            "5150808952944F4E0A6BBC8D7F6E47464140440111CB033FF7F4E1A98F3C3AF9" +
+            "FBF0193082092EC99DA08649EE6F4D6DC42D813425871B88AAFC06A11238FD4C" +
+            "4272641337246A757743FFE6B44B365CE4D8353D45B92CECB7312B290768A30E" +
+            "697B189E2139BE281A5B78F523CA2AB0AF3EFE048CE7E5983295D3F64AE8A6EA" +
+            "E9F3D52F7020F21F0567AD5510CECDE3273BDABAD7C226D4911DD21C2233F8FA" +
+            "F15AEFCF90B68BB5BDC0BF08971E6CE261E0C6C159ABBB58DE5FDF60797EB28A");
+        static readonly byte[] MpbbI = Inverse(MpbbR);
+
+        static byte[] Hex(string h)
+        {
+            var b = new byte[h.Length / 2];
+            for (int i = 0; i < b.Length; i++)
+                b[i] = Convert.ToByte(h.Substring(i * 2, 2), 16);
+            return b;
+        }
+
+        static byte[] Inverse(byte[] t)
+        {
+            var inv = new byte[t.Length];
+            for (int i = 0; i < t.Length; i++)
+                inv[t[i]] = (byte)i;
+            return inv;
         }
 
         static ushort ComputeSig(long ib, ulong bid)
