@@ -401,10 +401,9 @@ namespace OSTRepairWizard
                             if (values.tableData.Length == 8)
                             {
                                 DateTime convertStatic = PSTRepairStaticPST.GetPSTDateTimeValue(values.tableData);
-                                // The result holds a long formatted date, a space, then the
-                                // default DateTime string. Callers that parse it rely on this
-                                // exact shape.
-                                string strDate = convertStatic.ToString("dddd, MMMM dd, yyyy hh:mm") + "\u0020" + convertStatic;
+                                // The default DateTime string, which callers parse back with
+                                // DateTime.Parse and Convert.ToDateTime.
+                                string strDate = convertStatic.ToString();
                                 return strDate;
                             }
                         }
