@@ -531,27 +531,6 @@ namespace OSTRepairWizard
         }
 
         /// <summary>
-        /// Puts the form back in its idle state when an export ends or fails (ResetControls).
-        /// </summary>
-        private void IntermediateError()
-        {
-            ResetControls();
-        }
-
-        private void SetMessageTo()
-        {
-            ResetControls();
-        }
-
-        /// <summary>
-        /// Shows a progress code from any thread, as UpdateProgress does.
-        /// </summary>
-        private void setMessageTo(int value)
-        {
-            UpdateProgress(value);
-        }
-
-        /// <summary>
         /// Value codes: -1 and 0 each show a fixed status text, -2 leaves the label untouched, and
         /// any other value is shown as a count after progressErrorPrefix, with 1 getting its own
         /// trailing text. Only positive values move the bar. Every exception is swallowed, so a
