@@ -15,21 +15,42 @@ namespace OSTRepairWizard.Tests
     //   LTP  - heap-on-node (HN), BTree-on-heap (BTH), property contexts (PC), table contexts (TC).
     //   Messaging - message store, name-to-id map, folders with hierarchy/contents/FAI tables,
     //          messages with recipient and attachment tables and attachment objects.
-    // Written: Unicode layout (64-bit ids); block encodings none, permutative and cyclic
-    // (PstFile.CryptMethod); unlinked messages (blocks present, no NBT entry); damaged messages and
-    // overwritten regions; other item kinds through MessageClass plus PstMessage.Properties.
-    // Not written yet: the ANSI layout (32-bit ids).
+    // Written: Unicode (64-bit ids) and ANSI (32-bit ids, PstFile.Ansi) layouts; block encodings
+    // none, permutative and cyclic (PstFile.CryptMethod); unlinked messages (blocks present, no NBT
+    // entry); damaged messages and overwritten regions; other item kinds through MessageClass plus
+    // PstMessage.Properties.
 
     internal sealed class PstFile
     {
         public const byte CryptNone = 0, CryptPermute = 1, CryptCyclic = 2;
         public string DisplayName = "Personal Folders";
+        /// <summary>The ANSI layout (32-bit ids, strings as PT_STRING8) instead of the Unicode one.</summary>
+        public bool Ansi;
         /// <summary>bCryptMethod: how data blocks are encoded ([MS-PST] 5.1, 5.2).</summary>
         public byte CryptMethod = CryptNone;
+        /// <summary>
+        /// Named properties in the name-to-id map; entry i gets property id 0x8000 + i, the id the
+        /// messages' properties use for it.
+        /// </summary>
+        public List<PstNamedProp> NamedProperties = new List<PstNamedProp>
+        {
+            new PstNamedProp(new Guid("00062008-0000-0000-C000-000000000046"), 0x8516),   // PidLidCommonStart
+        };
         /// <summary>Regions (file offset, length) overwritten with junk after the file is written.</summary>
         public List<KeyValuePair<long, int>> Damage = new List<KeyValuePair<long, int>>();
         /// <summary>The root folder (NID 0x122). Its first subfolder is the IPM subtree.</summary>
         public PstFolder Root = new PstFolder("");
+    }
+
+    /// <summary>A named property: property set GUID and a numeric id or a name.</summary>
+    internal sealed class PstNamedProp
+    {
+        public Guid PropertySet;
+        public uint DispId;
+        public string Name;
+
+        public PstNamedProp(Guid propertySet, uint dispId) { PropertySet = propertySet; DispId = dispId; }
+        public PstNamedProp(Guid propertySet, string name) { PropertySet = propertySet; Name = name; }
     }
 
     internal sealed class PstFolder
@@ -92,9 +113,9 @@ namespace OSTRepairWizard.Tests
         public string HtmlBody;
         public List<PstAttachment> Attachments = new List<PstAttachment>();
         /// <summary>Written with no NBT entry and no contents-table row: a lost item.</summary>
-        public bool Unlinked;
+        public bool Unlinked = false;
         /// <summary>The block of its property context is overwritten with junk.</summary>
-        public bool Damaged;
+        public bool Damaged = false;
         /// <summary>Further properties of the message's property context (contacts, tasks...).</summary>
         public List<PstProp> Properties = new List<PstProp>();
     }
@@ -157,7 +178,7 @@ namespace OSTRepairWizard.Tests
 
         public static byte[] Build(PstFile file)
         {
-            var ndb = new Ndb(file.CryptMethod);
+            var ndb = new Ndb(file.CryptMethod, file.Ansi);
             var w = new MessagingWriter(ndb);
             w.WriteStore(file);
             byte[] bytes = ndb.Serialize();
@@ -200,7 +221,6 @@ namespace OSTRepairWizard.Tests
                 {
                     PstProp.Bin(0x0FF9, storeUid),                   // PidTagRecordKey
                     PstProp.Str(0x3001, file.DisplayName),           // PidTagDisplayName
-                    PstProp.Int(0x35DF, 0x89),                       // PidTagValidFolderMask
                 };
                 if (file.Root.Folders.Count > 0)
                     store.Add(PstProp.Bin(0x35E0, EntryId(nids[file.Root.Folders[0]])));   // PidTagIpmSubTreeEntryId
@@ -210,24 +230,82 @@ namespace OSTRepairWizard.Tests
                 PstFolder finder = Find(file.Root, "Search Root");
                 if (finder != null)
                     store.Add(PstProp.Bin(0x35E7, EntryId(nids[finder])));                  // PidTagFinderEntryId
+                store.Add(PstProp.Int(0x35DF, (file.Root.Folders.Count > 0 ? 0x01 : 0)     // PidTagValidFolderMask: IPM subtree,
+                    | (waste != null ? 0x08 : 0) | (finder != null ? 0x80 : 0)));            // wastebasket, finder
                 AddNode(NidMessageStore, 0, store);
 
-                var nameToId = new List<PstProp>
-                {
-                    PstProp.Int(0x0001, 251),                        // PidTagNameidBucketCount
-                    PstProp.Bin(0x0002, new byte[0]),                // PidTagNameidStreamGuid
-                    PstProp.Bin(0x0003, new byte[0]),                // PidTagNameidStreamEntry
-                    PstProp.Bin(0x0004, new byte[0]),                // PidTagNameidStreamString
-                };
-                AddNode(NidNameToIdMap, 0, nameToId);
+                AddNode(NidNameToIdMap, 0, NameToIdMap(file.NamedProperties));
 
-                ndb.AddNode(NidHierarchyTableTemplate, ndb.AddData(Tc.Build(HierarchyColumns, new List<Tc.Row>(), null)), 0, 0);
-                ndb.AddNode(NidContentsTableTemplate, ndb.AddData(Tc.Build(ContentsColumns, new List<Tc.Row>(), null)), 0, 0);
-                ndb.AddNode(NidAssocContentsTableTemplate, ndb.AddData(Tc.Build(AssocColumns, new List<Tc.Row>(), null)), 0, 0);
-                ndb.AddNode(NidAttachmentTable, ndb.AddData(Tc.Build(AttachmentColumns, new List<Tc.Row>(), null)), 0, 0);
-                ndb.AddNode(NidRecipientTable, ndb.AddData(Tc.Build(RecipientColumns, new List<Tc.Row>(), null)), 0, 0);
+                ndb.AddNode(NidHierarchyTableTemplate, ndb.AddData(Tc.Build(HierarchyColumns, new List<Tc.Row>(), null, ndb.Ansi)), 0, 0);
+                ndb.AddNode(NidContentsTableTemplate, ndb.AddData(Tc.Build(ContentsColumns, new List<Tc.Row>(), null, ndb.Ansi)), 0, 0);
+                ndb.AddNode(NidAssocContentsTableTemplate, ndb.AddData(Tc.Build(AssocColumns, new List<Tc.Row>(), null, ndb.Ansi)), 0, 0);
+                ndb.AddNode(NidAttachmentTable, ndb.AddData(Tc.Build(AttachmentColumns, new List<Tc.Row>(), null, ndb.Ansi)), 0, 0);
+                ndb.AddNode(NidRecipientTable, ndb.AddData(Tc.Build(RecipientColumns, new List<Tc.Row>(), null, ndb.Ansi)), 0, 0);
 
                 WriteFolder(file.Root, NidRootFolder, nids);
+            }
+
+            /// <summary>
+            /// Name-to-id map ([MS-PST] 2.4.7): GUID stream, entry stream (NAMEID records), string
+            /// stream and the hash buckets 0x1000.. holding the same records.
+            /// </summary>
+            static List<PstProp> NameToIdMap(List<PstNamedProp> named)
+            {
+                const int buckets = 251;
+                var guids = new List<Guid>();
+                var entries = new MemoryStream();
+                var strings = new MemoryStream();
+                var bucketData = new Dictionary<ushort, MemoryStream>();
+                for (int i = 0; i < named.Count; i++)
+                {
+                    PstNamedProp n = named[i];
+                    // wGuid: 1 PS_MAPI, 2 PS_PUBLIC_STRINGS, 3.. the GUID stream.
+                    ushort guidIndex;
+                    if (n.PropertySet == new Guid("00020328-0000-0000-C000-000000000046")) guidIndex = 1;
+                    else if (n.PropertySet == new Guid("00020329-0000-0000-C000-000000000046")) guidIndex = 2;
+                    else
+                    {
+                        if (!guids.Contains(n.PropertySet)) guids.Add(n.PropertySet);
+                        guidIndex = (ushort)(3 + guids.IndexOf(n.PropertySet));
+                    }
+                    uint id;
+                    uint hashBase;
+                    bool isString = n.Name != null;
+                    if (isString)
+                    {
+                        id = (uint)strings.Length;                           // offset in the string stream
+                        byte[] name = Encoding.Unicode.GetBytes(n.Name);
+                        strings.Write(BitConverter.GetBytes(name.Length), 0, 4);
+                        strings.Write(name, 0, name.Length);
+                        while (strings.Length % 4 != 0) strings.WriteByte(0);
+                        hashBase = Crc(name, 0, name.Length);
+                    }
+                    else
+                    {
+                        id = n.DispId;
+                        hashBase = n.DispId;
+                    }
+                    ushort wGuid = (ushort)((guidIndex << 1) | (isString ? 1 : 0));
+                    var rec = new byte[8];
+                    Buffer.BlockCopy(BitConverter.GetBytes(id), 0, rec, 0, 4);        // dwPropertyID
+                    Buffer.BlockCopy(BitConverter.GetBytes(wGuid), 0, rec, 4, 2);     // wGuid | N
+                    Buffer.BlockCopy(BitConverter.GetBytes((ushort)i), 0, rec, 6, 2); // wPropIdx
+                    entries.Write(rec, 0, 8);
+                    ushort bucket = (ushort)(0x1000 + ((hashBase ^ wGuid) % buckets));
+                    MemoryStream bs;
+                    if (!bucketData.TryGetValue(bucket, out bs)) bucketData[bucket] = bs = new MemoryStream();
+                    bs.Write(rec, 0, 8);
+                }
+                var props = new List<PstProp>
+                {
+                    PstProp.Int(0x0001, buckets),                                     // PidTagNameidBucketCount
+                    PstProp.Bin(0x0002, guids.SelectMany(g => g.ToByteArray()).ToArray()), // PidTagNameidStreamGuid
+                    PstProp.Bin(0x0003, entries.ToArray()),                           // PidTagNameidStreamEntry
+                    PstProp.Bin(0x0004, strings.Length > 0 ? strings.ToArray() : new byte[4]), // PidTagNameidStreamString
+                };
+                foreach (var b in bucketData)
+                    props.Add(PstProp.Bin(b.Key, b.Value.ToArray()));
+                return props;
             }
 
             static PstFolder Find(PstFolder f, string name)
@@ -254,7 +332,7 @@ namespace OSTRepairWizard.Tests
             void AddNode(uint nid, uint parent, List<PstProp> props)
             {
                 var sub = new SubnodeList();
-                byte[] pc = Pc.Build(props, v => AddValueSubnode(sub, v));
+                byte[] pc = Pc.Build(props, v => AddValueSubnode(sub, v), ndb.Ansi);
                 ndb.AddNode(nid, ndb.AddData(pc), ndb.AddSubnodes(sub), parent);
             }
 
@@ -324,7 +402,7 @@ namespace OSTRepairWizard.Tests
             void AddTableNode(uint nid, List<Tc.Column> columns, List<Tc.Row> rows)
             {
                 var sub = new SubnodeList();
-                byte[] tc = Tc.Build(columns, rows, v => AddValueSubnode(sub, v));
+                byte[] tc = Tc.Build(columns, rows, v => AddValueSubnode(sub, v), ndb.Ansi);
                 ndb.AddNode(nid, ndb.AddData(tc), ndb.AddSubnodes(sub), 0);
             }
 
@@ -392,7 +470,7 @@ namespace OSTRepairWizard.Tests
                         PstProp.Int(0x3900, 0),                      // PidTagDisplayType: DT_MAILUSER
                     }));
                 }
-                sub.Add(NidRecipientTable, ndb.AddData(Tc.Build(RecipientColumns, recRows, v => AddValueSubnode(sub, v))), 0);
+                sub.Add(NidRecipientTable, ndb.AddData(Tc.Build(RecipientColumns, recRows, v => AddValueSubnode(sub, v), ndb.Ansi)), 0);
 
                 // Attachments: the attachment table plus one PC subnode per attachment.
                 if (m.Attachments.Count > 0)
@@ -416,7 +494,7 @@ namespace OSTRepairWizard.Tests
                         };
                         if (ext.Length == 0) aprops.RemoveAll(p => p.Id == 0x3703);
                         var asub = new SubnodeList();
-                        byte[] apc = Pc.Build(aprops, v => AddValueSubnode(asub, v));
+                        byte[] apc = Pc.Build(aprops, v => AddValueSubnode(asub, v), ndb.Ansi);
                         sub.Add(anid, ndb.AddData(apc), ndb.AddSubnodes(asub));
                         attRows.Add(new Tc.Row(anid, new List<PstProp>
                         {
@@ -426,14 +504,14 @@ namespace OSTRepairWizard.Tests
                             PstProp.Int(0x370B, -1),
                         }));
                     }
-                    sub.Add(NidAttachmentTable, ndb.AddData(Tc.Build(AttachmentColumns, attRows, v => AddValueSubnode(sub, v))), 0);
+                    sub.Add(NidAttachmentTable, ndb.AddData(Tc.Build(AttachmentColumns, attRows, v => AddValueSubnode(sub, v), ndb.Ansi)), 0);
                 }
 
                 // PidTagMessageSize: a close estimate (the PC is built once).
                 int size = props.Sum(p => p.Value.Length) + m.Attachments.Sum(a => a.Data.Length);
                 props.Add(PstProp.Int(0x0E08, size));
 
-                byte[] pc = Pc.Build(props, v => AddValueSubnode(sub, v));
+                byte[] pc = Pc.Build(props, v => AddValueSubnode(sub, v), ndb.Ansi);
                 ulong bidPc = ndb.AddData(pc);
                 ulong bidSub = ndb.AddSubnodes(sub);
                 if (m.Damaged)
@@ -527,6 +605,19 @@ namespace OSTRepairWizard.Tests
             }
         }
 
+        /// <summary>ANSI files hold strings as PT_STRING8 in the system code page.</summary>
+        static PstProp ForLayout(PstProp p, bool ansi)
+        {
+            if (!ansi || p.Type != PstProp.PtString)
+                return p;
+            return new PstProp(p.Id, PstProp.PtString8, Encoding.GetEncoding(1252).GetBytes(Encoding.Unicode.GetString(p.Value)));
+        }
+
+        static uint TagForLayout(uint tag, bool ansi)
+        {
+            return ansi && (tag & 0xFFFF) == PstProp.PtString ? (tag & 0xFFFF0000) | PstProp.PtString8 : tag;
+        }
+
         static byte[] BthHeader(byte cbKey, byte cbEnt, uint hidRoot)
         {
             var b = new byte[8];
@@ -541,9 +632,9 @@ namespace OSTRepairWizard.Tests
         /// <summary>Property context: a BTH of (wPropId, wPropType, dwValueHnid) records.</summary>
         static class Pc
         {
-            public static byte[] Build(List<PstProp> props, Func<byte[], uint> toSubnode)
+            public static byte[] Build(List<PstProp> props, Func<byte[], uint> toSubnode, bool ansi)
             {
-                props = props.OrderBy(p => p.Id).ToList();
+                props = props.Select(p => ForLayout(p, ansi)).OrderBy(p => p.Id).ToList();
                 var heap = new Heap(0xBC);
                 byte[] header = new byte[8];
                 heap.Add(header);                                     // hid 0x20
@@ -609,8 +700,12 @@ namespace OSTRepairWizard.Tests
                 public Row(uint rowId, List<PstProp> cells) { RowId = rowId; Cells = cells; }
             }
 
-            public static byte[] Build(List<Column> userColumns, List<Row> rows, Func<byte[], uint> toSubnode)
+            public static byte[] Build(List<Column> userColumns, List<Row> rows, Func<byte[], uint> toSubnode, bool ansi)
             {
+                // TCROWID: dwRowIndex is 4 bytes in Unicode files, 2 in ANSI ones.
+                int cbRowIndex = ansi ? 2 : 4;
+                rows = rows.Select(r => new Row(r.RowId, r.Cells.Select(c => ForLayout(c, ansi)).ToList())).ToList();
+                userColumns = userColumns.Select(c => new Column(TagForLayout(c.Tag, ansi))).ToList();
                 // Row layout: PidTagLtpRowId at 0, PidTagLtpRowVer at 4, then 8-, 4-, 2-, 1-byte columns, then the CEB.
                 var cols = new List<Column> { new Column(0x67F20003), new Column(0x67F30003) };
                 cols.AddRange(userColumns.Select(c => new Column(c.Tag)).OrderByDescending(c => c.Size == 8 ? 8 : c.Size));
@@ -634,7 +729,7 @@ namespace OSTRepairWizard.Tests
                 var descs = cols.OrderBy(c => c.Tag).ToList();
                 byte[] tcinfo = new byte[22 + 8 * descs.Count];
                 uint hidTcInfo = heap.Add(tcinfo);                                      // 0x40
-                byte[] index = new byte[rows.Count * 8];
+                byte[] index = new byte[rows.Count * (4 + cbRowIndex)];
                 uint hidIndex = rows.Count > 0 ? heap.Add(index) : 0;                  // 0x60
                 byte[] matrix = new byte[rows.Count * rowSize];
                 uint hnidRows = 0;
@@ -668,13 +763,14 @@ namespace OSTRepairWizard.Tests
                 }
                 for (int r = 0; r < sorted.Count; r++)
                 {
-                    Buffer.BlockCopy(BitConverter.GetBytes(sorted[r].RowId), 0, index, r * 8, 4);
-                    Buffer.BlockCopy(BitConverter.GetBytes(rows.IndexOf(sorted[r])), 0, index, r * 8 + 4, 4);
+                    int o = r * (4 + cbRowIndex);
+                    Buffer.BlockCopy(BitConverter.GetBytes(sorted[r].RowId), 0, index, o, 4);
+                    Buffer.BlockCopy(BitConverter.GetBytes(rows.IndexOf(sorted[r])), 0, index, o + 4, cbRowIndex);
                 }
                 if (rows.Count > 0 && hnidRows == 0)
                     hnidRows = toSubnode(matrix);
 
-                Buffer.BlockCopy(BthHeader(4, 4, hidIndex), 0, bthHeader, 0, 8);
+                Buffer.BlockCopy(BthHeader(4, (byte)cbRowIndex, hidIndex), 0, bthHeader, 0, 8);
                 tcinfo[0] = 0x7C;
                 tcinfo[1] = (byte)cols.Count;
                 Buffer.BlockCopy(BitConverter.GetBytes((ushort)tci4b), 0, tcinfo, 2, 2);
@@ -724,6 +820,7 @@ namespace OSTRepairWizard.Tests
         {
             public byte Type;         // 0x80 BBT, 0x81 NBT
             public byte Level;
+            public int CbEnt;
             public List<byte[]> Entries;
             public ulong FirstKey;
             public ulong Bid;
@@ -738,8 +835,22 @@ namespace OSTRepairWizard.Tests
             readonly List<NbtEntry> nodes = new List<NbtEntry>();
             readonly HashSet<ulong> damaged = new HashSet<ulong>();
             readonly byte cryptMethod;
+            /// <summary>ANSI: 32-bit ids, 12-byte block and page trailers, smaller entries.</summary>
+            public readonly bool Ansi;
+            readonly int idSize;
 
-            public Ndb(byte cryptMethod) { this.cryptMethod = cryptMethod; }
+            public Ndb(byte cryptMethod, bool ansi)
+            {
+                this.cryptMethod = cryptMethod;
+                Ansi = ansi;
+                idSize = ansi ? 4 : 8;
+            }
+
+            /// <summary>Writes an id (BID, IB, NID in subnode entries) in the layout's width.</summary>
+            void PutId(byte[] to, int offset, ulong v)
+            {
+                Buffer.BlockCopy(BitConverter.GetBytes(v), 0, to, offset, idSize);
+            }
 
             public void Damage(ulong bid) { damaged.Add(bid); }
             ulong nextBidIndex = 1;
@@ -766,13 +877,13 @@ namespace OSTRepairWizard.Tests
                     Buffer.BlockCopy(data, o, part, 0, part.Length);
                     bids.Add(AddData(part));
                 }
-                var x = new byte[8 + 8 * bids.Count];
+                var x = new byte[8 + idSize * bids.Count];
                 x[0] = 0x01;                                                   // btype XBLOCK
                 x[1] = 0x01;                                                   // cLevel
                 Buffer.BlockCopy(BitConverter.GetBytes((ushort)bids.Count), 0, x, 2, 2);
                 Buffer.BlockCopy(BitConverter.GetBytes(data.Length), 0, x, 4, 4);  // lcbTotal
                 for (int i = 0; i < bids.Count; i++)
-                    Buffer.BlockCopy(BitConverter.GetBytes(bids[i]), 0, x, 8 + 8 * i, 8);
+                    PutId(x, 8 + idSize * i, bids[i]);
                 var xb = new Block { Bid = NewBid(true), Data = x };
                 blocks.Add(xb);
                 return xb.Bid;
@@ -783,15 +894,17 @@ namespace OSTRepairWizard.Tests
             {
                 if (list.Entries.Count == 0) return 0;
                 var entries = list.Entries.OrderBy(e => e.Item1).ToList();
-                var s = new byte[8 + 24 * entries.Count];
+                // Unicode: 8-byte header (with dwPadding), SLENTRY 24; ANSI: 4-byte header, SLENTRY 12.
+                int head = Ansi ? 4 : 8, cbEntry = 3 * idSize;
+                var s = new byte[head + cbEntry * entries.Count];
                 s[0] = 0x02;                                                   // btype SLBLOCK
                 s[1] = 0x00;                                                   // cLevel
                 Buffer.BlockCopy(BitConverter.GetBytes((ushort)entries.Count), 0, s, 2, 2);
                 for (int i = 0; i < entries.Count; i++)
                 {
-                    Buffer.BlockCopy(BitConverter.GetBytes((ulong)entries[i].Item1), 0, s, 8 + 24 * i, 8);
-                    Buffer.BlockCopy(BitConverter.GetBytes(entries[i].Item2), 0, s, 16 + 24 * i, 8);
-                    Buffer.BlockCopy(BitConverter.GetBytes(entries[i].Item3), 0, s, 24 + 24 * i, 8);
+                    PutId(s, head + cbEntry * i, entries[i].Item1);
+                    PutId(s, head + cbEntry * i + idSize, entries[i].Item2);
+                    PutId(s, head + cbEntry * i + 2 * idSize, entries[i].Item3);
                 }
                 var b = new Block { Bid = NewBid(true), Data = s };
                 blocks.Add(b);
@@ -823,7 +936,9 @@ namespace OSTRepairWizard.Tests
                 }
             }
 
-            static int BlockSize(int cb) { return (cb + 16 + 63) / 64 * 64; }
+            int TrailerSize { get { return Ansi ? 12 : 16; } }
+
+            int BlockSize(int cb) { return (cb + TrailerSize + 63) / 64 * 64; }
 
             public byte[] Serialize()
             {
@@ -835,27 +950,29 @@ namespace OSTRepairWizard.Tests
                 }
 
                 // B-trees over the nodes and the blocks.
+                // NBTENTRY: nid, bidData, bidSub, nidParent (Unicode 32 bytes, ANSI 16).
                 var nbtLeaves = nodes.OrderBy(n => n.Nid).Select(n =>
                 {
-                    var e = new byte[32];
-                    Buffer.BlockCopy(BitConverter.GetBytes((ulong)n.Nid), 0, e, 0, 8);
-                    Buffer.BlockCopy(BitConverter.GetBytes(n.BidData), 0, e, 8, 8);
-                    Buffer.BlockCopy(BitConverter.GetBytes(n.BidSub), 0, e, 16, 8);
-                    Buffer.BlockCopy(BitConverter.GetBytes(n.NidParent), 0, e, 24, 4);
+                    var e = new byte[Ansi ? 16 : 32];
+                    PutId(e, 0, n.Nid);
+                    PutId(e, idSize, n.BidData);
+                    PutId(e, 2 * idSize, n.BidSub);
+                    Buffer.BlockCopy(BitConverter.GetBytes(n.NidParent), 0, e, 3 * idSize, 4);
                     return Tuple.Create((ulong)n.Nid, e);
                 }).ToList();
+                // BBTENTRY: BREF (bid, ib), cb, cRef (Unicode 24 bytes with padding, ANSI 12).
                 var bbtLeaves = blocks.OrderBy(b => b.Bid).Select(b =>
                 {
-                    var e = new byte[24];
-                    Buffer.BlockCopy(BitConverter.GetBytes(b.Bid), 0, e, 0, 8);
-                    Buffer.BlockCopy(BitConverter.GetBytes(b.Ib), 0, e, 8, 8);
-                    Buffer.BlockCopy(BitConverter.GetBytes((ushort)b.Data.Length), 0, e, 16, 2);
-                    Buffer.BlockCopy(BitConverter.GetBytes((ushort)1), 0, e, 18, 2);   // cRef
+                    var e = new byte[Ansi ? 12 : 24];
+                    PutId(e, 0, b.Bid);
+                    PutId(e, idSize, (ulong)b.Ib);
+                    Buffer.BlockCopy(BitConverter.GetBytes((ushort)b.Data.Length), 0, e, 2 * idSize, 2);
+                    Buffer.BlockCopy(BitConverter.GetBytes((ushort)1), 0, e, 2 * idSize + 2, 2);   // cRef
                     return Tuple.Create(b.Bid, e);
                 }).ToList();
                 var pages = new List<Page>();
-                Page nbtRoot = BuildTree(0x81, nbtLeaves, 15, pages, ref pos);
-                Page bbtRoot = BuildTree(0x80, bbtLeaves, 20, pages, ref pos);
+                Page nbtRoot = BuildTree(0x81, nbtLeaves, EntriesSize / nbtLeaves[0].Item2.Length, pages, ref pos);
+                Page bbtRoot = BuildTree(0x80, bbtLeaves, EntriesSize / bbtLeaves[0].Item2.Length, pages, ref pos);
 
                 // The file ends where the last AMap's range ends.
                 long amapCount = (pos - FirstAMap + AMapInterval - 1) / AMapInterval;
@@ -876,14 +993,14 @@ namespace OSTRepairWizard.Tests
                     WritePage(file, p);
 
                 // PMap (deprecated; all bits set) and the AMaps (one bit a 64-byte unit, set when used).
-                var pmap = new byte[496];
+                var pmap = new byte[MapBytes];
                 for (int i = 0; i < pmap.Length; i++) pmap[i] = 0xFF;
                 WriteMapPage(file, FirstPMap, 0x83, pmap);
                 long free = 0;
                 for (long a = 0; a < amapCount; a++)
                 {
                     long start = FirstAMap + a * AMapInterval;
-                    var bits = new byte[496];
+                    var bits = new byte[MapBytes];
                     MarkUsed(bits, start, start, PageSize);
                     if (a == 0) MarkUsed(bits, start, FirstPMap, PageSize);
                     foreach (Block b in blocks) MarkUsed(bits, start, b.Ib, BlockSize(b.Data.Length));
@@ -908,8 +1025,14 @@ namespace OSTRepairWizard.Tests
                 }
             }
 
+            /// <summary>Bytes of entries in a B-tree page; bytes of map bits in an AMap/PMap page.</summary>
+            int EntriesSize { get { return Ansi ? 496 : 488; } }
+            const int MapBytes = 496;
+
             Page BuildTree(byte type, List<Tuple<ulong, byte[]>> entries, int leafMax, List<Page> pages, ref long pos)
             {
+                // BTENTRY: btkey, BREF (Unicode 24 bytes, ANSI 12).
+                int cbBt = 3 * idSize, maxBt = EntriesSize / cbBt;
                 var level = new List<Page>();
                 for (int i = 0; i == 0 || i < entries.Count; i += leafMax)
                     level.Add(NewPage(type, 0, entries.Skip(i).Take(leafMax).ToList(), pages, ref pos));
@@ -918,14 +1041,14 @@ namespace OSTRepairWizard.Tests
                 {
                     lvl++;
                     var up = new List<Page>();
-                    for (int i = 0; i < level.Count; i += 20)
+                    for (int i = 0; i < level.Count; i += maxBt)
                     {
-                        var children = level.Skip(i).Take(20).Select(c =>
+                        var children = level.Skip(i).Take(maxBt).Select(c =>
                         {
-                            var e = new byte[24];
-                            Buffer.BlockCopy(BitConverter.GetBytes(c.FirstKey), 0, e, 0, 8);
-                            Buffer.BlockCopy(BitConverter.GetBytes(c.Bid), 0, e, 8, 8);
-                            Buffer.BlockCopy(BitConverter.GetBytes(c.Ib), 0, e, 16, 8);
+                            var e = new byte[cbBt];
+                            PutId(e, 0, c.FirstKey);
+                            PutId(e, idSize, c.Bid);
+                            PutId(e, 2 * idSize, (ulong)c.Ib);
                             return Tuple.Create(c.FirstKey, e);
                         }).ToList();
                         up.Add(NewPage(type, lvl, children, pages, ref pos));
@@ -942,6 +1065,7 @@ namespace OSTRepairWizard.Tests
                     Type = type,
                     Level = lvl,
                     Entries = entries.Select(e => e.Item2).ToList(),
+                    CbEnt = entries.Count > 0 ? entries[0].Item2.Length : (type == 0x81 ? 4 : 3) * idSize,
                     FirstKey = entries.Count > 0 ? entries[0].Item1 : 0,
                     Bid = nextPageBid++ << 2,
                     Ib = Place(pos, PageSize, PageSize),
@@ -951,51 +1075,73 @@ namespace OSTRepairWizard.Tests
                 return p;
             }
 
-            static void WriteBlock(byte[] file, Block b, byte cryptMethod)
+            void WriteBlock(byte[] file, Block b, byte cryptMethod)
             {
                 // Only external (data) blocks are encoded; XBLOCKs and SLBLOCKs are stored as they are.
                 byte[] data = (b.Bid & 2) == 0 ? Encode(b.Data, b.Bid, cryptMethod) : b.Data;
                 int size = BlockSize(data.Length);
                 Buffer.BlockCopy(data, 0, file, (int)b.Ib, data.Length);
-                int t = (int)b.Ib + size - 16;
-                Buffer.BlockCopy(BitConverter.GetBytes((ushort)data.Length), 0, file, t, 2);          // cb
-                Buffer.BlockCopy(BitConverter.GetBytes(ComputeSig(b.Ib, b.Bid)), 0, file, t + 2, 2);  // wSig
-                Buffer.BlockCopy(BitConverter.GetBytes(Crc(data, 0, data.Length)), 0, file, t + 4, 4); // dwCRC
-                Buffer.BlockCopy(BitConverter.GetBytes(b.Bid), 0, file, t + 8, 8);                     // bid
+                // BLOCKTRAILER: cb, wSig, then dwCRC and bid (Unicode) or bid and dwCRC (ANSI).
+                int t = (int)b.Ib + size - TrailerSize;
+                byte[] crc = BitConverter.GetBytes(Crc(data, 0, data.Length));
+                Buffer.BlockCopy(BitConverter.GetBytes((ushort)data.Length), 0, file, t, 2);
+                Buffer.BlockCopy(BitConverter.GetBytes(ComputeSig(b.Ib, b.Bid)), 0, file, t + 2, 2);
+                Buffer.BlockCopy(crc, 0, file, Ansi ? t + 8 : t + 4, 4);
+                PutId(file, Ansi ? t + 4 : t + 8, b.Bid);
             }
 
-            static void WritePage(byte[] file, Page p)
+            void WritePage(byte[] file, Page p)
             {
                 int o = (int)p.Ib;
-                int cbEnt = p.Level > 0 ? 24 : (p.Type == 0x81 ? 32 : 24);
-                int max = 488 / cbEnt;
+                int m = o + EntriesSize;
                 for (int i = 0; i < p.Entries.Count; i++)
-                    Buffer.BlockCopy(p.Entries[i], 0, file, o + i * cbEnt, cbEnt);
-                file[o + 488] = (byte)p.Entries.Count;   // cEnt
-                file[o + 489] = (byte)max;               // cEntMax
-                file[o + 490] = (byte)cbEnt;             // cbEnt
-                file[o + 491] = p.Level;                 // cLevel
+                    Buffer.BlockCopy(p.Entries[i], 0, file, o + i * p.CbEnt, p.CbEnt);
+                file[m] = (byte)p.Entries.Count;             // cEnt
+                file[m + 1] = (byte)(EntriesSize / p.CbEnt); // cEntMax
+                file[m + 2] = (byte)p.CbEnt;                 // cbEnt
+                file[m + 3] = p.Level;                       // cLevel
                 WritePageTrailer(file, p.Ib, p.Type, ComputeSig(p.Ib, p.Bid), p.Bid);
             }
 
-            static void WriteMapPage(byte[] file, long ib, byte type, byte[] bits)
+            void WriteMapPage(byte[] file, long ib, byte type, byte[] bits)
             {
                 Buffer.BlockCopy(bits, 0, file, (int)ib, bits.Length);
                 WritePageTrailer(file, ib, type, 0, (ulong)ib);   // map pages: wSig 0, bid = ib
             }
 
-            static void WritePageTrailer(byte[] file, long ib, byte type, ushort sig, ulong bid)
+            void WritePageTrailer(byte[] file, long ib, byte type, ushort sig, ulong bid)
             {
-                int t = (int)ib + 496;
-                file[t] = type;                          // ptype
-                file[t + 1] = type;                      // ptypeRepeat
+                // PAGETRAILER: ptype, ptypeRepeat, wSig, then dwCRC and bid (Unicode, at 496) or
+                // bid and dwCRC (ANSI, at 500); the CRC covers the bytes before the trailer.
+                int t = (int)ib + (Ansi ? 500 : 496);
+                file[t] = type;
+                file[t + 1] = type;
                 Buffer.BlockCopy(BitConverter.GetBytes(sig), 0, file, t + 2, 2);
-                Buffer.BlockCopy(BitConverter.GetBytes(Crc(file, (int)ib, 496)), 0, file, t + 4, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(bid), 0, file, t + 8, 8);
+                byte[] crc = BitConverter.GetBytes(Crc(file, (int)ib, t - (int)ib));
+                Buffer.BlockCopy(crc, 0, file, Ansi ? t + 8 : t + 4, 4);
+                PutId(file, Ansi ? t + 4 : t + 8, bid);
+            }
+
+            uint[] NextNids()
+            {
+                var rgnid = new uint[32];
+                for (uint t = 0; t < 32; t++)
+                {
+                    uint next = t == NidTypeNormalMessage ? 0x10000u : 0x400u;
+                    foreach (NbtEntry n in nodes)
+                        if ((n.Nid & 0x1F) == t) next = Math.Max(next, (n.Nid >> 5) + 1);
+                    rgnid[t] = next;
+                }
+                return rgnid;
             }
 
             void WriteHeader(byte[] file, long eof, long lastAMap, long amapFree, Page nbtRoot, Page bbtRoot)
             {
+                if (Ansi)
+                {
+                    WriteAnsiHeader(file, eof, lastAMap, amapFree, nbtRoot, bbtRoot);
+                    return;
+                }
                 var h = new BinaryWriter(new MemoryStream(file));
                 h.Write(Encoding.ASCII.GetBytes("!BDN"));        // dwMagic
                 h.Write(0u);                                     // dwCRCPartial, below
@@ -1009,13 +1155,8 @@ namespace OSTRepairWizard.Tests
                 h.Write(0UL);                                    // bidUnused
                 h.Write(nextPageBid << 2);                       // bidNextP
                 h.Write(1u);                                     // dwUnique
-                for (uint t = 0; t < 32; t++)                    // rgnid: next index per NID type
-                {
-                    uint next = t == NidTypeNormalMessage ? 0x10000u : t == NidTypeNormalFolder ? 0x400u : 0x400u;
-                    foreach (NbtEntry n in nodes)
-                        if ((n.Nid & 0x1F) == t) next = Math.Max(next, (n.Nid >> 5) + 1);
+                foreach (uint next in NextNids())                // rgnid: next index per NID type
                     h.Write(next);
-                }
                 h.Write(0UL);                                    // qwUnused
                 // ROOT
                 h.Write(0u);                                     // dwReserved
@@ -1037,6 +1178,41 @@ namespace OSTRepairWizard.Tests
                 h.Flush();
                 Buffer.BlockCopy(BitConverter.GetBytes(Crc(file, 8, 471)), 0, file, 4, 4);      // dwCRCPartial
                 Buffer.BlockCopy(BitConverter.GetBytes(Crc(file, 8, 516)), 0, file, 524, 4);    // dwCRCFull
+            }
+
+            void WriteAnsiHeader(byte[] file, long eof, long lastAMap, long amapFree, Page nbtRoot, Page bbtRoot)
+            {
+                var h = new BinaryWriter(new MemoryStream(file));
+                h.Write(Encoding.ASCII.GetBytes("!BDN"));        // dwMagic
+                h.Write(0u);                                     // dwCRCPartial, below
+                h.Write((ushort)0x4D53);                         // wMagicClient "SM"
+                h.Write((ushort)14);                             // wVer: ANSI
+                h.Write((ushort)19);                             // wVerClient
+                h.Write((byte)1);                                // bPlatformCreate
+                h.Write((byte)1);                                // bPlatformAccess
+                h.Write(0u);                                     // dwReserved1
+                h.Write(0u);                                     // dwReserved2
+                h.Write((uint)(nextBidIndex << 2));              // bidNextB
+                h.Write((uint)(nextPageBid << 2));               // bidNextP
+                h.Write(1u);                                     // dwUnique
+                foreach (uint next in NextNids())                // rgnid
+                    h.Write(next);
+                // ROOT
+                h.Write(0u);                                     // dwReserved
+                h.Write((uint)eof);                              // ibFileEof
+                h.Write((uint)lastAMap);                         // ibAMapLast
+                h.Write((uint)amapFree);                         // cbAMapFree
+                h.Write(0u);                                     // cbPMapFree
+                h.Write((uint)nbtRoot.Bid); h.Write((uint)nbtRoot.Ib); // BREFNBT
+                h.Write((uint)bbtRoot.Bid); h.Write((uint)bbtRoot.Ib); // BREFBBT
+                h.Write((byte)2);                                // fAMapValid
+                h.Write((byte)0);
+                h.Write((ushort)0);
+                for (int i = 0; i < 256; i++) h.Write((byte)0xFF); // rgbFM, rgbFP
+                h.Write((byte)0x80);                             // bSentinel
+                h.Write(cryptMethod);                            // bCryptMethod
+                h.Flush();
+                Buffer.BlockCopy(BitConverter.GetBytes(Crc(file, 8, 471)), 0, file, 4, 4);      // dwCRCPartial
             }
         }
 

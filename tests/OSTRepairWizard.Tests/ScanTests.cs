@@ -48,21 +48,21 @@ namespace OSTRepairWizard.Tests
         {
             string path = Path.Combine(dir, "mailbox.pst");
             PstFileWriter.Write(path, SampleMailboxes.OneEmail());
-            MainWindow window = new MainWindow();
-            MainWindow._MainWindowForm = window;
-            MainWindow.blStopButton = false;
+            using (new MainWindow())
+            {
+                MainWindow.blStopButton = false;
 
-            PSTRepairReader pst;
-            PSTRepairTreeBuilder builder = Scan(path, out pst);
+                PSTRepairReader pst;
+                PSTRepairTreeBuilder builder = Scan(path, out pst);
 
-            TreeNode root = pst.PstTree;
-            Assert.Equal(SampleMailboxes.StoreName, root.Text);
-            TreeNode top = Assert.Single(root.Nodes.Cast<TreeNode>());
-            Assert.Equal("Top of Personal Folders", top.Text);
-            Assert.Equal(new[] { "Inbox (1)", "Sent Items", "Deleted Items" },
-                top.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
-            Assert.Equal(1, builder.emailsCount);
-            window.Dispose();
+                TreeNode root = pst.PstTree;
+                Assert.Equal(SampleMailboxes.StoreName, root.Text);
+                TreeNode top = Assert.Single(root.Nodes.Cast<TreeNode>());
+                Assert.Equal("Top of Personal Folders", top.Text);
+                Assert.Equal(new[] { "Inbox (1)", "Sent Items", "Deleted Items" },
+                    top.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                Assert.Equal(1, builder.emailsCount);
+            }
         }
     }
 }

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace OSTRepairWizard.Tests
+{
+    /// <summary>The wizard's own steps on the real MainWindow: start, scan, folder choice.</summary>
+    public class WindowTests
+    {
+        /// <summary>Runs act while a timer closes each message box it shows; returns how many were shown.</summary>
+        static int AnswerBoxes(ExportHarness h, Action act)
+        {
+            int shown = 0;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f != h.Window && f.GetType().Name.Contains("MessageBox")) { shown++; f.Close(); }
+            };
+            timer.Start();
+            try { act(); }
+            finally { timer.Stop(); timer.Dispose(); }
+            return shown;
+        }
+
+        [Fact]
+        public void StartOpensOnTheFirstStepAsAnUnregisteredTrial()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+            {
+                Assert.Equal(1, h.Get<int>("CurrentStep"));
+                Assert.Equal(0, h.Get<TabControl>("MainTabs").SelectedIndex);
+                Assert.False(h.Get<Button>("backButton").Enabled);
+                Assert.True(h.Get<bool>("isTrialMode"));
+                Assert.True(h.Get<bool>("restrictedMode"));
+                Assert.True(h.Get<bool>("isDemoVersion"));
+                Assert.Equal(15, h.Get<ComboBox>("SecondaryComboBox").Items.Count);
+            }
+        }
+
+        [Fact]
+        public void ScanFillsTheTreeWithEachFileAndItsFolders()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail(), "first.ost"))
+            {
+                string second = Path.Combine(h.Source, "second.ost");
+                PstFileWriter.Write(second, SampleMailboxes.OneEmail());
+                PstFileWriter.Write(Path.Combine(h.Source, "other.pst"), SampleMailboxes.OneEmail());
+                h.Scan();
+
+                Assert.Equal(new[] { h.MailboxPath, second }, h.Tree.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                foreach (TreeNode file in h.Tree.Nodes)
+                {
+                    TreeNode top = Assert.Single(file.Nodes.Cast<TreeNode>());
+                    Assert.Equal("Top of Personal Folders", top.Text);
+                    Assert.Equal(new[] { "Deleted Items", "Inbox (1)", "Sent Items" }, top.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                }
+                Assert.False(h.Get<GroupBox>("ProgressGroupBox").Visible);
+                Assert.False(h.Get<Button>("StopButton").Visible);
+            }
+        }
+
+        [Fact]
+        public void CheckedFoldersBecomeTheSelectedPaths()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail(), "first.ost"))
+            {
+                string second = Path.Combine(h.Source, "second.ost");
+                PstFileWriter.Write(second, SampleMailboxes.OneEmail());
+                h.Scan();
+
+                h.Tree.Nodes[1].Nodes[0].Checked = true;
+                h.Next();
+
+                Assert.Equal(4, h.Get<int>("CurrentStep"));
+                string top = second + "\\Top of Personal Folders";
+                Assert.Equal(new[] { top, top + "\\Deleted Items", top + "\\Inbox (1)", top + "\\Sent Items" },
+                    h.Get<List<string>>("ListSelectedPath").ToArray());
+                Assert.Equal(new[] { second }, h.Get<List<string>>("srcMboxFiles").ToArray());
+            }
+        }
+
+        [Fact]
+        public void NextWithNothingCheckedIsRefused()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+            {
+                h.Scan();
+                Assert.DoesNotContain(ExportHarness.All(h.Tree.Nodes), n => n.Checked);
+
+                Assert.Equal(1, AnswerBoxes(h, h.Next));
+
+                Assert.Equal(3, h.Get<int>("CurrentStep"));
+                Assert.Equal(2, h.Get<TabControl>("MainTabs").SelectedIndex);
+            }
+        }
+    }
+}
