@@ -572,6 +572,10 @@ namespace OSTRepairWizard
                                                 }
                                                 catch { }
                                             }
+                                            else if (iSavingType == 11)
+                                            {
+                                                var contactId = Client.CreateContact(maContact);
+                                            }
                                             else
                                             {
                                                 try
@@ -608,13 +612,17 @@ namespace OSTRepairWizard
                                                 {
                                                     string uniqueID = folderInfo_Write.AddMapiMessageItem((IMapiMessageItem)maApp);
                                                 }
+                                                else if (iSavingType == 11)
+                                                {
+                                                    var appointmentId = Client.CreateAppointment(appointment, cFolder.Uri);
+                                                }
                                                 else
                                                 {
                                                     string strMachine = String.Empty;
                                                     string strMapiFile = String.Empty;
-                                                    strMapiFile = folderPath + "\\" + "msg" + i + ".vcs";
+                                                    strMapiFile = (isVcsFolder ? ogriginalFlder : folderPath) + "\\" + "msg" + i + ".vcs";
                                                     string strVCalFile = String.Empty;
-                                                    strVCalFile = folderPath + "\\" + "Vcalendar" + ".vcs";
+                                                    strVCalFile = (isVcsFolder ? ogriginalFlder : folderPath) + "\\" + "Vcalendar" + ".vcs";
 
                                                     if (maApp != null)
                                                     {
@@ -1209,7 +1217,7 @@ namespace OSTRepairWizard
                                                         //getting the page context for the stamper
                                                         PdfContentByte cb2 = stamper.GetUnderContent(numpage);
 
-                                                        cb2.SetFontAndSize(BaseFont.CreateFont("Arial", BaseFont.WINANSI, false), 25);
+                                                        cb2.SetFontAndSize(BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.WINANSI, false), 25);
 
                                                         PdfGState gState = new PdfGState();
                                                         gState.FillOpacity = 0.4f;
@@ -1789,7 +1797,7 @@ namespace OSTRepairWizard
                                                 }
                                                 else
                                                 {
-                                                    strPdfName = folderPath + '\\' + i + ".docx";
+                                                    strPdfName = folderPath + '\\' + i + ".rtf";
                                                 }
 
                                                 // HTML to RTF uses the same converter instance as
@@ -2364,6 +2372,9 @@ namespace OSTRepairWizard
                             }
                         }
                     }
+                    // A type 12 folder with no items read still opened its mbox file: close it too.
+                    else if (iSavingType == 12 && outputFileStream != null)
+                        outputFileStream.Close();
                 }
 
                 try

@@ -233,7 +233,7 @@ namespace OSTRepairWizard
                     // checks below test encoded bytes.
                     PSTRepairCompressedPST.DecodeHighlyEncryptedArray(arrayReader, (uint)itemSize, 0);
                     byteCount = BitConverter.ToInt16(arrayReader, 0);
-                    if (byteCount > 0 && byteCount < arrayReader.Length)
+                    if (byteCount > 0 && byteCount < fullBlockSize)
                     {
                         PSTRepairEncryptionType result = SetTableType(arrayReader);
                         if (tableType == PSTRepairTableType._BC || tableType == PSTRepairTableType._7C)
@@ -1037,9 +1037,7 @@ namespace OSTRepairWizard
                             if (blockLength % 2 == 0 && blockLength > 0)
                             {
                                 int multiplier1 = getNextMultilpe(lltype);
-                                // The trailer offset, 52, is passed as itemSize to
-                                // ReadBDataBlockItems.
-                                if (ReadBDataBlockItems(position, multiplier1, bCOffset))
+                                if (ReadBDataBlockItems(position, multiplier1, blockLength))
                                 {
 
                                     retValue = true;
@@ -1255,7 +1253,7 @@ namespace OSTRepairWizard
                 int blockSignature = BitConverter.ToInt32(array, startIndex + 2);
                 int multiplier1 = BitConverter.ToInt32(array, startIndex + 8);
                 int endIndex = BitConverter.ToInt32(array, startIndex + 12);
-                if (lltype >= 64 && lltype <= 8176 &&
+                if (lltype > 0 && lltype <= 8176 &&
                     multiplier1 % 2 == 0 && multiplier1 > 0 &&
                     blockSignature != 0 && endIndex == 0)
                 {
@@ -1279,7 +1277,7 @@ namespace OSTRepairWizard
                 int blockSignature = BitConverter.ToInt32(array, startIndex + 2);
                 int multiplier1 = BitConverter.ToInt32(array, startIndex + 4);
                 int endIndex = BitConverter.ToInt32(array, startIndex + 8);
-                if (lltype >= 48 && lltype <= 8180 &&
+                if (lltype > 0 && lltype <= 8180 &&
                     multiplier1 % 2 == 0 && multiplier1 > 0 &&
                     blockSignature != 0 && endIndex != 0)
                 {
@@ -1677,6 +1675,7 @@ namespace OSTRepairWizard
         /// Scans one 512-byte chunk starting at file offset position. Each 64-byte slot is tried as
         /// a local descriptor, an array and a table, and always as an other-block, and the chunk is
         /// then checked for allocation table markers.
+        /// An index page (descriptor or offset block) holds no blocks and is not swept.
         /// </summary>
         public void ReadPSTBlocks(
             long position)
@@ -1688,9 +1687,6 @@ namespace OSTRepairWizard
                     result = true;
                 else if (IsOffsetBlock(buffer))
                     result = true;
-                // Whatever the two index checks return, the slot sweep below always runs; the
-                // calls stay for their side effects of recording items and setting the layout.
-                result = false;
                 if (result == false)
                 {
                     byte[] sourceByteReader = new byte[64];

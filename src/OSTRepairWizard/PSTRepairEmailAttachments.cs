@@ -9,6 +9,8 @@ namespace OSTRepairWizard
     {
         SortedDictionary<int, _BC_LeafTableEntries> bcTableItems = null;
         PSTRepairEmailItemsReader emailObj = null;
+        /// <summary>The attachment's own local descriptor set, where its external values are.</summary>
+        public long localDescIdentifier;
 
         public PSTRepairEmailAttachments(PSTRepairEmailItemsReader emailItem, SortedDictionary<int, _BC_LeafTableEntries> tableItems)
         {
@@ -45,7 +47,7 @@ namespace OSTRepairWizard
                         if (PSTRepairReader.PstType == PSTRepairType.SixtyFour)
                         {
                             _64Bit_LocalDescriptorItem lstLocalDescInfo = new _64Bit_LocalDescriptorItem();
-                            if (emailObj.msgObj.PstObj.FindLocalDescriptorItem(values.itemEntryValue, out lstLocalDescInfo))
+                            if (emailObj.FindLocalDescriptorItem(localDescIdentifier, values.itemEntryValue, out lstLocalDescInfo))
                             {
                                 // A zero offset means the descriptor points to no data block, so
                                 // it falls through to the null result.
@@ -59,7 +61,7 @@ namespace OSTRepairWizard
                         else if (PSTRepairReader.PstType == PSTRepairType.ThirtyTwo)
                         {
                             _32Bit_LocalDescriptorItem lstLocalDescInfo = new _32Bit_LocalDescriptorItem();
-                            if (emailObj.msgObj.PstObj.FindLocalDescriptorItem(values.itemEntryValue, out lstLocalDescInfo))
+                            if (emailObj.FindLocalDescriptorItem(localDescIdentifier, values.itemEntryValue, out lstLocalDescInfo))
                             {
                                 if (lstLocalDescInfo.offsetItemIdentifier != 0)
                                 {
@@ -134,7 +136,7 @@ namespace OSTRepairWizard
                         if (PSTRepairReader.PstType == PSTRepairType.SixtyFour)
                         {
                             _64Bit_LocalDescriptorItem lstLocalDescInfo = new _64Bit_LocalDescriptorItem();
-                            if (emailObj.msgObj.PstObj.FindLocalDescriptorItem(values.itemEntryValue, out lstLocalDescInfo))
+                            if (emailObj.FindLocalDescriptorItem(localDescIdentifier, values.itemEntryValue, out lstLocalDescInfo))
                             {
                                 if (lstLocalDescInfo.offsetItemIdentifier != 0)
                                 {
@@ -146,7 +148,7 @@ namespace OSTRepairWizard
                         else if (PSTRepairReader.PstType == PSTRepairType.ThirtyTwo)
                         {
                             _32Bit_LocalDescriptorItem lstLocalDescInfo = new _32Bit_LocalDescriptorItem();
-                            if (emailObj.msgObj.PstObj.FindLocalDescriptorItem(values.itemEntryValue, out lstLocalDescInfo))
+                            if (emailObj.FindLocalDescriptorItem(localDescIdentifier, values.itemEntryValue, out lstLocalDescInfo))
                             {
                                 if (lstLocalDescInfo.offsetItemIdentifier != 0)
                                 {

@@ -268,7 +268,7 @@ namespace OSTRepairWizard
                                                 //add the lists of email atachments to list which is in the methods
                                                 //return type so get the attachments from the bc items list by invoking
                                                 //the method of the all tables items list
-                                                emailAttachments.Add(new PSTRepairEmailAttachments(this, _7CItemsList1.Get_BC_ItemsList()));
+                                                emailAttachments.Add(new PSTRepairEmailAttachments(this, _7CItemsList1.Get_BC_ItemsList()) { localDescIdentifier = lDescItem1.subItemIdentifier });
 
                                             }
                                         }
@@ -367,7 +367,7 @@ namespace OSTRepairWizard
                                                     //add the lists of email atachments to list which is in the methods
                                                     //return type so get the attachments from the bc items list by invoking
                                                     //the method of the all tables items list
-                                                    emailAttachments.Add(new PSTRepairEmailAttachments(this, _7CItemsList1.Get_BC_ItemsList()));
+                                                    emailAttachments.Add(new PSTRepairEmailAttachments(this, _7CItemsList1.Get_BC_ItemsList()) { localDescIdentifier = lDescItem1.subItemIdentifier });
                                                 }
                                             }
                                         }
@@ -491,7 +491,7 @@ namespace OSTRepairWizard
                             _64Bit_LocalDescriptorItem localDescItem = new _64Bit_LocalDescriptorItem();
                             // If no descriptor matches, dataIdentifier stays 0 and GetPSTData is
                             // asked for identifier 0.
-                            if (msgObj.PstObj.FindLocalDescriptorItem(tableItem.itemEntryValue, out localDescItem))
+                            if (FindLocalDescriptorItem(emailStruct.localDescIdentifier, tableItem.itemEntryValue, out localDescItem))
                             {
                                 dataIdentifier = localDescItem.offsetItemIdentifier;
                             }
@@ -574,7 +574,7 @@ namespace OSTRepairWizard
                         //create an object fo the local desc item and store the identifier
                         //by passing the value to the method find local desc item
                         _32Bit_LocalDescriptorItem localDescItem = new _32Bit_LocalDescriptorItem();
-                        if (msgObj.PstObj.FindLocalDescriptorItem(tableItem.itemEntryValue, out localDescItem))
+                        if (FindLocalDescriptorItem(emailStruct.localDescIdentifier, tableItem.itemEntryValue, out localDescItem))
                         {
                             dataIdentifier = localDescItem.offsetItemIdentifier;
                         }
@@ -756,7 +756,7 @@ namespace OSTRepairWizard
                             _64Bit_LocalDescriptorItem localDescItem = new _64Bit_LocalDescriptorItem();
                             //by passing the item entry style find the local desc item and
                             //sotore the value into the identifier by using out parameter
-                            if (msgObj.PstObj.FindLocalDescriptorItem(tableItem.itemEntryValue, out localDescItem))
+                            if (FindLocalDescriptorItem(emailStruct.localDescIdentifier, tableItem.itemEntryValue, out localDescItem))
                             {
                                 dataIdentifier = localDescItem.offsetItemIdentifier;
                             }
@@ -787,7 +787,7 @@ namespace OSTRepairWizard
                             _32Bit_LocalDescriptorItem localDescItem = new _32Bit_LocalDescriptorItem();
                             // by passing the item entry style find the local desc item and
                             //sotore the value into the identifier by using out parameter
-                            if (msgObj.PstObj.FindLocalDescriptorItem(tableItem.itemEntryValue, out localDescItem))
+                            if (FindLocalDescriptorItem(emailStruct.localDescIdentifier, tableItem.itemEntryValue, out localDescItem))
                             {
                                 dataIdentifier = localDescItem.offsetItemIdentifier;
                             }
@@ -1099,6 +1099,26 @@ namespace OSTRepairWizard
             {
 
             }
+        }
+
+        /// <summary>
+        /// Finds a value's subnode in the given local descriptor set (the message's or an
+        /// attachment's own); when that set is unknown, in every set of the file.
+        /// </summary>
+        internal bool FindLocalDescriptorItem(long localDescIdentifier, int index, out _64Bit_LocalDescriptorItem localDescItem)
+        {
+            PSTRepairLocalDescriptors own;
+            if (msgObj.PstObj.pstLocalDescriptors.TryGetValue(localDescIdentifier, out own) && own._64_LocalDescriptors != null)
+                return own._64_LocalDescriptors.TryGetValue(index, out localDescItem);
+            return msgObj.PstObj.FindLocalDescriptorItem(index, out localDescItem);
+        }
+
+        internal bool FindLocalDescriptorItem(long localDescIdentifier, int index, out _32Bit_LocalDescriptorItem localDescItem)
+        {
+            PSTRepairLocalDescriptors own;
+            if (msgObj.PstObj.pstLocalDescriptors.TryGetValue(localDescIdentifier, out own) && own._32_LocalDescriptors != null)
+                return own._32_LocalDescriptors.TryGetValue(index, out localDescItem);
+            return msgObj.PstObj.FindLocalDescriptorItem(index, out localDescItem);
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ namespace Aspose.Email
     public class Attachment
     {
         public Attachment(string fileName)
-            : this(Path.GetFileName(fileName), File.ReadAllBytes(fileName))
+            : this(fileName.Substring(fileName.LastIndexOfAny(new[] { '\\', '/' }) + 1), File.ReadAllBytes(fileName))
         {
         }
 

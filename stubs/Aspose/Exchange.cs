@@ -13,20 +13,14 @@ namespace Aspose.Email.Clients.Exchange
 {
     public class ExchangeMailboxInfo
     {
-        public string MailboxUri { get; set; }
-
         /// <summary>The mailbox's top folder (here a local directory).</summary>
         public string RootUri { get; set; }
     }
 
     public class ExchangeFolderInfo
     {
-        public string DisplayName { get; set; }
-
         /// <summary>The folder's address (here a local directory).</summary>
         public string Uri { get; set; }
-
-        public string ContainerClass { get; set; }
     }
 }
 
@@ -85,7 +79,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
         {
             string folder = Path.Combine(root, Segment(mailboxAddress));
             Directory.CreateDirectory(folder);
-            return new ExchangeMailboxInfo { MailboxUri = folder, RootUri = folder };
+            return new ExchangeMailboxInfo { RootUri = folder };
         }
 
         public ExchangeFolderInfo CreateFolder(string parentFolderUri, string folderName)
@@ -104,7 +98,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
                     folder = Path.Combine(folder, Segment(name));
             }
             Directory.CreateDirectory(folder);
-            return new ExchangeFolderInfo { DisplayName = names[names.Length - 1], Uri = folder, ContainerClass = folderType };
+            return new ExchangeFolderInfo { Uri = folder };
         }
 
         public string AppendMessage(string folderUri, MailMessage message)

@@ -59,7 +59,7 @@ namespace OSTRepairWizard.Tests
         {
             using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
             {
-                h.Scan();
+                h.Scan(windowsPath: true);
                 h.Check("Inbox");
                 h.Export(4);
                 string pdf = Assert.Single(Written(h), f => f.EndsWith(".pdf"));
@@ -79,7 +79,7 @@ namespace OSTRepairWizard.Tests
         {
             using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
             {
-                h.Scan();
+                h.Scan(windowsPath: true);
                 h.Check("Inbox");
                 h.Export(9);
                 string[] files = Written(h);
@@ -101,7 +101,7 @@ namespace OSTRepairWizard.Tests
         {
             using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
             {
-                h.Scan();
+                h.Scan(windowsPath: true);
                 h.Check("Inbox");
                 h.Export(10);
                 string rtf = Assert.Single(Written(h), f => f.EndsWith(".rtf"));
@@ -114,17 +114,44 @@ namespace OSTRepairWizard.Tests
         }
 
         [Fact]
-        public void ArchiveExportPacksTheEmlFilesAsTarGz()
+        public void RtfExportOfASubjectTooLongForAFileNameWritesTheNumberedRtfFile()
+        {
+            PstFile mailbox = SampleMailboxes.OneEmail();
+            mailbox.Root.Folders[0].Folders[0].Messages[0].Subject = new string('x', 300);
+            using (var h = new ExportHarness(mailbox))
+            {
+                h.Scan(windowsPath: true);
+                h.Check("Inbox");
+                h.Export(10);
+                string rtf = Assert.Single(Written(h), f => !f.EndsWith("report.txt"));
+                Assert.Equal("1.rtf", Path.GetFileName(rtf));
+                Assert.StartsWith(@"{\rtf1", File.ReadAllText(rtf));
+            }
+        }
+
+        [Fact]
+        public void ArchiveExportPacksTheEmlFilesAsTarGzWithTheCalendarAsVcs()
         {
             Chilkat.Tar.UnlockedForTests = true;
             try
             {
-                using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+                PstFile mailbox = SampleMailboxes.OneEmail();
+                var meeting = new PstMessage { MessageClass = "IPM.Appointment", Subject = "Budget meeting" };
+                meeting.Properties.Add(PstProp.Str(0x0070, "Budget meeting"));
+                meeting.Properties.Add(PstProp.Time(0x0060, new DateTime(2024, 6, 3, 9, 0, 0, DateTimeKind.Utc)));
+                meeting.Properties.Add(PstProp.Time(0x0061, new DateTime(2024, 6, 3, 10, 0, 0, DateTimeKind.Utc)));
+                mailbox.Root.Folders[0].Add(new PstFolder("Calendar", "IPF.Appointment")).Messages.Add(meeting);
+                using (var h = new ExportHarness(mailbox))
                 {
-                    h.Scan();
-                    h.Check("Inbox");
+                    h.Scan(windowsPath: true);
+                    h.Check("Inbox", "Calendar");
                     h.Export(13);
-                    string archive = Assert.Single(Written(h), f => f.EndsWith(".tar.gz"));
+                    string[] files = Written(h);
+                    string archive = Assert.Single(files, f => f.EndsWith(".tar.gz"));
+                    // the calendar goes to the "_vcs" folder beside the archive
+                    string vcs = Assert.Single(files, f => f.EndsWith("Vcalendar.vcs"));
+                    Assert.EndsWith("mailbox.ost_vcs", Path.GetDirectoryName(vcs));
+                    Assert.Contains("SUMMARY:Budget meeting", File.ReadAllText(vcs));
                     var entries = new List<string>();
                     string eml = null;
                     using (Stream file = File.OpenRead(archive))
@@ -143,12 +170,27 @@ namespace OSTRepairWizard.Tests
                     }
                     foreach (string e in entries) log.WriteLine(e);
                     Assert.Contains("mailbox.ost/", entries);
+                    Assert.Contains("mailbox.ost/Top of Personal Folders/Inbox (1)/Quarterly report_6-5-2024.eml", entries);
                     Assert.Contains("Subject: Quarterly report", eml);
                 }
             }
             finally
             {
                 Chilkat.Tar.UnlockedForTests = false;
+            }
+        }
+
+        [Fact]
+        public void ArchiveExportWithTheComponentLockedLeavesTheEmlFilesUnpacked()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+            {
+                h.Scan(windowsPath: true);
+                h.Check("Inbox");
+                h.Export(13);
+                string[] files = Written(h);
+                Assert.DoesNotContain(files, f => f.EndsWith(".tar.gz"));
+                Assert.EndsWith(Path.Combine("mailbox.ost", "Top of Personal Folders", "Inbox (1)", "Quarterly report_6-5-2024.eml"), Assert.Single(files));
             }
         }
     }

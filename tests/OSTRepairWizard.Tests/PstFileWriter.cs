@@ -40,6 +40,8 @@ namespace OSTRepairWizard.Tests
         public List<KeyValuePair<long, int>> Damage = new List<KeyValuePair<long, int>>();
         /// <summary>The root folder (NID 0x122). Its first subfolder is the IPM subtree.</summary>
         public PstFolder Root = new PstFolder("");
+        /// <summary>Each message numbers its subnodes from the same start, as real files do.</summary>
+        public bool ReuseSubnodeIds;
     }
 
     /// <summary>A named property: property set GUID and a numeric id or a name.</summary>
@@ -242,8 +244,11 @@ namespace OSTRepairWizard.Tests
                 ndb.AddNode(NidAttachmentTable, ndb.AddData(Tc.Build(AttachmentColumns, new List<Tc.Row>(), null, ndb.Ansi)), 0, 0);
                 ndb.AddNode(NidRecipientTable, ndb.AddData(Tc.Build(RecipientColumns, new List<Tc.Row>(), null, ndb.Ansi)), 0, 0);
 
+                reuseSubnodeIds = file.ReuseSubnodeIds;
                 WriteFolder(file.Root, NidRootFolder, nids);
             }
+
+            bool reuseSubnodeIds;
 
             /// <summary>
             /// Name-to-id map ([MS-PST] 2.4.7): GUID stream, entry stream (NAMEID records), string
@@ -408,6 +413,7 @@ namespace OSTRepairWizard.Tests
 
             List<PstProp> WriteMessage(PstMessage m, uint nid, uint folderNid)
             {
+                if (reuseSubnodeIds) nextSubnodeIndex = 0x401;
                 var sub = new SubnodeList();
                 string to = string.Join("; ", m.Recipients.Where(r => r.Type == PstRecipient.To).Select(r => r.Name));
                 string cc = string.Join("; ", m.Recipients.Where(r => r.Type == PstRecipient.Cc).Select(r => r.Name));

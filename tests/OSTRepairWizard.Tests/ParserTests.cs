@@ -1,0 +1,287 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using OSTRepairWizard.RawReader;
+using Xunit;
+
+namespace OSTRepairWizard.Tests
+{
+    /// <summary>
+    /// The parser read as the export reads it: the scan of MainWindow.FillTree (file mode), then
+    /// ConvertPstMails' reload through PSTRepairParentFormController, then per folder node
+    /// PSTRepairMessageItems and the item readers, as MainWindow.5 and _PSTNodeClickDisplay do.
+    /// </summary>
+    public class ParserTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "ostrepair-parser-" + Guid.NewGuid().ToString("N"));
+        readonly MainWindow window;
+        PSTRepairParentFormController controller;
+
+        public ParserTests()
+        {
+            Directory.CreateDirectory(dir);
+            window = new MainWindow();
+            MainWindow.blStopButton = false;
+        }
+
+        public void Dispose()
+        {
+            if (controller != null) controller._CloseFileHandles();
+            window.Dispose();
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        /// <summary>Writes the mailbox, scans it as FillTree does and reloads it as ConvertPstMails does.</summary>
+        PSTRepairCustomTreeNode Open(PstFile mailbox)
+        {
+            string path = Path.Combine(dir, "mailbox.pst");
+            PstFileWriter.Write(path, mailbox);
+            GUI.StorageFile.InitializeVramWriting();
+            var node = new PSTRepairFileStructure(PSTRepairOutlookFileTypes.PST);
+            using (FileStream file = File.Open(path, FileMode.Open, FileAccess.Read))
+            {
+                PSTRepairFileReader objPstReader = new PSTRepairFileReader(file);
+                node.reader = objPstReader;
+                PSTRepairReader objPstRepairReader = new PSTRepairReader(objPstReader);
+                PSTRepairTreeBuilder objTreeBuilder = new PSTRepairTreeBuilder(ref objPstRepairReader);
+                objPstRepairReader.PstTree = objTreeBuilder.BuildTree();
+                GUI.StorageFile.SaveRecord(ref objPstRepairReader, "0");
+                node.pstFile = new PSTRepairFiles(PSTRepairOutlookFileTypes.PST);
+                node.pstFile.pstObj = objPstRepairReader;
+                node.RecordKey = "0";
+                node.location = path;
+                node.pstFile.fileType = PSTRepairOutlookFileTypes.PST;
+            }
+            controller = new PSTRepairParentFormController();
+            controller._FilesList = new List<PSTRepairFileStructure> { node };
+            return controller._GetPSTItemsFromFile("0");
+        }
+
+        static IEnumerable<TreeNode> All(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode n in nodes)
+            {
+                yield return n;
+                foreach (TreeNode c in All(n.Nodes)) yield return c;
+            }
+        }
+
+        /// <summary>The folder's items as MainWindow.5 reads them for the node whose text starts with name.</summary>
+        PSTRepairMessageItems Items(PSTRepairCustomTreeNode tree, string name)
+        {
+            var node = (PSTRepairCustomTreeNode)All(tree.Nodes).First(n => n.Text.StartsWith(name));
+            return new PSTRepairMessageItems(ref controller._PstObj, node.treeItem);
+        }
+
+        List<PSTRepairEmailItemsReader> Emails(PSTRepairMessageItems items)
+        {
+            Assert.All(items.EmailItems, e => Assert.Equal(PSTRepairItemType.Email, items.GetPSTObjectType(e)));
+            return items.EmailItems.Select(e => new PSTRepairEmailItemsReader(ref items, e)).ToList();
+        }
+
+        static PstMessage Mail(string subject, string body, params PstAttachment[] attachments)
+        {
+            var m = new PstMessage
+            {
+                Subject = subject,
+                SenderName = "Alice Sender",
+                SenderEmail = "alice@example.com",
+                Body = body,
+                HtmlBody = "<html><body><p>" + body + "</p></body></html>",
+            };
+            m.Recipients.Add(new PstRecipient("Bob Receiver", "bob@example.com", PstRecipient.To));
+            m.Attachments.AddRange(attachments);
+            return m;
+        }
+
+        internal static PstFile MailboxX(out PstFolder inbox) { return Mailbox(out inbox); }
+        internal static PstMessage MailX(string s, string b, params PstAttachment[] a) { return Mail(s, b, a); }
+        internal PSTRepairCustomTreeNode OpenX(PstFile f) { return Open(f); }
+        internal PSTRepairMessageItems ItemsX(PSTRepairCustomTreeNode t, string n) { return Items(t, n); }
+        static PstFile Mailbox(out PstFolder inbox)
+        {
+            var file = new PstFile { DisplayName = SampleMailboxes.StoreName };
+            PstFolder top = file.Root.Add(new PstFolder("Top of Personal Folders"));
+            inbox = top.Add(new PstFolder("Inbox", "IPF.Note"));
+            return file;
+        }
+
+        [Fact]
+        public void EmailFieldsBodiesAndAttachmentAreRead()
+        {
+            PstFile file = SampleMailboxes.OneEmail();
+            PstMessage mail = file.Root.Folders[0].Folders[0].Messages[0];
+            mail.Recipients.Add(new PstRecipient("Dan Hidden", "dan@example.com", PstRecipient.Bcc));
+            PSTRepairCustomTreeNode tree = Open(file);
+
+            PSTRepairEmailItemsReader r = Assert.Single(Emails(Items(tree, "Inbox")));
+            Assert.Equal("Quarterly report", r.GetEmailSubject());
+            Assert.Equal("Alice Sender  <alice@example.com>", r.GetFrom());
+            Assert.Equal("Bob Receiver  <bob@example.com>", r.GetTo());
+            Assert.Equal("Carol Copy", r.GetCC());
+            Assert.Equal("Dan Hidden", r.GetBCC());
+            Assert.Equal(mail.SentTime.ToString(), r.GetSentTime());
+            Assert.Equal(mail.Body, r.GetTextBody());
+            Assert.Equal(mail.HtmlBody, r.GetHTMLBody());
+            PSTRepairEmailAttachments a = Assert.Single(r.GetAttachments());
+            Assert.Equal("report.txt", a.GetAttachmentFileName());
+            Assert.Equal(SampleMailboxes.AttachmentText, Encoding.ASCII.GetString(a.GetAttachmentData()));
+        }
+
+        [Fact]
+        public void EachMessageOfAFolderGetsItsOwnBodyAndAttachments()
+        {
+            PstFolder inbox;
+            PstFile file = Mailbox(out inbox);
+            file.ReuseSubnodeIds = true;    // values outside the tables sit under the same subnode ids in each message
+            for (int i = 0; i < 4; i++)     // these put index pages among the blocks of the others
+                inbox.Messages.Add(new PstMessage { Subject = "Short " + i, Body = "short" });
+            for (int i = 0; i < 3; i++)
+                inbox.Messages.Add(Mail("Mail " + i, new string((char)('a' + i), 3700),
+                    new PstAttachment("file" + i + ".bin", Enumerable.Range(0, 4000 + 100 * i).Select(k => (byte)(k * 7 + i)).ToArray())));
+            PSTRepairCustomTreeNode tree = Open(file);
+
+            List<PSTRepairEmailItemsReader> mails = Emails(Items(tree, "Inbox"));
+            Assert.Equal(7, mails.Count);
+            for (int i = 0; i < 3; i++)
+            {
+                PSTRepairEmailItemsReader r = mails.Single(x => x.GetEmailSubject() == "Mail " + i);
+                PstMessage m = inbox.Messages[i + 4];
+                Assert.Equal(m.Body, r.GetTextBody());
+                Assert.Equal(m.HtmlBody, r.GetHTMLBody());
+                PSTRepairEmailAttachments a = Assert.Single(r.GetAttachments());
+                Assert.Equal("file" + i + ".bin", a.GetAttachmentFileName());
+                Assert.Equal(m.Attachments[0].Data, a.GetAttachmentData());
+            }
+        }
+
+        /// <summary>One item of the given class, alone in a folder of the given container class.</summary>
+        PSTRepairEmailStructure OneItem(string containerClass, string messageClass, PSTRepairItemType type, params PstProp[] props)
+        {
+            PstFolder folder;
+            PstFile file = Mailbox(out folder);
+            folder.ContainerClass = containerClass;
+            var item = new PstMessage { MessageClass = messageClass, Subject = "Item" };
+            item.Properties.AddRange(props);
+            folder.Messages.Add(item);
+            PSTRepairMessageItems items = Items(Open(file), "Inbox");
+            PSTRepairEmailStructure e = Assert.Single(items.EmailItems);
+            Assert.Equal(type, items.GetPSTObjectType(e));
+            return e;
+        }
+
+        [Fact]
+        public void ContactFieldsAreRead()
+        {
+            var c = new PSTRepairContactReader(OneItem("IPF.Contact", "IPM.Contact", PSTRepairItemType.Contact,
+                PstProp.Str(0x3001, "Erin Example"), PstProp.Str(0x3A06, "Erin"), PstProp.Str(0x3A11, "Example"),
+                PstProp.Str(0x804B, "erin@example.com"), PstProp.Str(0x3A16, "Example Ltd"), PstProp.Str(0x3A17, "Engineer"),
+                PstProp.Str(0x3A08, "+1 555 0100"), PstProp.Str(0x3A1C, "+1 555 0199"), PstProp.Str(0x3A59, "Springfield"),
+                PstProp.Str(0x801B, "1 Main St, Springfield")));
+            Assert.Equal("Erin Example", c.FullName);
+            Assert.Equal("Erin", c.FirstName);
+            Assert.Equal("Example", c.LastName);
+            Assert.Equal("erin@example.com", c.Email1Address);
+            Assert.Equal("Example Ltd", c.CompanyName);
+            Assert.Equal("Engineer", c.JobTitle);
+            Assert.Equal("+1 555 0100", c.BusinessTelephoneNumber);
+            Assert.Equal("+1 555 0199", c.MobileTelephoneNumber);
+            Assert.Equal("Springfield", c.HomeAddressCity);
+            Assert.Equal("1 Main St, Springfield", c.BusinessAddress);
+        }
+
+        [Fact]
+        public void AppointmentFieldsAreRead()
+        {
+            DateTime start = new DateTime(2024, 6, 1, 9, 0, 0, DateTimeKind.Utc), end = start.AddHours(2);
+            var a = new PSTRepairAppointmentReader(OneItem("IPF.Appointment", "IPM.Appointment", PSTRepairItemType.Appointment,
+                PstProp.Str(0x0070, "Planning"), PstProp.Time(0x0060, start), PstProp.Time(0x0061, end),
+                PstProp.Str(0x8023, "Room 4"), PstProp.Str(0x1000, "Agenda")));
+            Assert.Equal("Planning", a.GetAppointmentSubject);
+            Assert.Equal(start.ToLocalTime().ToString(), a.GetAppointmentStartDate);
+            Assert.Equal(end.ToLocalTime().ToString(), a.GetAppointmentEndDate);
+            Assert.Equal("Room 4", a.GetAppointmentLocation);
+            Assert.Equal("Agenda", a.GetAppointmentNotes);
+        }
+
+        [Fact]
+        public void TaskFieldsAreRead()
+        {
+            DateTime start = new DateTime(2024, 7, 1, 8, 0, 0, DateTimeKind.Utc), due = start.AddDays(3);
+            var t = new PSTRepairTaskReader(OneItem("IPF.Task", "IPM.Task", PSTRepairItemType.Task,
+                PstProp.Str(0x0037, "Write report"), PstProp.Time(0x801E, start), PstProp.Time(0x801D, due),
+                PstProp.Int(0x8012, 1), new PstProp(0x8018, PstProp.PtDouble, BitConverter.GetBytes(0.5))));
+            Assert.Equal("Write report", t.TaskSubject);
+            Assert.Equal(start.ToLocalTime().ToString("MM/dd/yyyy hh:mm:ss") + ":" + start.ToLocalTime().Date, t.TaskStartDate);
+            Assert.Equal(due.ToLocalTime().ToString("MM/dd/yyyy hh:mm:ss") + ":" + due.ToLocalTime().Date, t.TaskDueDate);
+            Assert.Equal("In Progress", t.TaskStatusGUI);
+            Assert.Equal(0.5, t.TaskPercentageCompleteSaving);
+        }
+
+        [Theory]
+        [InlineData(false, PstFile.CryptNone)]
+        [InlineData(false, PstFile.CryptPermute)]
+        [InlineData(false, PstFile.CryptCyclic)]
+        [InlineData(true, PstFile.CryptNone)]
+        [InlineData(true, PstFile.CryptPermute)]
+        [InlineData(true, PstFile.CryptCyclic)]
+        public void EveryLayoutAndBlockEncodingReadsBack(bool ansi, byte cryptMethod)
+        {
+            PstFolder inbox;
+            PstFile file = Mailbox(out inbox);
+            file.Ansi = ansi;
+            file.CryptMethod = cryptMethod;
+            byte[] data = Enumerable.Range(0, 8200).Select(k => (byte)(k * 13 + 5)).ToArray();
+            inbox.Messages.Add(Mail("Encoded", "Body text. " + new string('x', 3000), new PstAttachment("data.bin", data)));
+            PSTRepairCustomTreeNode tree = Open(file);
+
+            Assert.Equal(ansi ? PSTRepairType.ThirtyTwo : PSTRepairType.SixtyFour, PSTRepairReader.PstType);
+            PSTRepairEmailItemsReader r = Assert.Single(Emails(Items(tree, "Inbox")));
+            Assert.Equal("Encoded", r.GetEmailSubject());
+            Assert.Equal(inbox.Messages[0].Body, r.GetTextBody());
+            Assert.Equal(inbox.Messages[0].HtmlBody, r.GetHTMLBody());
+            PSTRepairEmailAttachments a = Assert.Single(r.GetAttachments());
+            Assert.Equal("data.bin", a.GetAttachmentFileName());
+            Assert.Equal(data, a.GetAttachmentData());
+        }
+
+        [Fact]
+        public void LostMessageIsShownUnderTheLostEmailNode()
+        {
+            PstFolder inbox;
+            PstFile file = Mailbox(out inbox);
+            inbox.Messages.Add(Mail("Linked", "still in its folder"));
+            PstMessage lost = Mail("Lost one", "found again");
+            lost.Unlinked = true;
+            inbox.Messages.Add(lost);
+            PSTRepairCustomTreeNode tree = Open(file);
+
+            Assert.Equal("Linked", Assert.Single(Emails(Items(tree, "Inbox"))).GetEmailSubject());
+            PSTRepairEmailItemsReader r = Assert.Single(Emails(Items(tree, "Lost Email (1)")));
+            Assert.Equal("Lost one", r.GetEmailSubject());
+            Assert.Equal("found again", r.GetTextBody());
+        }
+
+        [Fact]
+        public void DamagedMessageIsSkippedAndTheRestRead()
+        {
+            PstFolder inbox;
+            PstFile file = Mailbox(out inbox);
+            inbox.Messages.Add(Mail("First", "one"));
+            PstMessage damaged = Mail("Broken", "two");
+            damaged.Damaged = true;
+            inbox.Messages.Add(damaged);
+            inbox.Messages.Add(Mail("Third", "three", new PstAttachment("a.txt", Encoding.ASCII.GetBytes(SampleMailboxes.AttachmentText))));
+            PSTRepairCustomTreeNode tree = Open(file);
+
+            List<PSTRepairEmailItemsReader> mails = Emails(Items(tree, "Inbox"));
+            Assert.Equal(new[] { "First", "Third" }, mails.Select(m => m.GetEmailSubject()).OrderBy(x => x).ToArray());
+            PSTRepairEmailItemsReader third = mails.Single(m => m.GetEmailSubject() == "Third");
+            Assert.Equal("three", third.GetTextBody());
+            Assert.Equal(SampleMailboxes.AttachmentText, Encoding.ASCII.GetString(Assert.Single(third.GetAttachments()).GetAttachmentData()));
+        }
+    }
+}
