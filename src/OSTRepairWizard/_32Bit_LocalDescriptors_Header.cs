@@ -6,16 +6,16 @@ namespace OSTRepairWizard
     {
         public byte signature;
         public byte nodeLevel;
-        public byte itemsAmount;
+        public short itemsAmount;
 
         /// <summary>
-        /// The array needs at least 3 bytes, or this throws IndexOutOfRangeException.
+        /// The array needs at least 4 bytes, or this throws IndexOutOfRangeException.
         /// </summary>
         public _32Bit_LocalDescriptors_Header(byte[] array)
         {
             this.signature = array[0];
             this.nodeLevel = array[1];
-            this.itemsAmount = array[2];
+            this.itemsAmount = BitConverter.ToInt16(array, 2);
         }
     }
 }
