@@ -55,6 +55,8 @@ namespace Aspose.Email
         {
             if (string.IsNullOrEmpty(DisplayName) || DisplayName == Address)
                 return Address ?? string.Empty;
+            if (string.IsNullOrEmpty(Address))
+                return DisplayName;
             return DisplayName + " <" + Address + ">";
         }
 
@@ -73,9 +75,14 @@ namespace Aspose.Email
             if (addresses == null)
                 throw new ArgumentNullException("addresses");
             InternetAddressList list;
-            if (!InternetAddressList.TryParse(addresses.Replace(';', ','), out list))
-                throw new FormatException("Can't read the addresses \"" + addresses + "\".");
-            return From(list);
+            if (InternetAddressList.TryParse(addresses.Replace(';', ','), out list))
+                return From(list);
+            // Display names without addresses (as the mailbox reader gives Cc and Bcc) stay names.
+            MailAddressCollection names = new MailAddressCollection();
+            foreach (string name in addresses.Split(';', ','))
+                if (name.Trim().Length > 0)
+                    names.Add(new MailAddress(string.Empty, name.Trim()));
+            return names;
         }
 
         internal void AddTo(InternetAddressList list)

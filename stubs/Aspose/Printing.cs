@@ -1,6 +1,7 @@
 // A small stand-in for Aspose.Email's MailPrinter (Aspose.Email.Printing), printing a message
-// as plain text: its header lines, a blank line and the body (the text body, or the HTML body
-// turned into text with MimeKit's HTML tokenizer). Only the members the program calls are here.
+// as plain text: with no formatting flags (the only value the program sets) no header lines of
+// its own, only the body: the HTML body turned into text with MimeKit's HTML tokenizer, or the
+// text body when there is no HTML body. Only the members the program calls are here.
 using System;
 using System.IO;
 using System.Text;
@@ -26,20 +27,10 @@ namespace Aspose.Email.Printing
         public void Print(MailMessage message, string fileName, PrintFormat format)
         {
             StringBuilder text = new StringBuilder();
-            if (message.From != null)
-                text.AppendLine("From: " + message.From);
-            if (message.Date != DateTime.MinValue)
-                text.AppendLine("Sent: " + message.Date);
-            if (message.To != null && message.To.Count > 0)
-                text.AppendLine("To: " + message.To);
-            if (message.CC != null && message.CC.Count > 0)
-                text.AppendLine("Cc: " + message.CC);
-            text.AppendLine("Subject: " + message.Subject);
-            text.AppendLine();
-            if (!string.IsNullOrEmpty(message.Body))
-                text.AppendLine(message.Body);
-            else if (!string.IsNullOrEmpty(message.HtmlBody))
+            if (!string.IsNullOrEmpty(message.HtmlBody))
                 text.AppendLine(HtmlText(message.HtmlBody));
+            else
+                text.AppendLine(message.Body);
             File.WriteAllText(fileName, text.ToString(), new UTF8Encoding(false));
         }
 
