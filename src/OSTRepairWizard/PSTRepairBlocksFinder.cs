@@ -1461,9 +1461,9 @@ namespace OSTRepairWizard
                         // The offset inside the window. Example: 9000000 - 8388608 = 611392.
                         long positionDisk = position - (region - __FullBlockSize);
 
-                        // When the offset inside the window is zero or negative, the array is
+                        // When the offset inside the window is negative, the array is
                         // returned as all zeros.
-                        if ((positionDisk - remainingBBytes) > 0)
+                        if ((positionDisk - remainingBBytes) >= 0)
                         {
                             System.Buffer.BlockCopy(_FullBlock,
                                   (int)positionDisk - remainingBBytes, array,
@@ -1496,7 +1496,7 @@ namespace OSTRepairWizard
                             {
                                 positionDisk = position;
                             }
-                            if ((positionDisk - remainingBBytes) > 0)
+                            if ((positionDisk - remainingBBytes) >= 0)
                             {
                                 System.Buffer.BlockCopy(_FullBlock,
                                     (int)positionDisk - remainingBBytes, array,

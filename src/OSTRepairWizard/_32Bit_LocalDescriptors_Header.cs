@@ -9,7 +9,7 @@ namespace OSTRepairWizard
         public short itemsAmount;
 
         /// <summary>
-        /// The array needs at least 4 bytes, or this throws IndexOutOfRangeException.
+        /// The array needs at least 4 bytes, or this throws.
         /// </summary>
         public _32Bit_LocalDescriptors_Header(byte[] array)
         {

@@ -70,27 +70,28 @@ namespace Aspose.Email.Storage.Pst
         public static PersonalStorage FromFile(string fileName)
         {
             PersonalStorage storage = new PersonalStorage(fileName);
-            byte[] data = File.ReadAllBytes(fileName);
-            int position = Array.IndexOf(data, (byte)'\n') + 1;
-            while (position > 0 && position < data.Length)
+            using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
-                int end = Array.IndexOf(data, (byte)'\n', position);
-                string[] fields = Encoding.UTF8.GetString(data, position, end - position).Split('\t');
-                int length = int.Parse(fields[3]);
-                position = end + 1 + length + 1;
-                if (fields[0] == "STORE")
+                // item contents are skipped, not read, so a file past 2 GB reads back too
+                ReadLine(stream);
+                for (string line = ReadLine(stream); line != null; line = ReadLine(stream))
                 {
-                    storage.Store.DisplayName = fields[2];
-                    continue;
-                }
-                FolderInfo folder = storage.RootFolder;
-                string[] names = fields[1].Split('\\');
-                for (int i = 1; i < names.Length; i++)
-                    folder = folder.GetSubFolder(names[i]) ?? folder.Restore(names[i], fields[0] == "FOLDER" && i == names.Length - 1 ? fields[2] : null);
-                if (fields[0] != "FOLDER")
-                {
-                    folder.ContentCount++;
-                    storage.lastId = Math.Max(storage.lastId, Convert.ToInt32(fields[2], 16));
+                    string[] fields = line.Split('\t');
+                    stream.Seek(long.Parse(fields[3]) + 1, SeekOrigin.Current);
+                    if (fields[0] == "STORE")
+                    {
+                        storage.Store.DisplayName = fields[2];
+                        continue;
+                    }
+                    FolderInfo folder = storage.RootFolder;
+                    string[] names = fields[1].Split('\\');
+                    for (int i = 1; i < names.Length; i++)
+                        folder = folder.GetSubFolder(names[i]) ?? folder.Restore(names[i], fields[0] == "FOLDER" && i == names.Length - 1 ? fields[2] : null);
+                    if (fields[0] != "FOLDER")
+                    {
+                        folder.ContentCount++;
+                        storage.lastId = Math.Max(storage.lastId, Convert.ToInt32(fields[2], 16));
+                    }
                 }
             }
             return storage;
@@ -124,6 +125,19 @@ namespace Aspose.Email.Storage.Pst
                 stream.Write(content, 0, content.Length);
                 stream.WriteByte((byte)'\n');
             }
+        }
+
+        /// <summary>The UTF-8 line up to the next '\n' (not included), or null at the end of the file.</summary>
+        private static string ReadLine(Stream stream)
+        {
+            List<byte> bytes = new List<byte>();
+            for (int b = stream.ReadByte(); b != '\n'; b = stream.ReadByte())
+            {
+                if (b == -1)
+                    return bytes.Count > 0 ? Encoding.UTF8.GetString(bytes.ToArray()) : null;
+                bytes.Add((byte)b);
+            }
+            return Encoding.UTF8.GetString(bytes.ToArray());
         }
 
         private static string Clean(string text)

@@ -97,10 +97,6 @@ namespace OSTRepairWizard.Tests
             return m;
         }
 
-        internal static PstFile MailboxX(out PstFolder inbox) { return Mailbox(out inbox); }
-        internal static PstMessage MailX(string s, string b, params PstAttachment[] a) { return Mail(s, b, a); }
-        internal PSTRepairCustomTreeNode OpenX(PstFile f) { return Open(f); }
-        internal PSTRepairMessageItems ItemsX(PSTRepairCustomTreeNode t, string n) { return Items(t, n); }
         static PstFile Mailbox(out PstFolder inbox)
         {
             var file = new PstFile { DisplayName = SampleMailboxes.StoreName };
@@ -246,6 +242,40 @@ namespace OSTRepairWizard.Tests
             PSTRepairEmailAttachments a = Assert.Single(r.GetAttachments());
             Assert.Equal("data.bin", a.GetAttachmentFileName());
             Assert.Equal(data, a.GetAttachmentData());
+        }
+
+        [Fact]
+        public void AnsiMessageWithMoreThan255SubnodesKeepsAllAttachments()
+        {
+            PstFolder inbox;
+            PstFile file = Mailbox(out inbox);
+            file.Ansi = true;
+            PstMessage mail = Mail("Many", "body");
+            for (int i = 0; i < 300; i++)
+                mail.Attachments.Add(new PstAttachment("f" + i + ".txt", new[] { (byte)'a', (byte)i }));
+            inbox.Messages.Add(mail);
+            PSTRepairCustomTreeNode tree = Open(file);
+
+            List<PSTRepairEmailAttachments> attachments = Assert.Single(Emails(Items(tree, "Inbox"))).GetAttachments();
+            Assert.Equal(300, attachments.Count);
+            Assert.Equal("f299.txt", attachments[299].GetAttachmentFileName());
+        }
+
+        [Fact]
+        public void MessageStartingOnTheScanWindowBoundaryIsRead()
+        {
+            PstFolder inbox;
+            PstFile file = Mailbox(out inbox);
+            inbox.Messages.Add(Mail("Filler", "filler", new PstAttachment("big.bin", new byte[4031272])));
+            inbox.Messages.Add(Mail("Boundary", "after the window boundary"));
+            // the filler's size puts the second message's property block at the 4 MB window start;
+            // cyclic-encoded tables are checked from the window
+            Assert.Equal(0xBC, PstFileWriter.Build(file)[0x400003]);
+            file.CryptMethod = PstFile.CryptCyclic;
+            PSTRepairCustomTreeNode tree = Open(file);
+
+            List<PSTRepairEmailItemsReader> mails = Emails(Items(tree, "Inbox"));
+            Assert.Equal("after the window boundary", mails.Single(m => m.GetEmailSubject() == "Boundary").GetTextBody());
         }
 
         [Fact]

@@ -984,8 +984,8 @@ namespace OSTRepairWizard.Tests
                 long amapCount = (pos - FirstAMap + AMapInterval - 1) / AMapInterval;
                 if (amapCount < 1) amapCount = 1;
                 long eof = FirstAMap + amapCount * AMapInterval;
-                if (eof > FirstPMap + PMapInterval)
-                    throw new NotSupportedException("files past the first PMap range (FMap pages) are not written");
+                if (amapCount > 128)
+                    throw new NotSupportedException("files past the first 128 AMaps (FMap pages) are not written");
                 var file = new byte[eof];
 
                 foreach (Block b in blocks)
@@ -1001,14 +1001,15 @@ namespace OSTRepairWizard.Tests
                 // PMap (deprecated; all bits set) and the AMaps (one bit a 64-byte unit, set when used).
                 var pmap = new byte[MapBytes];
                 for (int i = 0; i < pmap.Length; i++) pmap[i] = 0xFF;
-                WriteMapPage(file, FirstPMap, 0x83, pmap);
+                for (long p = FirstPMap; p < eof; p += PMapInterval)
+                    WriteMapPage(file, p, 0x83, pmap);
                 long free = 0;
                 for (long a = 0; a < amapCount; a++)
                 {
                     long start = FirstAMap + a * AMapInterval;
                     var bits = new byte[MapBytes];
                     MarkUsed(bits, start, start, PageSize);
-                    if (a == 0) MarkUsed(bits, start, FirstPMap, PageSize);
+                    for (long p = FirstPMap; p < eof; p += PMapInterval) MarkUsed(bits, start, p, PageSize);
                     foreach (Block b in blocks) MarkUsed(bits, start, b.Ib, BlockSize(b.Data.Length));
                     foreach (Page p in pages) MarkUsed(bits, start, p.Ib, PageSize);
                     foreach (byte x in bits)
