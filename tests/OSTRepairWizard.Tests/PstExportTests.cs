@@ -148,13 +148,13 @@ namespace OSTRepairWizard.Tests
         /// <summary>
         /// The split's smallest entry is 2 GB, checked (CheckPstSize) against the length of the file being written before
         /// each item. The generator writes files up to 32 MB, so the input is 71 copies of a source file whose one email
-        /// carries 30.6 MB of attachments: 70 of them take the file past 2 GB, and the next email starts a new file.
+        /// carries 31 MB of attachments: 70 of them take the file past 2 GB, and the next email starts a new file.
         /// </summary>
         [Fact]
         public void SplitStartsANewFileOnceTheChosenSizeIsPassed()
         {
             PstFile mailbox = SampleMailboxes.OneEmail();
-            byte[] part = new byte[7650000];
+            byte[] part = new byte[7750000];
             new Random(1).NextBytes(part);
             for (int a = 0; a < 4; a++)
                 mailbox.Root.Folders[0].Folders[0].Messages[0].Attachments.Add(new PstAttachment("part" + a + ".bin", part));

@@ -10,22 +10,6 @@ namespace OSTRepairWizard.Tests
     /// <summary>The wizard's own steps on the real MainWindow: start, scan, folder choice.</summary>
     public class WindowTests
     {
-        /// <summary>Runs act while a timer closes each message box it shows; returns how many were shown.</summary>
-        static int AnswerBoxes(ExportHarness h, Action act)
-        {
-            int shown = 0;
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f != h.Window && f.GetType().Name.Contains("MessageBox")) { shown++; f.Close(); }
-            };
-            timer.Start();
-            try { act(); }
-            finally { timer.Stop(); timer.Dispose(); }
-            return shown;
-        }
-
         [Fact]
         public void StartOpensOnTheFirstStepAsAnUnregisteredTrial()
         {
@@ -58,6 +42,8 @@ namespace OSTRepairWizard.Tests
                     Assert.Equal("Top of Personal Folders", top.Text);
                     Assert.Equal(new[] { "Deleted Items", "Inbox (1)", "Sent Items" }, top.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
                 }
+                Assert.Equal(new[] { "first.ost (1 Items)", "second.ost (1 Items)" },
+                    h.Get<PSTRepairParentFormController>("parentFormController")._FilesList.Select(f => f.filename).OrderBy(n => n).ToArray());
                 Assert.False(h.Get<GroupBox>("ProgressGroupBox").Visible);
                 Assert.False(h.Get<Button>("StopButton").Visible);
             }
@@ -72,6 +58,7 @@ namespace OSTRepairWizard.Tests
                 PstFileWriter.Write(second, SampleMailboxes.OneEmail());
                 h.Scan();
 
+                foreach (TreeNode file in h.Tree.Nodes) file.Checked = false;
                 h.Tree.Nodes[1].Nodes[0].Checked = true;
                 h.Next();
 
@@ -89,10 +76,12 @@ namespace OSTRepairWizard.Tests
             using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
             {
                 h.Scan();
+                h.Tree.Nodes[0].Checked = false;
                 Assert.DoesNotContain(ExportHarness.All(h.Tree.Nodes), n => n.Checked);
 
-                Assert.Equal(1, AnswerBoxes(h, h.Next));
+                h.Next();
 
+                Assert.Single(h.Messages);
                 Assert.Equal(3, h.Get<int>("CurrentStep"));
                 Assert.Equal(2, h.Get<TabControl>("MainTabs").SelectedIndex);
             }
