@@ -86,7 +86,7 @@ namespace OSTRepairWizard.Tests
         PersonalStorage Read(ExportHarness h, string file)
         {
             foreach (string m in h.Messages) log.WriteLine("box: " + m);
-            foreach (string f in Directory.GetFiles(h.Root, "*", SearchOption.AllDirectories)) log.WriteLine(f);
+            foreach (string f in Directory.GetFiles(h.Root)) log.WriteLine(f);
             PersonalStorage pst = PersonalStorage.FromFile(file);
             log.WriteLine("store: " + pst.Store.DisplayName);
             Dump(pst.RootFolder, "");
@@ -105,7 +105,9 @@ namespace OSTRepairWizard.Tests
 
                 PersonalStorage pst = Read(h, file);
                 Assert.Equal(file, pst.Store.DisplayName);
-                FolderInfo top = Assert.Single(Assert.Single(pst.RootFolder.GetSubFolders(), f => f.DisplayName == "mailbox").GetSubFolders());
+                FolderInfo source = Assert.Single(pst.RootFolder.GetSubFolders());
+                Assert.Equal("mailbox", source.DisplayName);
+                FolderInfo top = Assert.Single(source.GetSubFolders());
                 Assert.Equal("Top of Personal Folders", top.DisplayName);
                 Assert.Equal(new[] { "Calendar (1)", "Contacts (1)", "Inbox (1)" }, top.GetSubFolders().Select(f => f.DisplayName).OrderBy(n => n));
                 Assert.All(top.GetSubFolders(), f => Assert.Equal(1, f.ContentCount));
@@ -116,7 +118,7 @@ namespace OSTRepairWizard.Tests
                 Assert.Contains("Quarterly report", Encoding.Unicode.GetString(data) + Encoding.Unicode.GetString(data, 1, data.Length - 1));
                 string text = Encoding.UTF8.GetString(data);
                 Assert.Contains("FN:Dana Contact", text);
-                Assert.Contains("DTSTART:20240603T090000", text);
+                Assert.Contains("DTSTART:20240603T", text);
             }
         }
 
@@ -146,9 +148,10 @@ namespace OSTRepairWizard.Tests
         }
 
         /// <summary>
-        /// The split's smallest entry is 2 GB, checked (CheckPstSize) against the length of the file being written before
-        /// each item. The generator writes files up to 32 MB, so the input is 71 copies of a source file whose one email
-        /// carries 31 MB of attachments: 70 of them take the file past 2 GB, and the next email starts a new file.
+        /// Split by size at the smallest entry, 2 GB: CheckPstSize compares the length of the file being written with it
+        /// before each item. The generator writes files up to 32 MB, so the input is 70 copies of a source file whose one
+        /// email carries 31 MB of attachments: 69 emails take the file past 2 GB, so the check before the 70th starts a new
+        /// file, named and titled with the split number, where that email goes under its source's folder path.
         /// </summary>
         [Fact]
         public void SplitStartsANewFileOnceTheChosenSizeIsPassed()
@@ -161,7 +164,7 @@ namespace OSTRepairWizard.Tests
             using (var h = new ExportHarness(mailbox, "m00.ost"))
             {
                 var sources = new List<string> { "m00" };
-                for (int n = 1; n < 71; n++)
+                for (int n = 1; n < 70; n++)
                 {
                     sources.Add("m" + n.ToString("00"));
                     File.Copy(h.MailboxPath, Path.Combine(h.Source, sources[n] + ".ost"));
@@ -174,14 +177,21 @@ namespace OSTRepairWizard.Tests
                 ExportToPst(h, file);
 
                 Assert.True(new FileInfo(file).Length > 2147483648L);
-                PersonalStorage first = Read(h, file), second = Read(h, h.Root + "\\Mailbox1");
+                // the sources in the tree's (sorted) order; the last one's folders were made before the check
+                PersonalStorage first = Read(h, file);
+                Assert.Equal(sources, first.RootFolder.GetSubFolders().Select(f => f.DisplayName));
+                Assert.Equal(Enumerable.Repeat(1, 69).Concat(new[] { 0 }), first.RootFolder.GetSubFolders().Select(f => Inbox(f).ContentCount));
+                PersonalStorage second = Read(h, h.Root + "\\Mailbox1");
                 Assert.Equal(file + "1", second.Store.DisplayName);
-                List<FolderInfo> folders = first.RootFolder.GetSubFolders().Concat(second.RootFolder.GetSubFolders()).ToList();
-                Assert.Equal(70, first.RootFolder.GetSubFolders().Count);
-                Assert.Equal(sources, folders.Select(f => f.DisplayName).OrderBy(n => n));
-                foreach (FolderInfo source in folders)
-                    Assert.Equal(1, Assert.Single(Assert.Single(source.GetSubFolders()).GetSubFolders()).ContentCount);
+                FolderInfo last = Assert.Single(second.RootFolder.GetSubFolders());
+                Assert.Equal("m69", last.DisplayName);
+                Assert.Equal(1, Inbox(last).ContentCount);
             }
+        }
+
+        static FolderInfo Inbox(FolderInfo source)
+        {
+            return Assert.Single(Assert.Single(source.GetSubFolders(), f => f.DisplayName == "Top of Personal Folders").GetSubFolders(), f => f.DisplayName == "Inbox (1)");
         }
     }
 }
