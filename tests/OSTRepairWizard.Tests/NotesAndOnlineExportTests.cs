@@ -174,23 +174,6 @@ namespace OSTRepairWizard.Tests
             }
         }
 
-        /// <summary>The one-email sample with a Contacts folder (one contact) and a Calendar folder (one appointment).</summary>
-        static PstFile MailContactAndAppointment()
-        {
-            PstFile file = SampleMailboxes.OneEmail();
-            PstFolder top = file.Root.Folders[0];
-            var contact = new PstMessage { MessageClass = "IPM.Contact", Subject = "Dana Contact" };
-            contact.Properties.Add(PstProp.Str(0x3001, "Dana Contact"));   // PidTagDisplayName
-            contact.Properties.Add(PstProp.Str(0x3A06, "Dana"));           // PidTagGivenName
-            contact.Properties.Add(PstProp.Str(0x3A11, "Contact"));        // PidTagSurname
-            top.Add(new PstFolder("Contacts", "IPF.Contact")).Messages.Add(contact);
-            var appointment = new PstMessage { MessageClass = "IPM.Appointment", Subject = "Planning" };
-            appointment.Properties.Add(PstProp.Time(0x0060, new DateTime(2024, 6, 3, 9, 0, 0, DateTimeKind.Utc)));   // PidTagStartDate
-            appointment.Properties.Add(PstProp.Time(0x0061, new DateTime(2024, 6, 3, 10, 30, 0, DateTimeKind.Utc))); // PidTagEndDate
-            top.Add(new PstFolder("Calendar", "IPF.Appointment")).Messages.Add(appointment);
-            return file;
-        }
-
         /// <summary>
         /// Saving type 11, the online mailbox (list index 11): Next runs ProcessWorker -> Office365Option -> StartWorker ->
         /// ExportToExchange with the EWS stand-in, pointed at a local mailbox folder by EWS_LOCAL_MAILBOX.
@@ -198,7 +181,7 @@ namespace OSTRepairWizard.Tests
         [Fact]
         public void OnlineExportStoresMailContactAndAppointmentInTheMailbox()
         {
-            using (var h = new ExportHarness(MailContactAndAppointment()))
+            using (var h = new ExportHarness(SampleMailboxes.MailContactAndAppointment()))
             {
                 string mailboxes = Path.Combine(h.Root, "mailboxes");
                 Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", mailboxes);

@@ -26,23 +26,6 @@ namespace OSTRepairWizard.Tests
             this.log = log;
         }
 
-        /// <summary>The one-email sample with a Contacts folder (one contact) and a Calendar folder (one appointment).</summary>
-        static PstFile MailContactAndAppointment()
-        {
-            PstFile file = SampleMailboxes.OneEmail();
-            PstFolder top = file.Root.Folders[0];
-            var contact = new PstMessage { MessageClass = "IPM.Contact", Subject = "Dana Contact" };
-            contact.Properties.Add(PstProp.Str(0x3001, "Dana Contact"));   // PidTagDisplayName
-            contact.Properties.Add(PstProp.Str(0x3A06, "Dana"));           // PidTagGivenName
-            contact.Properties.Add(PstProp.Str(0x3A11, "Contact"));        // PidTagSurname
-            top.Add(new PstFolder("Contacts", "IPF.Contact")).Messages.Add(contact);
-            var appointment = new PstMessage { MessageClass = "IPM.Appointment", Subject = "Planning" };
-            appointment.Properties.Add(PstProp.Time(0x0060, new DateTime(2024, 6, 3, 9, 0, 0, DateTimeKind.Utc)));   // PidTagStartDate
-            appointment.Properties.Add(PstProp.Time(0x0061, new DateTime(2024, 6, 3, 10, 30, 0, DateTimeKind.Utc))); // PidTagEndDate
-            top.Add(new PstFolder("Calendar", "IPF.Appointment")).Messages.Add(appointment);
-            return file;
-        }
-
         /// <summary>
         /// Scans the source folder and gives each scanned file's tree and location the path Windows would list,
         /// backslashes to the file name (Mono lists "...\source/name"), as ConvertToPst names its folders and files
@@ -96,7 +79,7 @@ namespace OSTRepairWizard.Tests
         [Fact]
         public void ExportWritesCheckedFoldersWithAllItemsIntoOneNewFile()
         {
-            using (var h = new ExportHarness(MailContactAndAppointment()))
+            using (var h = new ExportHarness(SampleMailboxes.MailContactAndAppointment()))
             {
                 string file = h.Root + "\\Mailbox.pst";
                 Scan(h);
@@ -127,7 +110,7 @@ namespace OSTRepairWizard.Tests
         {
             using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
             {
-                PstFileWriter.Write(Path.Combine(h.Source, "archive.ost"), MailContactAndAppointment());
+                PstFileWriter.Write(Path.Combine(h.Source, "archive.ost"), SampleMailboxes.MailContactAndAppointment());
                 string file = h.Root + "\\Mailbox.pst";
                 Scan(h);
                 h.Check("Inbox");

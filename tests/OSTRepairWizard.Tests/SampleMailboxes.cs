@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 
 namespace OSTRepairWizard.Tests
@@ -32,6 +33,23 @@ namespace OSTRepairWizard.Tests
             mail.Recipients.Add(new PstRecipient("Carol Copy", "carol@example.com", PstRecipient.Cc));
             mail.Attachments.Add(new PstAttachment("report.txt", Encoding.ASCII.GetBytes(AttachmentText)) { MimeType = "text/plain" });
             inbox.Messages.Add(mail);
+            return file;
+        }
+
+        /// <summary>The one-email sample with a Contacts folder (one contact) and a Calendar folder (one appointment).</summary>
+        public static PstFile MailContactAndAppointment()
+        {
+            PstFile file = OneEmail();
+            PstFolder top = file.Root.Folders[0];
+            var contact = new PstMessage { MessageClass = "IPM.Contact", Subject = "Dana Contact" };
+            contact.Properties.Add(PstProp.Str(0x3001, "Dana Contact"));   // PidTagDisplayName
+            contact.Properties.Add(PstProp.Str(0x3A06, "Dana"));           // PidTagGivenName
+            contact.Properties.Add(PstProp.Str(0x3A11, "Contact"));        // PidTagSurname
+            top.Add(new PstFolder("Contacts", "IPF.Contact")).Messages.Add(contact);
+            var appointment = new PstMessage { MessageClass = "IPM.Appointment", Subject = "Planning" };
+            appointment.Properties.Add(PstProp.Time(0x0060, new DateTime(2024, 6, 3, 9, 0, 0, DateTimeKind.Utc)));   // PidTagStartDate
+            appointment.Properties.Add(PstProp.Time(0x0061, new DateTime(2024, 6, 3, 10, 30, 0, DateTimeKind.Utc))); // PidTagEndDate
+            top.Add(new PstFolder("Calendar", "IPF.Appointment")).Messages.Add(appointment);
             return file;
         }
     }
