@@ -524,7 +524,7 @@ namespace OSTRepairWizard
                         String FolderPath = string.Empty;
                         // The folder is taken from the first picked file. The dialog returns files
                         // from one folder, so it holds for all of them.
-                        int intIndex = names[0].ToString().LastIndexOf('\\');
+                        int intIndex = names[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
                         if (intIndex != -1)
                         {
                             FolderPath = names[0].ToString().Substring(0, intIndex + 1);
@@ -538,7 +538,7 @@ namespace OSTRepairWizard
                             {
                                 sourceFilePath = names[i];
                                 string strFileName = string.Empty;
-                                int intFileIndex = sourceFilePath.ToString().LastIndexOf('\\');
+                                int intFileIndex = sourceFilePath.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                                 if (intFileIndex != -1)
                                 {
                                     strFileName = sourceFilePath.ToString().Substring(intFileIndex + 1);

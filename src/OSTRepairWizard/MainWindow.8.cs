@@ -299,8 +299,8 @@ namespace OSTRepairWizard
                     if (length > 0)
                     {
                         // Only the first file's folder is shown, e.g. "C:\Mail\a.ost" gives
-                        // "C:\Mail". A name without a backslash leaves the text unchanged.
-                        int count = strFileNames[0].ToString().LastIndexOf('\\');
+                        // "C:\Mail". A name without a directory separator leaves the text unchanged.
+                        int count = strFileNames[0].ToString().LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                         if (count != -1)
                         {
                             string str = strFileNames[0].Substring(0, count);

@@ -113,7 +113,7 @@ namespace OSTRepairWizard.Tests
             Pump();
         }
 
-        void WaitWhile(Func<bool> busy)
+        public void WaitWhile(Func<bool> busy)
         {
             DateTime end = DateTime.Now.AddMinutes(2);
             while (busy() && DateTime.Now < end)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -46,6 +47,38 @@ namespace OSTRepairWizard.Tests
                     h.Get<PSTRepairParentFormController>("parentFormController")._FilesList.Select(f => f.filename).OrderBy(n => n).ToArray());
                 Assert.False(h.Get<GroupBox>("ProgressGroupBox").Visible);
                 Assert.False(h.Get<Button>("StopButton").Visible);
+            }
+        }
+
+        [Fact]
+        public void FilesPickedWithFilesAreScanned()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail(), "picked.ost"))
+            {
+                h.Next();
+                // The user types the file's full path in the open dialog and presses its Open button.
+                var dialog = h.Get<OpenFileDialog>("openFileDialog1");
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += delegate
+                {
+                    const BindingFlags any = BindingFlags.Instance | BindingFlags.NonPublic;
+                    var form = (Form)typeof(FileDialog).GetField("form", any).GetValue(dialog);
+                    if (form == null || !form.Visible) return;
+                    timer.Stop();
+                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", any).GetValue(dialog)).Text = h.MailboxPath;
+                    ((Button)typeof(FileDialog).GetField("openSaveButton", any).GetValue(dialog)).PerformClick();
+                };
+                timer.Start();
+                h.Get<Button>("browseFilesButton").PerformClick();
+                timer.Dispose();
+                Assert.Equal(h.Source, h.Get<TextBox>("DirectoryTextBox").Text);
+
+                h.Next();
+                h.WaitWhile(() => h.Get<System.ComponentModel.BackgroundWorker>("ScanWorker").IsBusy);
+
+                TreeNode file = Assert.Single(h.Tree.Nodes.Cast<TreeNode>());
+                Assert.Equal(h.MailboxPath, file.Text);
+                Assert.Equal("Top of Personal Folders", Assert.Single(file.Nodes.Cast<TreeNode>()).Text);
             }
         }
 
