@@ -154,6 +154,19 @@ namespace OSTRepairWizard.Tests
             }
         }
 
+        [Fact]
+        public void RtfBodyHtmlPassOfAHyperlinkWithoutItsClosingQuoteMasksItToTheEnd()
+        {
+            // The HTML pass of an RTF body (RTFConversion.HTMLManipulator), on a buffer that ends
+            // inside a hyperlink field's quoted target.
+            char[] rtf = "see HYPERLINK \"http://example.com".ToCharArray();
+            Exception e = Record.Exception(() => new RTFConversion.HTMLManipulator(rtf)._ReturnHTML());
+            // The blank hidden strings make the result's final replace throw ArgumentException;
+            // the pass itself must not run past the buffer.
+            Assert.IsNotType<IndexOutOfRangeException>(e);
+            Assert.Equal("see " + new string('~', rtf.Length - 4), new string(rtf));
+        }
+
         /// <summary>One item of the given class, alone in a folder of the given container class.</summary>
         PSTRepairEmailStructure OneItem(string containerClass, string messageClass, PSTRepairItemType type, params PstProp[] props)
         {

@@ -30,11 +30,11 @@ namespace OSTRepairWizard.RTFConversion
 		}
 
 		/// <summary>
-		/// Expects position at an 'H'; reads nine characters ahead without a bounds check.
+		/// Expects position at an 'H'; matches only where all nine characters lie in the buffer.
 		/// </summary>
 		private void RemoveHyperlink()
 		{
-			if (rtf[position] == 'H' && rtf[position + 1] == 'Y' && rtf[position + 2] == 'P' && rtf[position + 3] == 'E' && rtf[position + 4] == 'R' && rtf[position + 5] == 'L' && rtf[position + 6] == 'I' && rtf[position + 7] == 'N' && rtf[position + 8] == 'K')
+			if (position + 8 < rtf.Length && rtf[position] == 'H' && rtf[position + 1] == 'Y' && rtf[position + 2] == 'P' && rtf[position + 3] == 'E' && rtf[position + 4] == 'R' && rtf[position + 5] == 'L' && rtf[position + 6] == 'I' && rtf[position + 7] == 'N' && rtf[position + 8] == 'K')
 			{
 				rtf[position] = '~';
 				rtf[position + 1] = '~';
@@ -46,9 +46,10 @@ namespace OSTRepairWizard.RTFConversion
 				rtf[position + 7] = '~';
 				rtf[position + 8] = '~';
 				// After masking the keyword, masks everything through the second double quote,
-				// covering the quoted link target, and leaves position just past it.
+				// covering the quoted link target, and leaves position just past it (or at the end of
+				// the buffer when fewer than two quotes follow).
 				int num = 0;
-				while (num < 2)
+				while (num < 2 && position < rtf.Length)
 				{
 					if (rtf[position] == '"')
 					{
@@ -87,7 +88,7 @@ namespace OSTRepairWizard.RTFConversion
 
 		private bool IsControlCharacter()
 		{
-			if (rtf[position] != '{' && rtf[position] != '}' && rtf[position] != '\\')
+			if (position >= rtf.Length || rtf[position] != '{' && rtf[position] != '}' && rtf[position] != '\\')
 			{
 				return false;
 			}
