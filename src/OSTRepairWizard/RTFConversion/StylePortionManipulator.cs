@@ -21,8 +21,8 @@ namespace OSTRepairWizard.RTFConversion
         {
             _rtf = rtf;
             #region Handle Style Portions
-            // Style elements and stylesheet markers are paired by index, so the loop assumes there
-            // are at least as many stylesheet matches as style elements.
+            // Style elements and stylesheet markers are paired by index, so the loop stops at the
+            // shorter list; a style element past the last marker stays in the text after the styles.
             List<int> _styleLocations = ConstantFunctions._PatternMatch(_rtf, Constants.StyleElement);
             List<int> _stylesheet = ConstantFunctions._PatternMatch(_rtf, Constants.stylesheet);
             if (_styleLocations.Count > 0 && _stylesheet.Count > 0)
@@ -30,7 +30,7 @@ namespace OSTRepairWizard.RTFConversion
                 // The span ends at the last stylesheet's closing '>', so every style block lies
                 // between _styleStart and _styleEnd.
                 _styleEnd = _EndOfStyles(_stylesheet[_stylesheet.Count - 1]);
-                for (int i = 0; i < _styleLocations.Count; i++)
+                for (int i = 0; i < _styleLocations.Count && i < _stylesheet.Count; i++)
                 {
                     // A result of 0 here means no '>' was found, and _StyleString then loops zero
                     // times unless the start is also 0.
