@@ -38,7 +38,7 @@ namespace OSTRepairWizard.RTFConversion
                     {
                         htmlStart = _htmlLocations[0];
                         // This copies from the html start up to the first style element, leaving
-                        // that element out. It relies on htmlStart coming before _styleStart.
+                        // that element out; nothing when htmlStart comes after _styleStart.
                         array1 = _SubArrayFunc(htmlStart, _styleManipulator._styleStart);
                         // The +1 skips the '>' that closes the last style block.
                         array2 = _SubArrayFunc(_styleManipulator._styleEnd + 1);
@@ -107,9 +107,9 @@ namespace OSTRepairWizard.RTFConversion
             if (start < end)
                 returnArray = new char[end - start];
             else if (start > end)
-                returnArray = new char[start - end];
-            // When start is greater than end, the copy still begins at start, so it reads forward
-            // and not toward end.
+                returnArray = new char[0];
+            // When start is greater than end (a start marker after the first style element), no
+            // text runs from start up to end, so the array is empty.
             Array.Copy(_rtf, start, returnArray, 0, returnArray.Length);
             return returnArray;
         }
