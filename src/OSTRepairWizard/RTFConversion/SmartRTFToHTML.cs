@@ -143,9 +143,9 @@ namespace OSTRepairWizard.RTFConversion
         /// <returns></returns>
         private string _ReplaceLine(string input)
         {
-            // "PLACE" is removed first, so any "REPLACE" becomes "RE" before the second call runs.
-            input = input.Replace("PLACE", "");
+            // "REPLACE" is removed first, so it is not cut down to "RE" by the removal of "PLACE".
             input = input.Replace("REPLACE", "");
+            input = input.Replace("PLACE", "");
             return input;
         }//End Function
         /// <summary>
