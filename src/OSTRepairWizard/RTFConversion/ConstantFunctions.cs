@@ -44,7 +44,7 @@ namespace OSTRepairWizard.RTFConversion
             int i = 0;
             inputString = inputString.ToLower();
             i = inputString.IndexOf(patternString, 0);
-            if (i > 0)
+            if (i >= 0)
             {
                 Index.Add(i);
             }
