@@ -44,6 +44,20 @@ namespace OSTRepairWizard.Tests
         }
 
         [Fact]
+        public void RawBlockIsReadAtTheGivenPosition()
+        {
+            string path = Path.Combine(dir, "raw.bin");
+            byte[] data = Enumerable.Range(0, 2048).Select(k => (byte)(k * 7)).ToArray();
+            File.WriteAllBytes(path, data);
+            using (FileStream file = File.Open(path, FileMode.Open, FileAccess.Read))
+            {
+                var reader = new PSTRepairFileReader(file);
+                reader.Position = 100;
+                Assert.Equal(data.Skip(1024).Take(16).ToArray(), reader.ReadBlock(1024, 16));
+            }
+        }
+
+        [Fact]
         public void ScanShowsTheFolderTreeWithTheEmailCountedInItsFolder()
         {
             string path = Path.Combine(dir, "mailbox.pst");

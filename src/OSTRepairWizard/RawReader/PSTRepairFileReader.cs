@@ -151,6 +151,7 @@ namespace OSTRepairWizard.RawReader
                 if (dataType == DataType.FILE)
                 {
                     byte[] buf = new byte[len];
+                    this.pstFS.Position = pos;
                     // A short read near the end of the stream still returns a buffer of len bytes,
                     // padded with zeros.
                     int ret = this.pstFS.Read(buf, 0, len);
