@@ -147,7 +147,7 @@ namespace OSTRepairWizard
                     // One buffer is reused for every entry. This relies on the descriptor item
                     // constructor copying out the values it needs.
                     byte[] array = new byte[16];
-                    for (int i = 0; i < (int)headerData.numberOfItems; i++)
+                    for (int i = 0; i < (int)headerData.maximumItems; i++)
                     {
                         // Entry i starts at byte i * 16. For example, entry 3 covers bytes 48 to
                         // 63 of nodeItemsData.
@@ -182,7 +182,7 @@ namespace OSTRepairWizard
                 if (!flag)
                 {
                     byte[] array = new byte[32];
-                    for (int i = 0; i < (int)headerData.numberOfItems; i++)
+                    for (int i = 0; i < (int)headerData.maximumItems; i++)
                     {
                         Buffer.BlockCopy(headerData.nodeItemsData, i * 32, array, 0, array.Length);
                         _64Bit_DescriptorItem item = new _64Bit_DescriptorItem(array);

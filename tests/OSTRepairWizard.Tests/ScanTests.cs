@@ -57,6 +57,36 @@ namespace OSTRepairWizard.Tests
             }
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EntryPastTheItemCountOfALeafIndexPageIsKeptAsLost(bool ansi)
+        {
+            PstFile mailbox = SampleMailboxes.OneEmail();
+            mailbox.Ansi = ansi;
+            byte[] bytes = PstFileWriter.Build(mailbox);
+            // The first leaf node page (trailer type 0x81, level 0) counts one entry less, so its
+            // last entry is left in a free slot, as a deleted node's is.
+            int trailer = ansi ? 500 : 496, counts = ansi ? 496 : 488, cbEnt = ansi ? 16 : 32;
+            int page = Enumerable.Range(0, bytes.Length / 512).Select(p => p * 512)
+                .First(p => bytes[p + trailer] == 0x81 && bytes[p + trailer + 1] == 0x81 && bytes[p + counts + 3] == 0);
+            int nid = BitConverter.ToInt32(bytes, page + --bytes[page + counts] * cbEnt);
+            string path = Path.Combine(dir, "mailbox.pst");
+            File.WriteAllBytes(path, bytes);
+            using (new MainWindow())
+            {
+                MainWindow.blStopButton = false;
+
+                PSTRepairReader pst;
+                Scan(path, out pst);
+
+                if (ansi)
+                    Assert.Contains(pst._32Bit_LostDescriptorItems.Values, items => items.ContainsKey(nid));
+                else
+                    Assert.Contains(pst._64Bit_LostDescriptorItems.Values, items => items.ContainsKey(nid));
+            }
+        }
+
         [Fact]
         public void ScanShowsTheFolderTreeWithTheEmailCountedInItsFolder()
         {
