@@ -166,7 +166,7 @@ namespace OSTRepairWizard
             for (int i = 0; i < arrayHeader.arrayEntries; i++)
             {
                 value = arrayObj.ReadBytes(value.Length);
-                arrayValues.Add(System.BitConverter.ToInt32(value, 0));
+                arrayValues.Add(System.BitConverter.ToInt64(value, 0));
             }
 
             return arrayValues;
