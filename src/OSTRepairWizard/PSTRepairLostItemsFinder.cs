@@ -47,7 +47,7 @@ namespace OSTRepairWizard
         /// </summary>
         void ConvertTableBlockTo32BitOffsetItem(PSTRepairTableBlocks tableblock, ref _64Bit_OffsetItem offset, long key)
         {
-            offset.dataOffset = (int)tableblock.startOffset;
+            offset.dataOffset = tableblock.startOffset;
             offset.identifier = (int)key;
             offset.size = (short)tableblock.dataSize;
         }
