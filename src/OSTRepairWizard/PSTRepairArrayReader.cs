@@ -47,7 +47,7 @@ namespace OSTRepairWizard
         /// <returns>Returns true if the data is array data</returns>
         public static bool IsArrayData(byte[] array)
         {
-            if (array == null || array.Length <= 0)
+            if (array == null || array.Length <= 1)
                 return false;
 
             return array[0] == 1 && (array[1] == 1 || array[1] == 2);
