@@ -129,6 +129,8 @@ namespace OSTRepairWizard
             bool retVal;
             byte[] arrayReader = new byte[arrayLength];
             arrayReader = ReturnBlockData(offsetItemIdentifier, 0, arrayReader.Length);
+            if (arrayReader == null)
+                return false;
             // The trailer is the last 16 bytes. In this layout the type is at trailer offset 0 and
             // the size at offset 8.
             int arrayOffset = arrayReader.Length - 16;
@@ -157,6 +159,8 @@ namespace OSTRepairWizard
             bool retVal;
             byte[] arrayReader = new byte[arrayLength];
             arrayReader = ReturnBlockData(offsetItemIdentifier, 0, arrayReader.Length);
+            if (arrayReader == null)
+                return false;
             // With arrayLength 64, the trailer starts at byte 48, so the type is read at 52 and
             // the size at 56.
             int arrayOffset = arrayReader.Length - 16;
@@ -979,7 +983,7 @@ namespace OSTRepairWizard
                             arrayReader = PSTRepairCompressedPST.ReturnUnEncryptedArray(arrayReader, 0, 1);
                             int multiplier = ((BitConverter.ToInt16(arrayReader, 0) + 1) * 2) + 2;
                             lltype = decryptionFactor + 2 + multiplier;
-                            if (lltype < 8176
+                            if (lltype <= 8176
                                 && lltype > 0)
                             {
                                 int multiplier1 = getNextMultilpe1(lltype);
