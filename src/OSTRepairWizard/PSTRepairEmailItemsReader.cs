@@ -34,7 +34,7 @@ namespace OSTRepairWizard
 
         private int EmailTo = 0xe04;
 
-        private int EmailSubject = 112;
+        private int EmailSubject = 0x37;
 
         /// <summary>
         /// Constructor takes two parameters and initilizes the respective members
@@ -466,7 +466,7 @@ namespace OSTRepairWizard
         /// <summary>
         /// Reads a possibly large property. External values go through the local descriptor to a
         /// data block; LZFU-compressed data is decompressed. With write set, uncompressed bytes are
-        /// read as ASCII and every character 532 is removed, so non-ASCII bytes become '?'.
+        /// decoded by their type and every character 532 is removed.
         /// </summary>
         private string GetEmailItemLongValue(int identifier, bool write)
         {
@@ -596,7 +596,7 @@ namespace OSTRepairWizard
                             }
                             else if (write)
                             {
-                                string text = System.Text.Encoding.ASCII.GetString(tableData);
+                                string text = PSTRepairTableItemName.GetTableItemName(tableData, tableItem.itemDataType);
                                 return text.Replace(Convert.ToChar(532).ToString(), "");
                             }
                             else
@@ -862,7 +862,7 @@ namespace OSTRepairWizard
         {
             try
             {
-                // 4105 is 0x1009, read without the ASCII write path so the decoder handles it by
+                // 4105 is 0x1009, read without the write path so the decoder handles it by
                 // type.
                 return GetEmailItemLongValue(4105, false);
             }
@@ -897,8 +897,8 @@ namespace OSTRepairWizard
         {
             try
             {
-                // 4096 is 0x1000. The write path decodes uncompressed text as ASCII before the
-                // marker strip.
+                // 4096 is 0x1000. The write path decodes uncompressed text by its type before
+                // the marker strip.
                 int textBodyIdentifier = 4096;
                 string formattedString = GetEmailItemLongValue(textBodyIdentifier, true);
                 return TrimNullValues(formattedString);

@@ -111,10 +111,12 @@ namespace OSTRepairWizard.Tests
             PstFile file = SampleMailboxes.OneEmail();
             PstMessage mail = file.Root.Folders[0].Folders[0].Messages[0];
             mail.Recipients.Add(new PstRecipient("Dan Hidden", "dan@example.com", PstRecipient.Bcc));
+            mail.Subject = "RE: Quarterly report";                          // a reply: the topic has no prefix
+            mail.Properties.Add(PstProp.Str(0x0070, "Quarterly report"));   // PidTagConversationTopic
             PSTRepairCustomTreeNode tree = Open(file);
 
             PSTRepairEmailItemsReader r = Assert.Single(Emails(Items(tree, "Inbox")));
-            Assert.Equal("Quarterly report", r.GetEmailSubject());
+            Assert.Equal("RE: Quarterly report", r.GetEmailSubject());
             Assert.Equal("Alice Sender  <alice@example.com>", r.GetFrom());
             Assert.Equal("Bob Receiver  <bob@example.com>", r.GetTo());
             Assert.Equal("Carol Copy", r.GetCC());
@@ -244,7 +246,11 @@ namespace OSTRepairWizard.Tests
             file.Ansi = ansi;
             file.CryptMethod = cryptMethod;
             byte[] data = Enumerable.Range(0, 8200).Select(k => (byte)(k * 13 + 5)).ToArray();
-            inbox.Messages.Add(Mail("Encoded", "Body text. " + new string('x', 3000), new PstAttachment("data.bin", data)));
+            string body = "Body text, café. " + new string('x', 4000);   // outside the heap in both layouts
+            PstMessage mail = Mail("Encoded", body, new PstAttachment("data.bin", data));
+            if (ansi)   // ANSI text in the system code page, the one the reader decodes it by
+                mail.Properties.Add(new PstProp(0x1000, PstProp.PtString8, Encoding.Default.GetBytes(body)));
+            inbox.Messages.Add(mail);
             PSTRepairCustomTreeNode tree = Open(file);
 
             Assert.Equal(ansi ? PSTRepairType.ThirtyTwo : PSTRepairType.SixtyFour, PSTRepairReader.PstType);
