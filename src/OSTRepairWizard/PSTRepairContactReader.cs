@@ -91,7 +91,7 @@ namespace OSTRepairWizard
         {
             get
             {
-                return getTableItemValue(0x8045);
+                return getTableItemValue(0x8046);
             }
         }
         public String BusinessAddressCountry
@@ -280,7 +280,7 @@ namespace OSTRepairWizard
         {
             get
             {
-                return getTableItemValue(0x8048);
+                return getTableItemValue(0x8080);
             }
         }
         public String Email1Address
@@ -293,13 +293,13 @@ namespace OSTRepairWizard
                 string strEmail1Address = getTableItemValue(0x804B);
                 if (String.IsNullOrEmpty(strEmail1Address))
                 {
-                    strEmail1Address = getTableItemValue(0x8045);
+                    strEmail1Address = getTableItemValue(0x8083);
                     if (String.IsNullOrEmpty(strEmail1Address))
                     {
                         strEmail1Address = getTableItemValue(0x8014);
                         if (String.IsNullOrEmpty(strEmail1Address))
                         {
-                            strEmail1Address = getTableItemValue(0x8046);
+                            strEmail1Address = getTableItemValue(0x8084);
                         }
                         else
                         {
@@ -344,7 +344,7 @@ namespace OSTRepairWizard
                     strEmail2Address = getTableItemValue(0x8013);
                     if (String.IsNullOrEmpty(strEmail2Address))
                     {
-                        strEmail2Address = getTableItemValue(0x8046);
+                        strEmail2Address = getTableItemValue(0x8093);
                     }
                     else
                     {
@@ -1031,7 +1031,7 @@ namespace OSTRepairWizard
         {
             get
             {
-                return getTableItemValue(0x8016);
+                return getTableItemValue(0x3A22);
             }
         }
         public String WebPage
@@ -1042,7 +1042,7 @@ namespace OSTRepairWizard
                 string webPage = getTableItemValue(0x3A51);
                 if (String.IsNullOrEmpty(webPage))
                 {
-                    webPage = getTableItemValue(0x8038);
+                    webPage = getTableItemValue(0x802B);
                 }
                 return webPage;
             }

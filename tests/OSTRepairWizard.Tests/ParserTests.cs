@@ -205,6 +205,24 @@ namespace OSTRepairWizard.Tests
         }
 
         [Fact]
+        public void ContactWithABusinessAddressButNoFirstEmailCandidateKeepsEachFieldApart()
+        {
+            var c = new PSTRepairContactReader(OneItem("IPF.Contact", "IPM.Contact", PSTRepairItemType.Contact,
+                PstProp.Str(0x3001, "Finn Field"), PstProp.Str(0x8045, "2 Mill Road"), PstProp.Str(0x8046, "Riverton"),
+                PstProp.Str(0x8048, "RV1 2AB"), PstProp.Str(0x8016, "Field, Finn"), PstProp.Str(0x8038, "FieldFinn"),
+                PstProp.Str(0x8080, "Finn Field"), PstProp.Str(0x8083, "finn@example.com"),
+                PstProp.Str(0x802B, "http://example.com/finn")));
+            Assert.Equal("2 Mill Road", c.BusinessAddressStreet);
+            Assert.Equal("Riverton", c.BusinessAddressCity);
+            Assert.Equal("RV1 2AB", c.BusinessAddressPostalCode);
+            Assert.Equal("finn@example.com", c.Email1Address);
+            Assert.True(string.IsNullOrEmpty(c.Email2Address));
+            Assert.Equal("Finn Field", c.DisplayAs);
+            Assert.True(string.IsNullOrEmpty(c.UserCertificate));
+            Assert.Equal("http://example.com/finn", c.WebPage);
+        }
+
+        [Fact]
         public void AppointmentFieldsAreRead()
         {
             DateTime start = new DateTime(2024, 6, 1, 9, 0, 0, DateTimeKind.Utc), end = start.AddHours(2);
