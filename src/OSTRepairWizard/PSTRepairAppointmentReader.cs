@@ -349,7 +349,8 @@ namespace OSTRepairWizard
 
         /// <summary>
         /// Formats the reminder lead time through GetTimeValues, trying the first identifier before
-        /// the second.
+        /// the second; the second is used when the first holds no positive minute count, as in
+        /// GetReminderValueSaving.
         /// </summary>
         public string GetReminderValueGUI
         {
@@ -357,7 +358,7 @@ namespace OSTRepairWizard
             {
                 string remonderValueString = "";
                 remonderValueString = GetTimeValues(GetIntValue(0x804b));
-                if (string.IsNullOrEmpty(remonderValueString))
+                if (GetIntValue(0x804b) <= 0)
                 {
                     remonderValueString = GetTimeValues(GetIntValue(0x8053));
                     return ((string.IsNullOrEmpty(remonderValueString)) ? remonderValueString : remonderValueString);

@@ -228,12 +228,13 @@ namespace OSTRepairWizard.Tests
             DateTime start = new DateTime(2024, 6, 1, 9, 0, 0, DateTimeKind.Utc), end = start.AddHours(2);
             var a = new PSTRepairAppointmentReader(OneItem("IPF.Appointment", "IPM.Appointment", PSTRepairItemType.Appointment,
                 PstProp.Str(0x0070, "Planning"), PstProp.Time(0x0060, start), PstProp.Time(0x0061, end),
-                PstProp.Str(0x8023, "Room 4"), PstProp.Str(0x1000, "Agenda")));
+                PstProp.Str(0x8023, "Room 4"), PstProp.Str(0x1000, "Agenda"), PstProp.Int(0x8053, 15)));
             Assert.Equal("Planning", a.GetAppointmentSubject);
             Assert.Equal(start.ToLocalTime().ToString(), a.GetAppointmentStartDate);
             Assert.Equal(end.ToLocalTime().ToString(), a.GetAppointmentEndDate);
             Assert.Equal("Room 4", a.GetAppointmentLocation);
             Assert.Equal("Agenda", a.GetAppointmentNotes);
+            Assert.Equal("15 Min", a.GetReminderValueGUI);   // the first reminder identifier is absent
         }
 
         [Fact]
