@@ -109,12 +109,11 @@ namespace OSTRepairWizard
                         completedDate = "None";
                     else
                     {
-                        // Parse reads only the leading date and time part of GetDateTimeValue's
-                        // text. A failure falls to the catch and also shows "None".
+                        // Parse reads GetDateTimeValue's text back. A failure falls to the catch
+                        // and also shows "None".
                         string toSDate = DateTime.Parse(strCopDate).ToShortDateString();
-                        // A completed date that formats as 1/1/4501 is shown as "None". This text
-                        // comparison only matches under a culture whose short date has that form.
-                        completedDate = toSDate == "1/1/4501" ? "None" : toSDate;
+                        // A completed date of 1/1/4501 (the no-date value) is shown as "None".
+                        completedDate = toSDate == new DateTime(4501, 1, 1).ToShortDateString() ? "None" : toSDate;
                     }
                 }
                 catch
@@ -205,7 +204,7 @@ namespace OSTRepairWizard
         {
             get
             {
-                // Returns the combined text built by GetDateTimeValue, or "" when the entry is
+                // Returns the date text built by GetDateTimeValue, or "" when the entry is
                 // missing.
                 string taskModifiedTime = GetDateTimeValue(0x3008);
                 return taskModifiedTime;
@@ -231,9 +230,8 @@ namespace OSTRepairWizard
             get
             {
                 string percentage;
-                // GetTableItemValueDouble never returns -1; it returns 0 on a missing entry or an
-                // out-of-range value. So this fallback branch is only reached if that helper
-                // changes.
+                // GetTableItemValueDouble returns -1 for a missing or unreadable entry, and 0
+                // for an out-of-range value; only -1 falls back to the second identifier.
                 double pRate = GetTableItemValueDouble(0x8018);
                 if(pRate == -1)
                 {
@@ -363,8 +361,8 @@ namespace OSTRepairWizard
                 string taskReminderTime;
                 try
                 {
-                    // Parse reads the leading date and time part of the reminder text. An empty or
-                    // unparsable value makes Parse throw, which gives "".
+                    // Parse reads the reminder text back. An empty or unparsable value makes
+                    // Parse throw, which gives "".
                     string time = DateTime.Parse(this.TaskReminderDate).ToShortTimeString();
                     taskReminderTime = time;
                 }
@@ -536,10 +534,9 @@ namespace OSTRepairWizard
                             if (dval.tableData.Length == 8)
                             {
                                 DateTime date = PSTRepairStaticPST.GetPSTDateTimeValue(dval.tableData);
-                                // Result looks like "03/04/2021 02:05:00:3/4/2021 12:00:00 AM".
-                                // The hh format is 12-hour with no AM/PM, and the date-only part
-                                // is appended after the last colon.
-                                return date.ToString("MM/dd/yyyy hh:mm:ss") + ":" + date.Date;
+                                // The default DateTime string, which callers parse back with
+                                // DateTime.Parse.
+                                return date.ToString();
                             }
                         }
                     }
@@ -587,7 +584,7 @@ namespace OSTRepairWizard
                 if (taskStructure.bcTableItems.TryGetValue(identifier, out dval))
                 {
                     // Reads the first eight bytes as a double. A null or shorter payload throws
-                    // and ends in the 0 return.
+                    // and ends in the -1 return.
                     double dbval = BitConverter.ToDouble(dval.tableData, 0);
                     // Clamps to a 0..1 fraction by returning 0 for anything outside that range,
                     // not the nearest bound.
@@ -599,7 +596,7 @@ namespace OSTRepairWizard
             catch
             {
             }
-            return 0;
+            return -1;
         }
 
         /// <summary>

@@ -240,13 +240,16 @@ namespace OSTRepairWizard.Tests
         [Fact]
         public void TaskFieldsAreRead()
         {
-            DateTime start = new DateTime(2024, 7, 1, 8, 0, 0, DateTimeKind.Utc), due = start.AddDays(3);
+            DateTime start = new DateTime(2024, 7, 1, 14, 5, 0, DateTimeKind.Utc), due = start.AddDays(3);
             var t = new PSTRepairTaskReader(OneItem("IPF.Task", "IPM.Task", PSTRepairItemType.Task,
                 PstProp.Str(0x0037, "Write report"), PstProp.Time(0x801E, start), PstProp.Time(0x801D, due),
+                PstProp.Time(0x801C, due), PstProp.Time(0x8054, start),
                 PstProp.Int(0x8012, 1), new PstProp(0x8018, PstProp.PtDouble, BitConverter.GetBytes(0.5))));
             Assert.Equal("Write report", t.TaskSubject);
-            Assert.Equal(start.ToLocalTime().ToString("MM/dd/yyyy hh:mm:ss") + ":" + start.ToLocalTime().Date, t.TaskStartDate);
-            Assert.Equal(due.ToLocalTime().ToString("MM/dd/yyyy hh:mm:ss") + ":" + due.ToLocalTime().Date, t.TaskDueDate);
+            Assert.Equal(start.ToLocalTime().ToString(), t.TaskStartDate);
+            Assert.Equal(due.ToLocalTime().ToString(), t.TaskDueDate);
+            Assert.Equal(due.ToLocalTime().ToShortDateString(), t.TaskCompletedDate);
+            Assert.Equal(start.ToLocalTime().ToShortTimeString(), t.TaskReminderTime);
             Assert.Equal("In Progress", t.TaskStatusGUI);
             Assert.Equal(0.5, t.TaskPercentageCompleteSaving);
         }
