@@ -17,8 +17,8 @@ namespace OSTRepairWizard
         {
             try
             {
-                // Returns null for null input, for any conversion failure, and for the value that
-                // prints as the 1/1/1970 midnight string.
+                // Returns null for null input, for any conversion failure, and for the 1/1/1970
+                // midnight value.
                 if (array != null)
                 {
                     int indx = 0;
@@ -37,7 +37,7 @@ namespace OSTRepairWizard
                     // year 1 to 1601, so 0 becomes 1601-01-01.
                     DateTime eventTime = new DateTime(dateLongTime).AddYears(1600); // Date Converting from 1600 to 1970
 
-                    if (eventTime.ToString() != "1/1/1970 12:00:00 AM")
+                    if (eventTime != new DateTime(1970, 1, 1))
                         // Date.net supported MIN value '1/1/1970 12:00:00 AM'
                         return eventTime.ToLocalTime().ToString();
                 }
@@ -105,7 +105,7 @@ namespace OSTRepairWizard
 
                 eventTime = new DateTime(dateLongTime).AddYears(1600); // Date Converting from 1600 to 1970
 
-                if (eventTime.ToString() != "1/1/1970 12:00:00 AM")
+                if (eventTime != new DateTime(1970, 1, 1))
                 {
                     // Date.net supported MIN value '1/1/1970 12:00:00 AM'
                     deleteddate = eventTime.ToLocalTime();
