@@ -178,7 +178,7 @@ namespace OSTRepairWizard
                                     int posLastChar = strCurrentFolder.LastIndexOf("Root - Mailbox\\");
                                     if (posLastChar != -1)
                                     {
-                                        parentFolderPath = strCurrentFolder.Substring(posLastChar + 12);
+                                        parentFolderPath = strCurrentFolder.Substring(posLastChar + 15);
                                     }
                                     else
                                     {
@@ -290,7 +290,7 @@ namespace OSTRepairWizard
                                 int posLastChar = strCurrentFolder.LastIndexOf("Root - Mailbox\\");
                                 if (posLastChar != -1)
                                 {
-                                    parentFolderPath = strCurrentFolder.Substring(posLastChar + 12);
+                                    parentFolderPath = strCurrentFolder.Substring(posLastChar + 15);
                                 }
                                 else
                                 {

@@ -174,6 +174,40 @@ namespace OSTRepairWizard.Tests
             }
         }
 
+        /// <summary>Saving type 11 below a "Root - Mailbox" folder: the online path starts after that marker.</summary>
+        [Fact]
+        public void OnlineExportPutsTheFoldersBelowTheMailboxRootMarkerUnderTheSourceFolder()
+        {
+            PstFile file = SampleMailboxes.OneEmail();
+            file.Root.Folders[0].Name = "Root - Mailbox";
+            using (var h = new ExportHarness(file))
+            {
+                string mailboxes = Path.Combine(h.Root, "mailboxes");
+                Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", mailboxes);
+                try
+                {
+                    h.Scan();
+                    h.Check("Inbox");
+                    h.Get<TextBox>("FirstInputTextBox").Text = "bob@example.com";
+                    h.Get<TextBox>("SecondInputTextBox").Text = "secret";
+                    h.Export(11);
+                    var worker = h.Get<BackgroundWorker>("ProcessWorker");
+                    Wait(h, () => worker.IsBusy || (h.Get<Thread>("WorkerThread") != null && h.Get<Thread>("WorkerThread").IsAlive));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", null);
+                }
+
+                string[] written = Directory.GetFiles(mailboxes, "*", SearchOption.AllDirectories);
+                foreach (string f in written) log.WriteLine(f);
+                string eml = Assert.Single(written, f => f.EndsWith(".eml"));
+                string inbox = Path.GetDirectoryName(eml);
+                Assert.Equal("Inbox (1)", Path.GetFileName(inbox));
+                Assert.True(Directory.Exists(Path.Combine(Path.GetDirectoryName(inbox), "Root - Mailbox")));
+            }
+        }
+
         /// <summary>
         /// Saving type 11, the online mailbox (list index 11): Next runs ProcessWorker -> Office365Option -> StartWorker ->
         /// ExportToExchange with the EWS stand-in, pointed at a local mailbox folder by EWS_LOCAL_MAILBOX.
