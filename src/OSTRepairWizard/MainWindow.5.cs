@@ -2023,7 +2023,7 @@ namespace OSTRepairWizard
                                                                 //Phone
                                                                 try
                                                                 {
-                                                                    NotesItem itemPhone = docCandidate.ReplaceItemValue("WorkAddress_CANON", maContact1.Telephones.BusinessTelephoneNumber);
+                                                                    NotesItem itemPhone = docCandidate.ReplaceItemValue("WorkPhone_CANON", maContact1.Telephones.BusinessTelephoneNumber);
                                                                 }
                                                                 catch { }
                                                                 //field Department
