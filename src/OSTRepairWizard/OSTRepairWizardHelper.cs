@@ -96,12 +96,12 @@ namespace OSTRepairWizard
 
                     if (sub.tableData != null)
                     {
-                        // Any non-empty data first takes its low 4 bytes, so data of 1 to 3 bytes
-                        // throws; 8-byte data is then reread as a 64-bit value and other lengths
-                        // keep the 32-bit one.
+                        // Any non-empty data first takes its low 4 bytes, data of 1 to 3 bytes
+                        // padded with zeros; 8-byte data is then reread as a 64-bit value and other
+                        // lengths keep the 32-bit one.
                         if (sub.tableData.Length > 0)
                         {
-                            value = BitConverter.ToInt32(sub.tableData, 0);
+                            value = BitConverter.ToInt32(sub.tableData.Concat(new byte[4]).ToArray(), 0);
                         }
 
                         if (sub.tableData.Length == 4)
@@ -147,7 +147,7 @@ namespace OSTRepairWizard
                     {
                         if (sub.tableData.Length > 0)
                         {
-                            value = BitConverter.ToInt32(sub.tableData, 0);
+                            value = BitConverter.ToInt32(sub.tableData.Concat(new byte[4]).ToArray(), 0);
                         }
 
                         if (sub.tableData.Length == 4)

@@ -204,6 +204,29 @@ namespace OSTRepairWizard.Tests
             Assert.Equal("1 Main St, Springfield", c.BusinessAddress);
         }
 
+        /// <summary>The table items saved as CSV through the save dialog (file name typed, Save pressed): a 2-byte value too.</summary>
+        [Fact]
+        public void TableItemsWithShortDataAreSavedAsCsv()
+        {
+            var table = new SortedDictionary<int, _BC_LeafTableEntries> { { 0x3A40, new _BC_LeafTableEntries { itemIdentifier = 0x3A40, itemDataType = 2, tableData = new byte[] { 7, 1 } } } };
+            string csv = Path.Combine(dir, "items.csv");
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != window && f.Visible && f.AcceptButton != null);
+                if (form == null) return;
+                form.Controls.OfType<ComboBox>().Single(c => c.TabIndex == 1).Text = csv;
+                ((Button)form.AcceptButton).PerformClick();
+            };
+            timer.Start();
+            PSTRepairSaveByteArrayToFile.Save7CItemsList(table);
+            Assert.Equal("False" + Constants.del + "2" + Constants.del + "0" + Constants.del + "14912" + Constants.del + "263", File.ReadAllText(csv).Trim());
+            File.Delete(csv);
+            PSTRepairSaveByteArrayToFile.SaveBCItemsList(new PSTRepairEmailStructure { bcTableItems = table });
+            timer.Dispose();
+            Assert.EndsWith(Constants.del + "263", File.ReadAllText(csv).Trim());
+        }
+
         [Fact]
         public void ContactWithABusinessAddressButNoFirstEmailCandidateKeepsEachFieldApart()
         {
