@@ -25,6 +25,7 @@ namespace OSTRepairWizard
             try
             {
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -68,8 +69,8 @@ namespace OSTRepairWizard
                         // Only the leading mode number changes between them.
                         ReadFolderStructureAdvance(2, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -82,7 +83,7 @@ namespace OSTRepairWizard
 
                 // The summary shows the trimmed folder text, while path below keeps the untrimmed
                 // text for the existence check and for opening the folder.
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
 
@@ -129,6 +130,7 @@ namespace OSTRepairWizard
             try
             {
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -157,8 +159,8 @@ namespace OSTRepairWizard
                         }
                         ReadFolderStructureAdvance(1, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -169,7 +171,7 @@ namespace OSTRepairWizard
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
 
@@ -210,6 +212,7 @@ namespace OSTRepairWizard
             try
             {
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -238,8 +241,8 @@ namespace OSTRepairWizard
                         }
                         ReadFolderStructureAdvance(5, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -250,7 +253,7 @@ namespace OSTRepairWizard
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
 
@@ -289,6 +292,7 @@ namespace OSTRepairWizard
             try
             {
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -317,8 +321,8 @@ namespace OSTRepairWizard
                         }
                         ReadFolderStructureAdvance(6, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -329,7 +333,7 @@ namespace OSTRepairWizard
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
 
@@ -396,6 +400,7 @@ namespace OSTRepairWizard
                 }
 
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -425,8 +430,8 @@ namespace OSTRepairWizard
                         ReadFolderStructureAdvance(7, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
 
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -448,7 +453,7 @@ namespace OSTRepairWizard
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
                 string path = OutputTextBox.Text;
@@ -508,6 +513,7 @@ namespace OSTRepairWizard
                 }
 
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -537,8 +543,8 @@ namespace OSTRepairWizard
                         ReadFolderStructureAdvance(8, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
 
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -557,7 +563,7 @@ namespace OSTRepairWizard
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
                 string path = OutputTextBox.Text;
@@ -592,6 +598,7 @@ namespace OSTRepairWizard
             try
             {
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -620,8 +627,8 @@ namespace OSTRepairWizard
                         }
                         ReadFolderStructureAdvance(4, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -632,7 +639,7 @@ namespace OSTRepairWizard
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
 
@@ -669,6 +676,7 @@ namespace OSTRepairWizard
             try
             {
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -749,8 +757,8 @@ namespace OSTRepairWizard
                         #endregion
 
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -761,7 +769,7 @@ namespace OSTRepairWizard
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
 
@@ -800,6 +808,7 @@ namespace OSTRepairWizard
             try
             {
                 int i = 0;
+                string failedFiles = string.Empty;
                 while (i < srcMboxFiles.Count)
                 {
                     try
@@ -825,8 +834,8 @@ namespace OSTRepairWizard
                         System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(eMLspecifiedLocation);
                         ReadFolderStructureAdvance(3, parentFormController._PstObj.PstTree, null, null, eMLspecifiedLocation, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    { failedFiles += Environment.NewLine + "Not exported : " + srcMboxFiles[i] + " (" + ex.Message + ")"; }
                     i = i + 1;
                 }
 
@@ -837,7 +846,7 @@ namespace OSTRepairWizard
                     label = "MBOX";
 
 
-                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim();
+                label = label + " files generated" + Environment.NewLine + "Output Location : " + OutputTextBox.Text.Trim() + failedFiles;
 
 
 

@@ -82,6 +82,23 @@ namespace OSTRepairWizard.Tests
             }
         }
 
+        /// <summary>
+        /// Output into the folder above the source's name (as on Windows, the source folder): the folder named after the
+        /// mailbox file can't be made where that file is, so the summary names the mailbox that failed.
+        /// </summary>
+        [Fact]
+        public void EmlExportThatCannotMakeTheMailboxFolderNamesTheMailboxInTheSummary()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+            {
+                h.Scan(true);
+                h.Check("Inbox");
+                h.Export(2, output: h.Root);
+                foreach (string m in h.Messages) log.WriteLine("box: " + m);
+                Assert.Contains(h.Messages, m => m.Contains("files generated") && m.Contains("source/mailbox.ost"));
+            }
+        }
+
         [Fact]
         public void HtmlExportWritesTheHeadersAndTheHtmlBody()
         {
