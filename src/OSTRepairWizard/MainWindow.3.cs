@@ -67,6 +67,7 @@ namespace OSTRepairWizard
 					ResetControls();
 					return;
 				}
+				string failedFiles = string.Empty;
 				for (int jj = 0; jj < srcMboxFiles.Count; jj++)
 				{
 					try
@@ -120,8 +121,9 @@ namespace OSTRepairWizard
 							break;
 						}
 					}
-					catch
+					catch (Exception ex)
 					{
+						failedFiles += Environment.NewLine + srcMboxFiles[jj] + " (" + ex.Message + ")";
 					}
 				}
 				try
@@ -143,7 +145,7 @@ namespace OSTRepairWizard
 					delete = (StringTable.GetString(11459));
 				}
 				string toput = this.OutputTextBox.Text.Trim();
-				delete += string.Concat(StringTable.GetString(11526), toput);
+				delete += string.Concat(StringTable.GetString(11526), toput) + failedFiles;
 				string text = this.OutputTextBox.Text;
 				ResetControls();
 				DialogResult dialogResult2 = TopMostMessageBox.Show(delete, messageCaption);
@@ -252,6 +254,7 @@ namespace OSTRepairWizard
 					this.c0320b9cca02a8ce394d8d70d3e7d5d0c = PersonalStorage.Create(this.OutputTextBox.Text.Trim(), FileFormatVersion.Unicode);
 					this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Store.ChangeDisplayName(this.cf8620c0c4542d3f11f55a67ebe4ea3bc);
 				}
+				string failedFiles = string.Empty;
 				for (int jj = 0; jj < srcMboxFiles.Count; jj++)
 				{
 					try
@@ -320,8 +323,9 @@ namespace OSTRepairWizard
 						//source file
 						ReadFolderStructureAdvance(0, parentFormController._PstObj.PstTree, null, folderInfo_Write, "", srcMboxFiles[jj].ToString(), "", null, srcMboxFiles[jj].ToString());
 					}
-					catch
+					catch (Exception ex)
 					{
+						failedFiles += Environment.NewLine + srcMboxFiles[jj] + " (" + ex.Message + ")";
 					}
 				}
 				if (c0320b9cca02a8ce394d8d70d3e7d5d0c != null)
@@ -346,7 +350,7 @@ namespace OSTRepairWizard
 					toput = toput.Substring(0, toput.Length - 4);
 					toput += StringTable.GetString(11998);
 				}
-				delete += string.Concat(StringTable.GetString(11526), toput);
+				delete += string.Concat(StringTable.GetString(11526), toput) + failedFiles;
 				string dirNameonly = string.Empty;
 				int lastindex = this.OutputTextBox.Text.LastIndexOf('\\');
 				if (lastindex != -1)
