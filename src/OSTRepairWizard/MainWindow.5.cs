@@ -966,6 +966,9 @@ namespace OSTRepairWizard
                                         {
                                             string fileWhole = folderPath + "\\temp" + i + ".msg";
                                             mm.Save(fileWhole, SaveOptions.DefaultMsgUnicode);
+                                            PdfReader reader = null;
+                                            FileStream os = null;
+                                            PdfStamper stamper = null;
                                             try
                                             {
                                                 MailMessage messageHtml = MailMessage.Load(fileWhole);
@@ -1165,11 +1168,11 @@ namespace OSTRepairWizard
                                                 string strPdfNameStamp = folderPath + '\\' + "Stamp_" + ".pdf";
 
                                                 //Create a PdfReader object to read from your source file.
-                                                PdfReader reader = new PdfReader(strPdfOutput);
+                                                reader = new PdfReader(strPdfOutput);
 
                                                 //Create PdfStamper object to write to get the pages from PdfReader object.
-                                                FileStream os = new FileStream(strPdfNameStamp, FileMode.Create);
-                                                PdfStamper stamper = new PdfStamper(reader, os);
+                                                os = new FileStream(strPdfNameStamp, FileMode.Create);
+                                                stamper = new PdfStamper(reader, os);
                                                 PdfWriter writer = stamper.Writer;
 
                                                 foreach (MapiAttachment attachment in maMsgHtml.Attachments)
@@ -1257,7 +1260,14 @@ namespace OSTRepairWizard
                                                 if (File.Exists(fileWholeHtml))
                                                     File.Delete(fileWholeHtml);
                                             }
-                                            catch { }
+                                            catch
+                                            {
+                                                // A failure between opening the stamper and its close still releases the
+                                                // stamper, the stamp file and the reader.
+                                                try { if (stamper != null) stamper.Close(); } catch { }
+                                                if (os != null) os.Close();
+                                                if (reader != null) reader.Close();
+                                            }
                                         }
                                         else if (iSavingType == 6)
                                         {
