@@ -1445,7 +1445,7 @@ namespace OSTRepairWizard
                                                 }
                                                 else
                                                 {
-                                                    strPdfName = folderPath + '\\' + i + ".pdf";
+                                                    strPdfName = folderPath + '\\' + i + ".txt";
                                                 }
 
                                                 MailPrinter mailPrinter = new MailPrinter();
