@@ -94,6 +94,7 @@ namespace OSTRepairWizard.Tests
                 h.Scan(true);
                 h.Check("Inbox");
                 h.Export(2, output: h.Root);
+                h.WaitWhile(() => h.Messages.Count == 0); // a quick failure can end before Export takes the thread
                 foreach (string m in h.Messages) log.WriteLine("box: " + m);
                 Assert.Contains(h.Messages, m => m.Contains("files generated") && m.Contains("source/mailbox.ost"));
             }
