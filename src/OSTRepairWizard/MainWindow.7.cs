@@ -272,14 +272,13 @@ namespace OSTRepairWizard
                             objPstRepairReader.PstTree = objTreeBuilder.BuildTree();
                             if (Constants.Storagefile == true)
                             {
-                                // Records are keyed by the file's index in this folder, so in a
-                                // recursive scan keys such as "0" repeat from one folder to the
-                                // next.
-                                GUI.StorageFile.SaveRecord(ref objPstRepairReader, i.ToString());
+                                // Records are keyed by the file's path, so in a recursive scan
+                                // files of different folders never share a key.
+                                GUI.StorageFile.SaveRecord(ref objPstRepairReader, strFilePath);
                             }
                             objPstObjectNode.pstFile = new PSTRepairFiles(PSTRepairOutlookFileTypes.PST);
                             objPstObjectNode.pstFile.pstObj = objPstRepairReader;
-                            objPstObjectNode.RecordKey = i.ToString();
+                            objPstObjectNode.RecordKey = strFilePath;
                             int intTotalEmails = objTreeBuilder.emailsCount;
                             updateFileSize(strFilePath, ref objPstObjectNode, intTotalEmails);
                             objPstObjectNode.pstFile.fileType = PSTRepairOutlookFileTypes.PST;

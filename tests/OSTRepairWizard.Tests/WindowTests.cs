@@ -51,6 +51,29 @@ namespace OSTRepairWizard.Tests
         }
 
         [Fact]
+        public void ScanOfASubfolderKeepsEachFilesOwnItemsForTheExport()
+        {
+            PstFile first = SampleMailboxes.OneEmail();
+            for (int n = 1; n <= 3; n++)
+                first.Root.Folders[0].Folders[0].Messages.Insert(0, new PstMessage { Subject = "First " + n, Body = "Text " + n });
+            using (var h = new ExportHarness(first, "first.ost"))
+            {
+                PstFile secondBox = SampleMailboxes.OneEmail();
+                secondBox.Root.Folders[0].Folders[0].Messages[0].Subject = "Second report";
+                string second = Path.Combine(h.Source, "sub", "second.ost");
+                Directory.CreateDirectory(Path.GetDirectoryName(second));
+                PstFileWriter.Write(second, secondBox);
+                h.Scan();
+                foreach (TreeNode file in h.Tree.Nodes) file.Checked = false;
+                h.Tree.Nodes.Cast<TreeNode>().Single(n => n.Text == second).Nodes[0].Checked = true;
+                h.Export(2);
+
+                string eml = Assert.Single(Directory.GetFiles(h.Output, "*.eml", SearchOption.AllDirectories));
+                Assert.Equal("Second report", MimeKit.MimeMessage.Load(eml).Subject);
+            }
+        }
+
+        [Fact]
         public void FilesPickedWithFilesAreScanned()
         {
             using (var h = new ExportHarness(SampleMailboxes.OneEmail(), "picked.ost"))
