@@ -123,7 +123,7 @@ namespace OSTRepairWizard
 		public PSTRepairCustomTreeNode _GetPSTItemsFromFile(string clickedItemName)
 		{
 			_GetPSTItemsFromFileParam(clickedItemName);
-			return _PstObj.PstTree;
+			return _PstObj == null ? null : _PstObj.PstTree;
 		}
 
 		public void _LoadPSTAttachment(PSTRepairCustomAttachmentItem attachmentItem)
@@ -161,6 +161,7 @@ namespace OSTRepairWizard
 		{
 			try
 			{
+				_PstObj = null;
 				int Index = Convert.ToInt32(clickedItemName);
 
 				PSTRepairFileStructure pstFileStructure = _FilesList[Index];

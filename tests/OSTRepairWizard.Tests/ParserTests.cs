@@ -130,6 +130,17 @@ namespace OSTRepairWizard.Tests
         }
 
         [Fact]
+        public void FileThatCannotBeOpenedAgainGivesNoTree()
+        {
+            Open(SampleMailboxes.OneEmail());
+            // a second scanned file, moved away before the export opens it again
+            controller._FilesList.Add(new PSTRepairFileStructure(PSTRepairOutlookFileTypes.PST) { location = Path.Combine(dir, "moved.pst") });
+
+            Assert.Null(controller._GetPSTItemsFromFile("1"));
+            Assert.Null(controller._PstObj);
+        }
+
+        [Fact]
         public void EachMessageOfAFolderGetsItsOwnBodyAndAttachments()
         {
             PstFolder inbox;
