@@ -12,7 +12,7 @@ namespace OSTRepairWizard
     {
         /// <summary>
         /// Saves every queued source file in turn, then reports the result and opens the
-        /// destination in Explorer. Any failure on one file is swallowed so the rest still run; a
+        /// destination in Explorer. A failure on one file is shown and the rest still run; a
         /// failure in the summary part ends silently.
         /// </summary>
         void ExecuteB()
@@ -64,7 +64,10 @@ namespace OSTRepairWizard
                         // loop.
                         ReadFolderStructureAdvance(12, parentFormController._PstObj.PstTree, null, null, DirectoryPath, srcMboxFiles[i].ToString(), "", null, srcMboxFiles[i].ToString());
                     }
-                    catch { }
+                    catch (System.Exception e1)
+                    {
+                        System.Windows.Forms.DialogResult Result1 = MessageBox.Show(e1.Message, messageCaption, System.Windows.Forms.MessageBoxButtons.OK);
+                    }
                 }
                 string strbackupText;
                 if (isRestore == true)

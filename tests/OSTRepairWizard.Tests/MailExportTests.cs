@@ -204,6 +204,21 @@ namespace OSTRepairWizard.Tests
             }
         }
 
+        [Fact]
+        public void MboxAppendExportThatCannotMakeAFilesFolderSaysSo()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+            {
+                h.Scan(true);
+                h.Check("Inbox");
+                // the output folder typed under the mailbox file, so the file's folder cannot be made
+                h.Export(14, 0, Path.Combine(h.MailboxPath, "out"), "ExecuteB");
+                // the folder's error, then the summary
+                Assert.Equal(2, h.Messages.Count);
+                Assert.DoesNotContain("Destination folder", h.Messages[0]);
+            }
+        }
+
         /// <summary>
         /// Index 14 writes under the profile folder; its blank hidden names leave HandleNextClick no valid file name,
         /// so the test starts ExecuteB, the thread HandleNextClick names for it, on the typed output folder, twice.
