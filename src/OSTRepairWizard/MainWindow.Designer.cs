@@ -541,8 +541,9 @@ namespace OSTRepairWizard
                         }
                     }
                 } //main try
-                catch
+                catch (Exception ex)
                 {
+                    var dr5 = MessageBox.Show(ex.Message, messageCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
                 return;
             }

@@ -72,6 +72,22 @@ namespace OSTRepairWizard.Tests
         }
 
         [Fact]
+        public void ExportToAnOutputFolderThatCannotBeMadeSaysSoAndCanBeStartedAgain()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+            {
+                h.Scan();
+                h.Check("Inbox");
+                h.Export(1, 8, Path.Combine(h.MailboxPath, "out"));
+                Assert.Single(h.Messages);
+                Assert.Empty(Written(h, ".msg"));
+
+                h.Export(1, 8);
+                Assert.Single(Written(h, ".msg"));
+            }
+        }
+
+        [Fact]
         public void EmlExportWritesOneEmlPerEmailInItsFolder()
         {
             using (var h = Exported(2))
