@@ -453,8 +453,9 @@ namespace OSTRepairWizard
                     }
                     catch
                     {
-                        // Only a null Client stops the run here. If the exception comes after
-                        // Client is set, execution continues to StartWorker.
+                        // A client made before the failing call is not signed in: it is dropped,
+                        // so every failure here stops the run.
+                        Client = null;
                         if (Client == null)
                         {
                             messageboxtitle = "Invalid Email ID/Password";
