@@ -262,7 +262,7 @@ namespace OSTRepairWizard
 
             NewFileName = "OSTRepair_" + NewFileName;
             this.saveDialog.FileName = NewFileName;
-            OutputTextBox.Text = OutputTextBox.Text + @"\Desktop\" + NewFileName + ".msg";
+            OutputTextBox.Text = OutputTextBox.Text + @"\" + NewFileName + ".msg";
 
             // RemoveAt shifts later items down, so four removals at index 11 drop items 11 to 14,
             // and eleven removals at index 4 drop items 4 to 14. Both need at least 15 items in
