@@ -441,8 +441,7 @@ namespace OSTRepairWizard
                     else
                         expectedNode = ParentTreeNode.Nodes[parentKey];
 
-                    // ParentTreeNode is not moved to expectedNode, so each later level is added
-                    // under the same parent rather than under the level just made. A trailing
+                    // Each later level is added under the level just made or found. A trailing
                     // slash ends the walk, e.g. "a/b/" stops after "b".
                     if (blFound)
                     {
@@ -451,9 +450,7 @@ namespace OSTRepairWizard
                         {
                             break;
                         }
-                        // Clearing blFound here means the loop ends after the second level, even
-                        // when more slashes follow.
-                        blFound = false;
+                        ParentTreeNode = expectedNode;
                     }
                 }
             }

@@ -76,6 +76,20 @@ namespace OSTRepairWizard.Tests
         }
 
         [Fact]
+        public void FolderPathGetsANodeForEachLevel()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+            {
+                TreeNode store = h.Tree.Nodes.Add("store");
+                typeof(MainWindow).GetMethod("FolderDFiles", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(h.Window, new object[] { "Top/Inbox/Reports", store, PSTRepairItemType.Email });
+
+                Assert.Equal(new[] { "store", "store\\Top", "store\\Top\\Inbox", "store\\Top\\Inbox\\Reports" },
+                    ExportHarness.All(h.Tree.Nodes).Select(n => n.FullPath).ToArray());
+            }
+        }
+
+        [Fact]
         public void FilesPickedWithFilesAreScanned()
         {
             using (var h = new ExportHarness(SampleMailboxes.OneEmail(), "picked.ost"))
