@@ -90,8 +90,9 @@ namespace OSTRepairWizard
                     values = new object[] { "Empty DisplayName", "\t", folderInfo.ContentCount, " Items." };
                 }
 
-                // The incoming node is replaced by the field value, so every subfolder is given
-                // that node.
+                // The folder's node is added under the incoming node; Add1 leaves it in the field,
+                // and every subfolder is given that node.
+                this.FolderTreeView.Invoke(new Add(Add1), new object[] { node, string.Concat(values), 6, 6 });
                 node = this.strOut;
                 if (!folderInfo.HasSubFolders)
                 {

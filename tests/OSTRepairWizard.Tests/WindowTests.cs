@@ -76,6 +76,20 @@ namespace OSTRepairWizard.Tests
         }
 
         [Fact]
+        public void StoreFoldersBecomeTreeNodesEachUnderItsParent()
+        {
+            using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
+            {
+                var store = Aspose.Email.Storage.Pst.PersonalStorage.Create(Path.Combine(h.Root, "store.pst"), Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
+                store.RootFolder.AddSubFolder("Top").AddSubFolder("Inbox");
+                h.Window.MakeTreeViewMenu(store.RootFolder, store, null, 0);
+
+                Assert.Equal(new[] { "Empty DisplayName\t0 Items.", "Empty DisplayName\t0 Items.\\Top\t0 Items.", "Empty DisplayName\t0 Items.\\Top\t0 Items.\\Inbox\t0 Items." },
+                    ExportHarness.All(h.Tree.Nodes).Select(n => n.FullPath).ToArray());
+            }
+        }
+
+        [Fact]
         public void FolderPathGetsANodeForEachLevel()
         {
             using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
