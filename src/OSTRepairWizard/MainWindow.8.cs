@@ -115,7 +115,7 @@ namespace OSTRepairWizard
                             if (blStopButton)
                                 break;
 
-                            FolderInfo info2 = folderInfo.GetSubFolder(info.DisplayName);
+                            FolderInfo info2 = info;
                             MakeTreeViewMenu(info2, pst, node, nodepos);
                         }
                         catch
