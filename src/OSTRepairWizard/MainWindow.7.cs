@@ -52,10 +52,11 @@ namespace OSTRepairWizard
                             {
                                 DirectoryInfo DestDirectoryPath = System.IO.Directory.CreateDirectory(DirectoryPath);
                                 // An empty file with the bare source name is created next to the
-                                // folder, but only when the folder did not exist yet. The returned
-                                // stream is never closed here, so the file stays open.
+                                // folder, but only when the folder did not exist yet. Its stream is
+                                // closed straight away, so the file is not left open.
                                 text5 = OutputTextBox.Text + "\\" + strFileName;
                                 System.IO.FileStream strmFile2 = System.IO.File.Create(text5);
+                                strmFile2.Close();
                             }
                         }
 

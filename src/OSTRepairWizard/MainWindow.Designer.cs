@@ -498,6 +498,7 @@ namespace OSTRepairWizard
                                             string _strDateTime = dt.ToString(StringTable.GetString(1794));
                                             OutputFilePath = BaseOutputDirectory + StringTable.GetString(706) + StringTable.GetString(2077) + _strDateTime;
                                             FileStream fs = File.Create(OutputFilePath);
+                                            fs.Close();
                                             OutputFilePath = BaseOutputDirectory + StringTable.GetString(706) + StringTable.GetString(2077) + _strDateTime + StringTable.GetString(2096);
                                             DirectoryInfo dInfo = Directory.CreateDirectory(OutputFilePath);
 
