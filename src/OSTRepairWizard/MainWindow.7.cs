@@ -260,11 +260,11 @@ namespace OSTRepairWizard
                         // strOut is read here but trnNode is not used afterwards.
                         TreeNode trnNode = strOut;
                         object objInvoker = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { null, strFileName, 0, 0 });
+                        FileStream file = null;
                         try
                         {
                             PSTRepairFileStructure objPstObjectNode = null;
                             PSTRepairFileReader objPstReader = null;
-                            FileStream file = null;
                             file = File.Open(strFilePath, FileMode.Open, FileAccess.Read);
                             objPstReader = new PSTRepairFileReader(file);
                             objPstObjectNode = new PSTRepairFileStructure(PSTRepairOutlookFileTypes.PST);
@@ -312,6 +312,8 @@ namespace OSTRepairWizard
                         }
                         catch (System.Exception e1)
                         {
+                            if (file != null)
+                                file.Close();
                             System.Windows.Forms.DialogResult Result1 = MessageBox.Show(e1.Message, messageCaption, System.Windows.Forms.MessageBoxButtons.OK);
                         }
                     }
@@ -552,11 +554,11 @@ namespace OSTRepairWizard
                                         strFileName = strFileName.Replace(".lost", "");
                                 }
                                 object objInvoker1 = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { null, strFileName, 0, 0 });
+                                FileStream file = null;
                                 try
                                 {
                                     PSTRepairFileStructure objPstObjectNode = null;
                                     PSTRepairFileReader objPstReader = null;
-                                    FileStream file = null;
                                     file = File.Open(sourceFilePath, FileMode.Open, FileAccess.Read);
                                     objPstReader = new PSTRepairFileReader(file);
                                     objPstObjectNode = new PSTRepairFileStructure(PSTRepairOutlookFileTypes.PST);
@@ -603,6 +605,8 @@ namespace OSTRepairWizard
                                 }
                                 catch (System.Exception e1)
                                 {
+                                    if (file != null)
+                                        file.Close();
                                     System.Windows.Forms.DialogResult Result1 = MessageBox.Show(e1.Message, messageCaption, System.Windows.Forms.MessageBoxButtons.OK);
                                 }
                             }
