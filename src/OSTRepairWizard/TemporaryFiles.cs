@@ -7,7 +7,8 @@ namespace OSTRepairWizard
 {
     /// <summary>
     /// Writes, deletes and exports files. Failures while creating or deleting are swallowed, and
-    /// the file name is returned anyway.
+    /// the file name is returned anyway, except that writing given data to a new temp file
+    /// passes its error on.
     /// </summary>
     public class TemporaryFiles
     {
@@ -25,8 +26,9 @@ namespace OSTRepairWizard
             //get the temporary file name by using the temp path
             string fileName = Path.GetTempFileName();
 
-            // If writing fails, the name of a temp file still comes back, either empty or partly
-            // written. A null data array leaves the zero-length file created by GetTempFileName.
+            // If writing fails, the stream is closed and the error goes to the caller. A null data
+            // array leaves the zero-length file created by GetTempFileName.
+            FileStream mystream = null;
             try
             {
                 //check whether the data is null or not 
@@ -34,7 +36,7 @@ namespace OSTRepairWizard
                 {
                     //create a object for the file strem class and open the file by writing random
                     //data to the temp file
-                    FileStream mystream = System.IO.File.Open(fileName, FileMode.Open, FileAccess.ReadWrite);
+                    mystream = System.IO.File.Open(fileName, FileMode.Open, FileAccess.ReadWrite);
                     //write the data to the stream
                     mystream.Write(data, 0,
                         data.Length);
@@ -48,6 +50,9 @@ namespace OSTRepairWizard
             }
             catch
             {
+                if (mystream != null)
+                    mystream.Close();
+                throw;
             }
             //return the file name
             return fileName;
@@ -67,13 +72,14 @@ namespace OSTRepairWizard
             }
             fileName = Path.GetTempPath() + fileName;
 
+            FileStream mystream = null;
             try
             {
 
                 if (data != null)
                 {
                     //Open file
-                    FileStream mystream = System.IO.File.Open(fileName, FileMode.Create, FileAccess.ReadWrite);
+                    mystream = System.IO.File.Open(fileName, FileMode.Create, FileAccess.ReadWrite);
                     //write data
                     mystream.Write(data, 0, data.Length);
                     //flush stream
@@ -85,6 +91,8 @@ namespace OSTRepairWizard
             }
             catch
             {
+                if (mystream != null)
+                    mystream.Close();
             }
             //return the file name
             return fileName;
@@ -95,6 +103,7 @@ namespace OSTRepairWizard
             //get the temporary file name by using the temp path
             string fileName = Path.GetTempFileName();
 
+            FileStream mystream = null;
             try
             {
                 //check whether the data is null or not 
@@ -102,7 +111,7 @@ namespace OSTRepairWizard
                 {
                     //create a object for the file strem class and open the file by writing random
                     //data to the temp file
-                    FileStream mystream = System.IO.File.Open(fileName, FileMode.Open, FileAccess.ReadWrite);
+                    mystream = System.IO.File.Open(fileName, FileMode.Open, FileAccess.ReadWrite);
                     //write the data to the stream
                     byte[] buffer = new byte[reader.Length];
                     // The whole source is read into one buffer, so a source over int.MaxValue
@@ -119,6 +128,8 @@ namespace OSTRepairWizard
             }
             catch
             {
+                if (mystream != null)
+                    mystream.Close();
             }
             //return the file name
             return fileName;
