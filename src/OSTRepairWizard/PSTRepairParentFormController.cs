@@ -152,8 +152,9 @@ namespace OSTRepairWizard
 				// Open the attachment -Launch the associated program to open the attachment
 				Process exportedAttach = Process.Start(attachFile);
 			}
-			catch
+			catch(Exception ex)
 			{
+				MessageBox.Show(ex.Message);
 			}
 		}
 
