@@ -221,13 +221,13 @@ namespace OSTRepairWizard.GUI
 
                 offSaveRecord._end = offSaveRecord._begin + TableDataArray.Length;
 
-                // Add throws on a key that is already saved; the outer catch then drops the whole
-                // record without writing it.
-                dictOffset.Add(index, offSaveRecord);
-
                 StorageFile.fs.Position = offSaveRecord._begin;
                 StorageFile.fs.Write(TableDataArray, 0, TableDataArray.Length);
                 StorageFile.fs.Flush();
+
+                // The key is added only once its range is written. Add throws on a key that is
+                // already saved; the outer catch then leaves the earlier record under that key.
+                dictOffset.Add(index, offSaveRecord);
 
                 // The maps are released only after the write succeeds, so ReadRecord must be
                 // called to get them back.
