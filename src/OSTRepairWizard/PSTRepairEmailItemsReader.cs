@@ -681,7 +681,9 @@ namespace OSTRepairWizard
         {
             try
             {
-                return GetEmailItemString(EmailSubject);
+                // A subject with a prefix such as "RE: " may start with 0x01 and the prefix's length.
+                string subject = GetEmailItemString(EmailSubject);
+                return subject != null && subject.Length >= 2 && subject[0] == '\u0001' ? subject.Substring(2) : subject;
             }
             catch
             {

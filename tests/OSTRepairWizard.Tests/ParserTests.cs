@@ -111,7 +111,7 @@ namespace OSTRepairWizard.Tests
             PstFile file = SampleMailboxes.OneEmail();
             PstMessage mail = file.Root.Folders[0].Folders[0].Messages[0];
             mail.Recipients.Add(new PstRecipient("Dan Hidden", "dan@example.com", PstRecipient.Bcc));
-            mail.Subject = "RE: Quarterly report";                          // a reply: the topic has no prefix
+            mail.Subject = "\u0001\u0005RE: Quarterly report";              // a reply, marked as Outlook marks its prefix: the topic has none
             mail.Properties.Add(PstProp.Str(0x0070, "Quarterly report"));   // PidTagConversationTopic
             PSTRepairCustomTreeNode tree = Open(file);
 
