@@ -183,24 +183,7 @@ namespace OSTRepairWizard.Tests
             using (var h = new ExportHarness(file))
             {
                 string mailboxes = Path.Combine(h.Root, "mailboxes");
-                Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", mailboxes);
-                try
-                {
-                    h.Scan();
-                    h.Check("Inbox");
-                    h.Get<TextBox>("FirstInputTextBox").Text = "bob@example.com";
-                    h.Get<TextBox>("SecondInputTextBox").Text = "secret";
-                    h.Export(11);
-                    var worker = h.Get<BackgroundWorker>("ProcessWorker");
-                    Wait(h, () => worker.IsBusy || (h.Get<Thread>("WorkerThread") != null && h.Get<Thread>("WorkerThread").IsAlive));
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", null);
-                }
-
-                string[] written = Directory.GetFiles(mailboxes, "*", SearchOption.AllDirectories);
-                foreach (string f in written) log.WriteLine(f);
+                string[] written = ExportToLocalMailbox(h, mailboxes, "Inbox");
                 string eml = Assert.Single(written, f => f.EndsWith(".eml"));
                 string inbox = Path.GetDirectoryName(eml);
                 Assert.Equal("Inbox (1)", Path.GetFileName(inbox));
@@ -218,24 +201,7 @@ namespace OSTRepairWizard.Tests
             using (var h = new ExportHarness(SampleMailboxes.MailContactAndAppointment()))
             {
                 string mailboxes = Path.Combine(h.Root, "mailboxes");
-                Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", mailboxes);
-                try
-                {
-                    h.Scan();
-                    h.Check("Inbox", "Contacts", "Calendar");
-                    h.Get<TextBox>("FirstInputTextBox").Text = "bob@example.com";
-                    h.Get<TextBox>("SecondInputTextBox").Text = "secret";
-                    h.Export(11);
-                    var worker = h.Get<BackgroundWorker>("ProcessWorker");
-                    Wait(h, () => worker.IsBusy || (h.Get<Thread>("WorkerThread") != null && h.Get<Thread>("WorkerThread").IsAlive));
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", null);
-                }
-
-                string[] written = Directory.GetFiles(mailboxes, "*", SearchOption.AllDirectories);
-                foreach (string f in written) log.WriteLine(f);
+                string[] written = ExportToLocalMailbox(h, mailboxes, "Inbox", "Contacts", "Calendar");
                 foreach (string m in h.Messages) log.WriteLine("box: " + m);
                 string mailbox = Path.Combine(mailboxes, "bob@example.com");
                 Assert.All(written, f => Assert.StartsWith(mailbox, f));
@@ -256,6 +222,30 @@ namespace OSTRepairWizard.Tests
                 MimePart attachment = Assert.Single(message.Attachments.OfType<MimePart>());
                 Assert.Equal("report.txt", attachment.FileName);
             }
+        }
+
+        /// <summary>Exports the checked folders online as bob@example.com into the local mailbox folder; the files written.</summary>
+        string[] ExportToLocalMailbox(ExportHarness h, string mailboxes, params string[] folders)
+        {
+            Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", mailboxes);
+            try
+            {
+                h.Scan();
+                h.Check(folders);
+                h.Get<TextBox>("FirstInputTextBox").Text = "bob@example.com";
+                h.Get<TextBox>("SecondInputTextBox").Text = "secret";
+                h.Export(11);
+                var worker = h.Get<BackgroundWorker>("ProcessWorker");
+                Wait(h, () => worker.IsBusy || (h.Get<Thread>("WorkerThread") != null && h.Get<Thread>("WorkerThread").IsAlive));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("EWS_LOCAL_MAILBOX", null);
+            }
+
+            string[] written = Directory.GetFiles(mailboxes, "*", SearchOption.AllDirectories);
+            foreach (string f in written) log.WriteLine(f);
+            return written;
         }
     }
 }
