@@ -39,27 +39,27 @@ namespace OSTRepairWizard
 
         public static string DecodeLZFU(PSTRepairArrayManipulation arrayObj)
         {
-            byte[] tempHeader = System.Text.Encoding.ASCII.GetBytes(rtfString);
+            byte[] initialDictionary = System.Text.Encoding.ASCII.GetBytes(rtfString);
             arrayObj.Position = 0;
-            var arrayStruct = new LZFUHeader(arrayObj);
-            var decompressedData = new byte[arrayStruct.uncompressedSize];
+            var header = new LZFUHeader(arrayObj);
+            var decompressedData = new byte[header.uncompressedSize];
 
             try
             {
-                if (arrayStruct.magic == StringTable.GetString(144))
+                if (header.magic == StringTable.GetString(144))
                 {
                     decompressedData = arrayObj.ReadBytes(arrayObj.array.Length - 16);
 
                     return TryGetSmartTrimmedHtml(decompressedData);
                 }
 
-                if (arrayStruct.magic != StringTable.GetString(153))
+                if (header.magic != StringTable.GetString(153))
                     return null;
 
                 int currOffSet = 0;
                 var dictionary = new byte[4096];
-                System.Buffer.BlockCopy(tempHeader, 0, dictionary, 0, tempHeader.Length);
-                int writeOffSet = tempHeader.Length;
+                System.Buffer.BlockCopy(initialDictionary, 0, dictionary, 0, initialDictionary.Length);
+                int writeOffSet = initialDictionary.Length;
                 for (int readOffSet = 16;
                      readOffSet < arrayObj.array.Length - 7;)
                 {
@@ -114,10 +114,10 @@ namespace OSTRepairWizard
         {
             if (src.array != null)
             {
-                LZFUHeader arrayStruct = new LZFUHeader(src);
-                if (arrayStruct.magic == StringTable.GetString(144))
+                LZFUHeader header = new LZFUHeader(src);
+                if (header.magic == StringTable.GetString(144))
                     return true;
-                if (arrayStruct.magic == StringTable.GetString(153))
+                if (header.magic == StringTable.GetString(153))
                     return true;
             }
 
