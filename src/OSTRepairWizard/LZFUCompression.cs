@@ -68,7 +68,7 @@ namespace OSTRepairWizard
                     for (int k = 0; k < 8; k++)
                     {
                         // check for the flag bit
-                        if (((flagBits >> (k & 0x1F)) & 0x1) != 1)
+                        if (((flagBits >> k) & 0x1) != 1)
                         {
                             dictionary[writeOffSet] = arrayObj.ReadByte(false);
                             writeOffSet++;
