@@ -49,14 +49,14 @@ namespace OSTRepairWizard.RTFConversion
         /// <summary>
         /// Position of the first '>' from the given start, 0 if none
         /// </summary>
-        /// <param name="stylefonttable"></param>
+        /// <param name="start"></param>
         /// <returns></returns>
-        private int _EndOfStyles(int stylefonttable)
+        private int _EndOfStyles(int start)
         {
             int index = 0;
             // The scan runs until it finds '>' or passes the end of the buffer, and it returns 0
             // in the second case.
-            for (int i = stylefonttable; ; i++)
+            for (int i = start; ; i++)
                 if (i < _rtf.Length)
                 {
                     if (_rtf[i] != (byte)'>')
