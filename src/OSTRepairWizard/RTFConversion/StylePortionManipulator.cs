@@ -59,7 +59,7 @@ namespace OSTRepairWizard.RTFConversion
             for (int i = start; ; i++)
                 if (i < _rtf.Length)
                 {
-                    if (_rtf[i] != (byte)'>')
+                    if (_rtf[i] != '>')
                         continue;
                     else
                     {
