@@ -48,12 +48,12 @@ namespace OSTRepairWizard.RTFConversion
 				// After masking the keyword, masks everything through the second double quote,
 				// covering the quoted link target, and leaves position just past it (or at the end of
 				// the buffer when fewer than two quotes follow).
-				int num = 0;
-				while (num < 2 && position < rtf.Length)
+				int quotes = 0;
+				while (quotes < 2 && position < rtf.Length)
 				{
 					if (rtf[position] == '"')
 					{
-						num++;
+						quotes++;
 					}
 					rtf[position] = '~';
 					position++;
