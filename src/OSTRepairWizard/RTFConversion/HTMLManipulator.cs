@@ -23,8 +23,7 @@ namespace OSTRepairWizard.RTFConversion
 
 		private string BuildResult()
 		{
-			string text = "";
-			text = ConstantFunctions._ConvertToString(rtf);
+			string text = ConstantFunctions._ConvertToString(rtf);
 			text = text.Replace(StringTable.GetString(19248), "");
 			return text.Replace(StringTable.GetString(17832), "");
 		}
