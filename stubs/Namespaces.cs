@@ -1,2 +1,2 @@
-// Placeholder namespaces, to be replaced by the stand-ins.
+// A namespace the program imports but calls nothing from: empty, so its using line resolves.
 namespace Office365BusinessUsers { internal class NamespacePlaceholder { } }
