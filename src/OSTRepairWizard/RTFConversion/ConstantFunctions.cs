@@ -41,9 +41,8 @@ namespace OSTRepairWizard.RTFConversion
         public static List<int> _PatternMatch(string inputString, string patternString)
         {
             List<int> Index = new List<int>();
-            int i = 0;
             inputString = inputString.ToLower();
-            i = inputString.IndexOf(patternString, 0);
+            int i = inputString.IndexOf(patternString, 0);
             if (i >= 0)
             {
                 Index.Add(i);
