@@ -30,7 +30,7 @@ namespace OSTRepairWizard.RTFConversion
                 int htmlStart = -1;
                 StylePortionManipulator _styleManipulator = new StylePortionManipulator(_rtf);
                 List<int> _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.htmlElement);
-                char[] array1 = null, array2 = null;
+                char[] topArray = null, bottomArray = null;
                 if (_htmlLocations.Count > 0)
                 {
                     #region HTML HAS STYLE + RTFBODY PROPERTIES
@@ -39,11 +39,11 @@ namespace OSTRepairWizard.RTFConversion
                         htmlStart = _htmlLocations[0];
                         // This copies from the html start up to the first style element, leaving
                         // that element out; nothing when htmlStart comes after _styleStart.
-                        array1 = _SubArrayFunc(htmlStart, _styleManipulator._styleStart);
+                        topArray = _SubArrayFunc(htmlStart, _styleManipulator._styleStart);
                         // The +1 skips the '>' that closes the last style block.
-                        array2 = _SubArrayFunc(_styleManipulator._styleEnd + 1);
-                        string top = _HTMLString(array1);
-                        string bottom = _HTMLString(array2);
+                        bottomArray = _SubArrayFunc(_styleManipulator._styleEnd + 1);
+                        string top = _HTMLString(topArray);
+                        string bottom = _HTMLString(bottomArray);
                         htmlBody = top + _styleManipulator._styleString + bottom;
                         htmlBody = _ReplaceTable(htmlBody);
                     }
@@ -65,9 +65,9 @@ namespace OSTRepairWizard.RTFConversion
                         _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.bodyHTMLend);//Top Values
                         if (_htmlLocations.Count > 0)
                         {
-                            array1 = _SubArrayFunc(_htmlLocations[0]);
-                            htmlBody = _HTMLString(array1);//Pushing Top Array - Only Just Below HTML Body String
-                            htmlBody = _HTMLString(array1);
+                            topArray = _SubArrayFunc(_htmlLocations[0]);
+                            htmlBody = _HTMLString(topArray);//Pushing Top Array - Only Just Below HTML Body String
+                            htmlBody = _HTMLString(topArray);
                             htmlBody = _ReplaceTable(htmlBody);
                         }
                     }
@@ -77,10 +77,10 @@ namespace OSTRepairWizard.RTFConversion
                         if (_htmlLocations.Count > 0)
                         {
                             htmlStart = _htmlLocations[0];
-                            array1 = _SubArrayFunc(htmlStart, _styleManipulator._styleStart);
-                            array2 = _SubArrayFunc(_styleManipulator._styleEnd + 1);
-                            string top = _HTMLString(array1);
-                            string bottom = _HTMLString(array2);
+                            topArray = _SubArrayFunc(htmlStart, _styleManipulator._styleStart);
+                            bottomArray = _SubArrayFunc(_styleManipulator._styleEnd + 1);
+                            string top = _HTMLString(topArray);
+                            string bottom = _HTMLString(bottomArray);
                             htmlBody = top + _styleManipulator._styleString + bottom;
                             htmlBody = _ReplaceTable(htmlBody);
                         }
