@@ -135,10 +135,9 @@ namespace OSTRepairWizard.Tests
         {
             try
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                foreach (Form box in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    if (!f.GetType().Name.Contains("MessageBox") || !f.IsHandleCreated) continue;
-                    Form box = f;
+                    if (!box.GetType().Name.Contains("MessageBox") || !box.IsHandleCreated) continue;
                     box.BeginInvoke((MethodInvoker)delegate
                     {
                         if (!box.Visible) return;
