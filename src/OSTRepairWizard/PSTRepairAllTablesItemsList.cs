@@ -150,7 +150,7 @@ namespace OSTRepairWizard
                         int start = 0;
                         int end = 0;
 
-                        ConvertTo5BC_EntryDefinition(ref _BC_Leaf_Entires, arrayObj);
+                        ConvertToBCLeafTableEntry(ref _BC_Leaf_Entires, arrayObj);
 
                         if (_BC_Leaf_Entires.itemEntryValue > 0)
                         {
@@ -234,7 +234,7 @@ namespace OSTRepairWizard
             returnObj.valuesArrayEntryNumber = arrayObj.ReadByte(true);
         }
 
-        private void ConvertTo5BC_EntryDefinition(ref _BC_LeafTableEntries returnObj, PSTRepairArrayManipulation arrayObj)
+        private void ConvertToBCLeafTableEntry(ref _BC_LeafTableEntries returnObj, PSTRepairArrayManipulation arrayObj)
         {
             // Two-byte fields are copied into a 4-byte buffer so they read as unsigned; the upper
             // two bytes stay zero because the buffer is reused only for 2-byte reads.

@@ -89,13 +89,13 @@ namespace OSTRepairWizard
 
                     if (pstObj.pstLocalDescriptors.TryGetValue(keyList[i], out tmpPstLocalDescriptors))
                     {
-                        var abc = new List<int>(tmpPstLocalDescriptors._32_LocalDescriptors.Keys);
+                        var descriptorKeys = new List<int>(tmpPstLocalDescriptors._32_LocalDescriptors.Keys);
 
-                        for (int j = 0; j < abc.Count; j++)
+                        for (int j = 0; j < descriptorKeys.Count; j++)
                         {
                             _32Bit_LocalDescriptorItem item = new _32Bit_LocalDescriptorItem();
 
-                            if (tmpPstLocalDescriptors._32_LocalDescriptors.TryGetValue(abc[j], out item))
+                            if (tmpPstLocalDescriptors._32_LocalDescriptors.TryGetValue(descriptorKeys[j], out item))
                             {
                                 if (item.subItemIdentifier == offsetItemIdentifier)
                                 {
@@ -143,13 +143,13 @@ namespace OSTRepairWizard
                     {
                         // The 64-bit map is read here with long keys, while the key passed in and
                         // added is an int.
-                        var abc = new List<long>(tmpPstLocalDescriptors._64_LocalDescriptors.Keys);
+                        var descriptorKeys = new List<long>(tmpPstLocalDescriptors._64_LocalDescriptors.Keys);
 
-                        for (int j = 0; j < abc.Count; j++)
+                        for (int j = 0; j < descriptorKeys.Count; j++)
                         {
                             _64Bit_LocalDescriptorItem item = new _64Bit_LocalDescriptorItem();
 
-                            if (tmpPstLocalDescriptors._64_LocalDescriptors.TryGetValue(abc[j], out item))
+                            if (tmpPstLocalDescriptors._64_LocalDescriptors.TryGetValue(descriptorKeys[j], out item))
                             {
                                 if (item.subItemIdentifier == offsetItemIdentifier)
                                 {

@@ -45,7 +45,7 @@ namespace OSTRepairWizard
         /// <summary>
         /// This function is used to fill the blockoffsets with information from tableblocks, used in 64bit PST/OST
         /// </summary>
-        void ConvertTableBlockTo32BitOffsetItem(PSTRepairTableBlocks tableblock, ref _64Bit_OffsetItem offset, long key)
+        void ConvertTableBlockTo64BitOffsetItem(PSTRepairTableBlocks tableblock, ref _64Bit_OffsetItem offset, long key)
         {
             offset.dataOffset = tableblock.startOffset;
             offset.identifier = (int)key;
@@ -80,7 +80,7 @@ namespace OSTRepairWizard
             if (PSTRepairReader.PstType == PSTRepairType.SixtyFour)
             {
                 _64Bit_OffsetItem offset = new _64Bit_OffsetItem();
-                ConvertTableBlockTo32BitOffsetItem(tableblock, ref offset, key);
+                ConvertTableBlockTo64BitOffsetItem(tableblock, ref offset, key);
                 allItemsOfTable = new PSTRepairAllTablesItemsList(ref pstObj, offset);
 
                 // The identifier passed on is the key cut to int by the conversion above.

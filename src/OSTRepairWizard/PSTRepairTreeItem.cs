@@ -97,7 +97,7 @@ namespace OSTRepairWizard
 				if ((Identifier) != identifiers[i])
 				{
 					_64Bit_DescriptorItem eachItem = new _64Bit_DescriptorItem();
-					bool X = _64BitRecordsList.TryGetValue(identifiers[i], out eachItem);
+					_64BitRecordsList.TryGetValue(identifiers[i], out eachItem);
 					if (eachItem.identifier < 0x100000)
 					{
 						subFoldersList.Add(eachItem);
@@ -134,7 +134,7 @@ namespace OSTRepairWizard
 						if ((Identifier) != identifiers[i])
 						{
 							_64Bit_DescriptorItem eachItem = new _64Bit_DescriptorItem();
-							bool X = _64BitRecordsList.TryGetValue(identifiers[i], out eachItem);
+							_64BitRecordsList.TryGetValue(identifiers[i], out eachItem);
 							if (eachItem.identifier < 0x100000)
 							{
 								childFoldersList.Add(eachItem);
@@ -174,7 +174,7 @@ namespace OSTRepairWizard
 						if ((Identifier) != identifiers[i])
 						{
 							_32Bit_DescriptorItem eachItem = new _32Bit_DescriptorItem();
-							bool c = _32BitRecordsList.TryGetValue(identifiers[i], out eachItem);
+							_32BitRecordsList.TryGetValue(identifiers[i], out eachItem);
 							if (eachItem.identifier < 0x100000)
 							{
 								childFoldersList.Add(eachItem);
@@ -235,7 +235,7 @@ namespace OSTRepairWizard
 			{
 				_BC_LeafTableEntries value = new _BC_LeafTableEntries();
 				int key = 12289;
-				bool found = listOfItems.TryGetValue(key, out value);
+				listOfItems.TryGetValue(key, out value);
 				string itemName = PSTRepairTableItemName.GetTableItemName(value.tableData, value.itemDataType);
 				if (string.IsNullOrEmpty(itemName))
 				{
@@ -310,7 +310,7 @@ namespace OSTRepairWizard
 			return null;
 		}
 
-		public int GetMessageItems1(ref PSTRepairReader PstObj)
+		public int GetMessageCount(ref PSTRepairReader PstObj)
 		{
 			if (PSTRepairReader.PstType == PSTRepairType.SixtyFour)
 			{
@@ -390,7 +390,7 @@ namespace OSTRepairWizard
 							if ((Identifier) != identifiers[i])
 							{
 								_32Bit_DescriptorItem eachItem = new _32Bit_DescriptorItem();
-								bool i1 = _32BitRecordsList.TryGetValue(identifiers[i], out eachItem);
+								_32BitRecordsList.TryGetValue(identifiers[i], out eachItem);
 								if (eachItem.identifier >= 0x200000)
 								{
 									if ((eachItem.identifier) > 0x200000)
