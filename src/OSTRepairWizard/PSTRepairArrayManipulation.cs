@@ -28,8 +28,7 @@ public long Position
     set
     {
         this.position = value;
-        bool flag = value < 0L;
-        if (flag)
+        if (value < 0L)
         {
             this.position = 0L;
         }
@@ -41,9 +40,8 @@ public long Position
 /// </summary>
 public byte ReadByte(bool flag)
 {
-    bool flag2 = !flag;
     byte result;
-    if (flag2)
+    if (!flag)
     {
         result = this.array[checked((int)this.position)];
     }
@@ -74,8 +72,7 @@ public byte[] ReadBytes(int size)
     {
         int num = (int)this.position;
         Array.Copy(this.array, num, array, 0, size);
-        PSTRepairArrayManipulation pstrepairArrayManipulation = this;
-        pstrepairArrayManipulation.position = pstrepairArrayManipulation.position + (long)size;
+        this.position += size;
         result = array;
     }
     return result;
@@ -87,9 +84,8 @@ public byte[] ReadBytes(int size)
 public byte[] ReadBytes(int size, int index)
 {
     byte[] array = new byte[size];
-    bool flag = this.position >= (long)this.array.Length;
     byte[] result;
-    if (flag)
+    if (this.position >= this.array.Length)
     {
         result = array;
     }
@@ -106,14 +102,12 @@ public byte[] ReadBytes(int size, int index)
 /// </summary>
 public byte[] ReadBytes(int size, bool flag)
 {
-    bool flag2 = !flag;
     byte[] array;
     byte[] result;
-    if (flag2)
+    if (!flag)
     {
         array = new byte[size];
-        bool flag3 = this.position >= (long)this.array.Length;
-        if (flag3)
+        if (this.position >= this.array.Length)
         {
             result = array;
         }
@@ -126,8 +120,7 @@ public byte[] ReadBytes(int size, bool flag)
     else
     {
         array = new byte[size];
-        bool flag3 = this.position >= (long)this.array.Length;
-        if (flag3)
+        if (this.position >= this.array.Length)
         {
             result = array;
         }
@@ -146,14 +139,12 @@ public byte[] ReadBytes(int size, bool flag)
 /// </summary>
 public int ReadNumber(int size, bool flag)
 {
-    bool flag2 = !flag;
     byte[] array;
     int result;
-    if (flag2)
+    if (!flag)
     {
         array = new byte[size];
-        bool flag3 = this.position >= (long)this.array.Length;
-        if (flag3)
+        if (this.position >= this.array.Length)
         {
             result = 0;
         }
@@ -166,8 +157,7 @@ public int ReadNumber(int size, bool flag)
     else
     {
         array = new byte[size];
-        bool flag3 = this.position >= (long)this.array.Length;
-        if (flag3)
+        if (this.position >= this.array.Length)
         {
             result = 0;
         }
@@ -185,14 +175,12 @@ public int ReadNumber(int size, bool flag)
 /// </summary>
 public long ReadNumber(long size, bool flag)
 {
-    bool flag2 = !flag;
     byte[] array;
     long result;
-    if (flag2)
+    if (!flag)
     {
         array = new byte[checked((int)size)];
-        bool flag3 = this.position >= (long)this.array.Length;
-        if (flag3)
+        if (this.position >= this.array.Length)
         {
             result = 0L;
         }
@@ -205,8 +193,7 @@ public long ReadNumber(long size, bool flag)
     else
     {
         array = new byte[checked((int)size)];
-        bool flag3 = this.position >= (long)this.array.Length;
-        if (flag3)
+        if (this.position >= this.array.Length)
         {
             result = 0L;
         }
