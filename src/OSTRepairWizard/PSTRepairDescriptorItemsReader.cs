@@ -21,8 +21,7 @@ namespace OSTRepairWizard
         /// </summary>
         private static void AddDescriptorItem32(ref PSTRepairReader pstObj, _32Bit_DescriptorItem item)
         {
-            bool flag = !pstObj._32Bit_DescriptorItems.ContainsKey(item.parentIndexIdentifier);
-            if (flag)
+            if (!pstObj._32Bit_DescriptorItems.ContainsKey(item.parentIndexIdentifier))
             {
                 SortedDictionary<int, _32Bit_DescriptorItem> sortedDictionary = new SortedDictionary<int, _32Bit_DescriptorItem>();
                 sortedDictionary.Add(item.identifier, item);
@@ -34,11 +33,9 @@ namespace OSTRepairWizard
                 // TryGetValue overwrites this instance, so the map that gets filled is the one
                 // already stored for the parent.
                 SortedDictionary<int, _32Bit_DescriptorItem> sortedDictionary2 = new SortedDictionary<int, _32Bit_DescriptorItem>();
-                flag = !pstObj._32Bit_DescriptorItems.TryGetValue(item.parentIndexIdentifier, out sortedDictionary2);
-                if (!flag)
+                if (pstObj._32Bit_DescriptorItems.TryGetValue(item.parentIndexIdentifier, out sortedDictionary2))
                 {
-                    flag = sortedDictionary2.ContainsKey(item.identifier);
-                    if (!flag)
+                    if (!sortedDictionary2.ContainsKey(item.identifier))
                     {
                         sortedDictionary2.Add(item.identifier, item);
                     }
@@ -52,8 +49,7 @@ namespace OSTRepairWizard
         /// </summary>
         private static void AddLostDescriptorItem32(ref PSTRepairReader pstObj, _32Bit_DescriptorItem item)
         {
-            bool flag = !pstObj._32Bit_LostDescriptorItems.ContainsKey(item.parentIndexIdentifier);
-            if (flag)
+            if (!pstObj._32Bit_LostDescriptorItems.ContainsKey(item.parentIndexIdentifier))
             {
                 SortedDictionary<int, _32Bit_DescriptorItem> sortedDictionary = new SortedDictionary<int, _32Bit_DescriptorItem>();
                 sortedDictionary.Add(item.identifier, item);
@@ -63,11 +59,9 @@ namespace OSTRepairWizard
             else
             {
                 SortedDictionary<int, _32Bit_DescriptorItem> sortedDictionary2 = new SortedDictionary<int, _32Bit_DescriptorItem>();
-                flag = !pstObj._32Bit_LostDescriptorItems.TryGetValue(item.parentIndexIdentifier, out sortedDictionary2);
-                if (!flag)
+                if (pstObj._32Bit_LostDescriptorItems.TryGetValue(item.parentIndexIdentifier, out sortedDictionary2))
                 {
-                    flag = sortedDictionary2.ContainsKey(item.identifier);
-                    if (!flag)
+                    if (!sortedDictionary2.ContainsKey(item.identifier))
                     {
                         sortedDictionary2.Add(item.identifier, item);
                     }
@@ -81,8 +75,7 @@ namespace OSTRepairWizard
         /// </summary>
         private static void AddDescriptorItem64(ref PSTRepairReader pstObj, _64Bit_DescriptorItem item)
         {
-            bool flag = !pstObj._64Bit_DescriptorItems.ContainsKey((long)item.parentIndexIdentifier);
-            if (flag)
+            if (!pstObj._64Bit_DescriptorItems.ContainsKey((long)item.parentIndexIdentifier))
             {
                 SortedDictionary<long, _64Bit_DescriptorItem> sortedDictionary = new SortedDictionary<long, _64Bit_DescriptorItem>();
                 sortedDictionary.Add((long)item.identifier, item);
@@ -92,11 +85,9 @@ namespace OSTRepairWizard
             else
             {
                 SortedDictionary<long, _64Bit_DescriptorItem> sortedDictionary2 = new SortedDictionary<long, _64Bit_DescriptorItem>();
-                flag = !pstObj._64Bit_DescriptorItems.TryGetValue((long)item.parentIndexIdentifier, out sortedDictionary2);
-                if (!flag)
+                if (pstObj._64Bit_DescriptorItems.TryGetValue((long)item.parentIndexIdentifier, out sortedDictionary2))
                 {
-                    flag = sortedDictionary2.ContainsKey((long)item.identifier);
-                    if (!flag)
+                    if (!sortedDictionary2.ContainsKey((long)item.identifier))
                     {
                         sortedDictionary2.Add((long)item.identifier, item);
                     }
@@ -110,8 +101,7 @@ namespace OSTRepairWizard
         /// </summary>
         private static void AddLostDescriptorItem64(ref PSTRepairReader pstObj, _64Bit_DescriptorItem item)
         {
-            bool flag = !pstObj._64Bit_LostDescriptorItems.ContainsKey((long)item.parentIndexIdentifier);
-            if (flag)
+            if (!pstObj._64Bit_LostDescriptorItems.ContainsKey((long)item.parentIndexIdentifier))
             {
                 SortedDictionary<long, _64Bit_DescriptorItem> sortedDictionary = new SortedDictionary<long, _64Bit_DescriptorItem>();
                 sortedDictionary.Add((long)item.identifier, item);
@@ -121,11 +111,9 @@ namespace OSTRepairWizard
             else
             {
                 SortedDictionary<long, _64Bit_DescriptorItem> sortedDictionary2 = new SortedDictionary<long, _64Bit_DescriptorItem>();
-                flag = !pstObj._64Bit_LostDescriptorItems.TryGetValue((long)item.parentIndexIdentifier, out sortedDictionary2);
-                if (!flag)
+                if (pstObj._64Bit_LostDescriptorItems.TryGetValue((long)item.parentIndexIdentifier, out sortedDictionary2))
                 {
-                    flag = sortedDictionary2.ContainsKey((long)item.identifier);
-                    if (!flag)
+                    if (!sortedDictionary2.ContainsKey((long)item.identifier))
                     {
                         sortedDictionary2.Add((long)item.identifier, item);
                     }
@@ -141,8 +129,7 @@ namespace OSTRepairWizard
         {
             try
             {
-                bool flag = headerData.nodeLevel != 0 || headerData.itemSize != 16;
-                if (!flag)
+                if (headerData.nodeLevel == 0 && headerData.itemSize == 16)
                 {
                     // One buffer is reused for every entry. This relies on the descriptor item
                     // constructor copying out the values it needs.
@@ -153,8 +140,7 @@ namespace OSTRepairWizard
                         // 63 of nodeItemsData.
                         Buffer.BlockCopy(headerData.nodeItemsData, i * 16, array, 0, array.Length);
                         _32Bit_DescriptorItem item = new _32Bit_DescriptorItem(array);
-                        flag = i >= (int)headerData.numberOfItems;
-                        if (flag)
+                        if (i >= headerData.numberOfItems)
                         {
                             AddLostDescriptorItem32(ref pstObj, item);
                         }
@@ -178,16 +164,14 @@ namespace OSTRepairWizard
         {
             try
             {
-                bool flag = headerData.nodeLevel != 0 || headerData.itemSize != 32;
-                if (!flag)
+                if (headerData.nodeLevel == 0 && headerData.itemSize == 32)
                 {
                     byte[] array = new byte[32];
                     for (int i = 0; i < (int)headerData.maximumItems; i++)
                     {
                         Buffer.BlockCopy(headerData.nodeItemsData, i * 32, array, 0, array.Length);
                         _64Bit_DescriptorItem item = new _64Bit_DescriptorItem(array);
-                        flag = i >= (int)headerData.numberOfItems;
-                        if (flag)
+                        if (i >= headerData.numberOfItems)
                         {
                             AddLostDescriptorItem64(ref pstObj, item);
                         }
