@@ -650,8 +650,7 @@ namespace OSTRepairWizard
                     }
                     if (i + 3 < buffer.Length)
                     {
-                        bool flag = checkForBBTBytes(targetBytes, i);
-                        if (flag == true)
+                        if (checkForBBTBytes(targetBytes, i))
                         {
                             returnIndex = i;
                             return returnIndex;

@@ -26,8 +26,7 @@ public PSTRepairFileReader reader;
 /// </summary>
 public PSTRepairFileStructure(PSTRepairOutlookFileTypes fileType)
 {
-    bool flag = fileType == PSTRepairOutlookFileTypes.PST;
-    if (flag)
+    if (fileType == PSTRepairOutlookFileTypes.PST)
     {
         this.pstFile = new PSTRepairFiles(fileType);
     }

@@ -153,7 +153,7 @@ namespace OSTRepairWizard
             try
             {
                 PSTRepairTableBlocks block = new PSTRepairTableBlocks();
-                bool flag = pstObj.PstTableBlocks.TryGetValue(offsetItem.identifier, out block);
+                pstObj.PstTableBlocks.TryGetValue(offsetItem.identifier, out block);
 
                 {
                     tableItems = new List<int>();

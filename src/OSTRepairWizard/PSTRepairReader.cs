@@ -53,7 +53,7 @@ namespace OSTRepairWizard
             PstTree = pst.PstTree;
             // PstType and the encryption type are static, so setting them here affects every
             // PSTRepairReader.
-            bool get_type = GetPSTType(pst);//Figure out which type of PST file it is
+            GetPSTType(pst);//Figure out which type of PST file it is
             if (Constants.Storagefile == false)
                 SetEncryptionType();
             Reader = reader;

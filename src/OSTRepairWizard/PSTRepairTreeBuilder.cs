@@ -138,7 +138,7 @@ namespace OSTRepairWizard
                                 // The text is replaced only after the icon is chosen. Icon name
                                 // matching therefore saw the constructor's text, not this label.
                                 folderNode.Text = "Folder " + counter++ + " (" + pstTreeItem.MessageCount + ")";
-                                int idx = subNode.Nodes.Add(folderNode);
+                                subNode.Nodes.Add(folderNode);
                                 emailsCount += pstTreeItem.MessageCount;
                             }
                         }
@@ -384,7 +384,7 @@ namespace OSTRepairWizard
                                 // The number in the label comes from the counter, so it counts
                                 // added nodes, not descriptor keys.
                                 folderNode.Text = "Folder " + counter++ + " (" + pstTreeItem.MessageCount + ")";
-                                int idx = subNode.Nodes.Add(folderNode);
+                                subNode.Nodes.Add(folderNode);
                                 emailsCount += pstTreeItem.MessageCount;
                             }
                         }
@@ -654,7 +654,7 @@ namespace OSTRepairWizard
                     {
                         emailNode.treeItem = objLostMsgItem;
                         emailNode.Text = "Lost Email (" + objLostMsgItem.MessageCount + ")";
-                        int idx = this.objRootNode.Nodes.Add(emailNode);
+                        this.objRootNode.Nodes.Add(emailNode);
                         emailsCount += objLostMsgItem.MessageCount;
                     }
                 }
@@ -670,7 +670,7 @@ namespace OSTRepairWizard
                         // The lost calendar, contact and task nodes set their icons directly,
                         // matching the icons the chain gives those item types: 2, 3 and 18.
                         appointmentNode.ImageIndex = 2;
-                        int idx = this.objRootNode.Nodes.Add(appointmentNode);
+                        this.objRootNode.Nodes.Add(appointmentNode);
                         emailsCount += objLostMsgItem.MessageCount;
                     }
                 }
@@ -684,7 +684,7 @@ namespace OSTRepairWizard
                     {
                         contactsNode.Text = "Lost Contact (" + objLostMsgItem.MessageCount + ")";
                         contactsNode.ImageIndex = 3;
-                        int idx = this.objRootNode.Nodes.Add(contactsNode);
+                        this.objRootNode.Nodes.Add(contactsNode);
                         emailsCount += objLostMsgItem.MessageCount;
                     }
                 }
@@ -698,7 +698,7 @@ namespace OSTRepairWizard
                     {
                         tasksNode.Text = "Lost Task (" + objLostMsgItem.MessageCount + ")";
                         tasksNode.ImageIndex = 18;
-                        int idx = this.objRootNode.Nodes.Add(tasksNode);
+                        this.objRootNode.Nodes.Add(tasksNode);
                         emailsCount += objLostMsgItem.MessageCount;
                     }
                 }

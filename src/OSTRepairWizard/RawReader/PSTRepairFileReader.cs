@@ -183,7 +183,7 @@ namespace OSTRepairWizard.RawReader
                 {
                     byte[] buf = new byte[len];
                     this.pstFS.Read(buf, 0, len);
-                    return buf as byte[];
+                    return buf;
                 }
             }
             catch { }
@@ -201,7 +201,7 @@ namespace OSTRepairWizard.RawReader
             {
                 byte[] buffArray = new byte[512];
                 int readBytes = pstFS.Read(buffArray, 0, buffArray.Length);
-                return buffArray as byte[];
+                return buffArray;
             }
             catch { }
 
