@@ -443,7 +443,7 @@ namespace OSTRepairWizard
                 PSTRepairBlocksFinder _blockFinder = new PSTRepairBlocksFinder(this, PSTRepairReadTypes.FileRead);
                 // The shared static buffers are allocated here and released in finally, so only
                 // one search can run at a time.
-                PSTRepairBlocksFinder._FullBlock = new byte[0x400000];
+                PSTRepairBlocksFinder._FullBlock = new byte[Constants.diskReadBlockSize];
                 PSTRepairBlocksFinder.buffer = new byte[0x200];
                 long rem = 0;
                 try
@@ -461,7 +461,7 @@ namespace OSTRepairWizard
 
                         // The last chunk is sized to what is left, e.g. a 5,000,000-byte file
                         // gives one 4 MB chunk and then 805,696 bytes.
-                        if ((rem + 0x400000) >= Reader.Length)
+                        if ((rem + Constants.diskReadBlockSize) >= Reader.Length)
                         {
                             PSTRepairBlocksFinder._FullBlock = new byte[Reader.Length - rem];
                             Reader.Read(ref PSTRepairBlocksFinder._FullBlock, Reader.Position, (PSTRepairBlocksFinder._FullBlock.Length));
@@ -485,7 +485,7 @@ namespace OSTRepairWizard
                         {
                             Reader.Read(ref PSTRepairBlocksFinder._FullBlock, Reader.Position, PSTRepairBlocksFinder._FullBlock.Length);
                             // Full chunks are 0x400000 bytes, exactly 8192 blocks of 0x200.
-                            for (int i = 0; i < 0x400000; i += 0x200)
+                            for (int i = 0; i < Constants.diskReadBlockSize; i += 0x200)
                             {
                                 Buffer.BlockCopy(PSTRepairBlocksFinder._FullBlock, i, PSTRepairBlocksFinder.buffer, 0, 0x200);
                                 _blockFinder.ReadPSTBlocks(rem);
