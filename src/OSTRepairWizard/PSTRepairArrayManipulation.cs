@@ -47,12 +47,7 @@ public byte ReadByte(bool flag)
     }
     else
     {
-        byte[] array = this.array;
-        long num = this.position;
-        long num2 = num;
-        this.position = num + 1L;
-        int num3 = checked((int)num2);
-        result = array[num3];
+        result = this.array[checked((int)this.position++)];
     }
     return result;
 }
