@@ -23,7 +23,7 @@ namespace StringResources
             byte[] nameBytes = Convert.FromBase64String(resourceName);
             resourceName = Encoding.UTF8.GetString(nameBytes, 0, nameBytes.Length);
             Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
-            resourceBytes = A.EmbeddedDataDecoder.Decode(97L, stream);
+            resourceBytes = EmbeddedDataDecoder.Decode(97L, stream);
         }
 
 

@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.IO.Compression;
 using System.Threading;
 
-namespace A {
+namespace StringResources {
 	/// <summary>
 	/// Decodes a stream that may be DES-encrypted and/or deflate-compressed. The output buffers are
 	/// static and shared, so calls must not overlap.
