@@ -29,22 +29,19 @@ namespace OSTRepairWizard
             size
         })
         {
-            bool flag = type == PSTRepairItemType.Email;
-            if (flag)
+            if (type == PSTRepairItemType.Email)
             {
                 _ItemType = PSTRepairItemType.Email;
             }
             else
             {
-                flag = type == PSTRepairItemType.Task;
-                if (flag)
+                if (type == PSTRepairItemType.Task)
                 {
                     _ItemType = PSTRepairItemType.Task;
                 }
                 else
                 {
-                    flag = type == PSTRepairItemType.Contact;
-                    if (flag)
+                    if (type == PSTRepairItemType.Contact)
                     {
                         _ItemType = PSTRepairItemType.Contact;
                     }
@@ -65,8 +62,7 @@ namespace OSTRepairWizard
             modified
         })
         {
-            bool flag = type == PSTRepairItemType.Task;
-            if (flag)
+            if (type == PSTRepairItemType.Task)
             {
                 _ItemType = PSTRepairItemType.Task;
             }
