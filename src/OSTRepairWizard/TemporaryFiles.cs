@@ -116,8 +116,8 @@ namespace OSTRepairWizard
                     byte[] buffer = new byte[reader.Length];
                     // The whole source is read into one buffer, so a source over int.MaxValue
                     // bytes cannot be copied by this method.
-                    reader.Read(ref buffer, 0, (int)buffer.Length);
-                    mystream.Write(buffer, 0, (int)buffer.Length);
+                    reader.Read(ref buffer, 0, buffer.Length);
+                    mystream.Write(buffer, 0, buffer.Length);
                     //flush the stream
                     mystream.Flush();
                     //close the stream
