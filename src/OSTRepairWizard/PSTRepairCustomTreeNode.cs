@@ -30,8 +30,7 @@ namespace OSTRepairWizard
         public int GetEmailCount()
         {
             // A node created without a tree item reports zero messages instead of throwing.
-            int retVal = treeItem == null ? 0 : treeItem.MessageCount;
-            return retVal;
+            return treeItem == null ? 0 : treeItem.MessageCount;
         }
 
         public PSTRepairTreeItem treeItem;
