@@ -510,7 +510,7 @@ namespace OSTRepairWizard
                 {
                     if (Constants.Storagefile == true)
                     {
-                        GUI.StorageFile.InitializeVramWriting();
+                        GUI.StorageFile.InitializeStore();
                     }
                     filesList = new List<PSTRepairFileStructure>();
                     EnumerateFilesInFolder(DirectoryTextBox.Text);
@@ -533,7 +533,7 @@ namespace OSTRepairWizard
                             strSourceDirectory = names[0].ToString().Substring(0, intIndex);
                             if (Constants.Storagefile == true)
                             {
-                                GUI.StorageFile.InitializeVramWriting();
+                                GUI.StorageFile.InitializeStore();
                             }
                             filesList = new List<PSTRepairFileStructure>();
                             for (int i = 0; i < intFileCount; i++)

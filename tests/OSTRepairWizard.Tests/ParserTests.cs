@@ -39,7 +39,7 @@ namespace OSTRepairWizard.Tests
         {
             string path = Path.Combine(dir, "mailbox.pst");
             PstFileWriter.Write(path, mailbox);
-            GUI.StorageFile.InitializeVramWriting();
+            GUI.StorageFile.InitializeStore();
             var node = new PSTRepairFileStructure(PSTRepairOutlookFileTypes.PST);
             using (FileStream file = File.Open(path, FileMode.Open, FileAccess.Read))
             {

@@ -26,7 +26,7 @@ namespace OSTRepairWizard.Tests
         {
             if (Constants.Storagefile == true)
             {
-                GUI.StorageFile.InitializeVramWriting();
+                GUI.StorageFile.InitializeStore();
             }
             using (FileStream file = File.Open(path, FileMode.Open, FileAccess.Read))
             {

@@ -45,9 +45,9 @@ namespace OSTRepairWizard.GUI
         }
 
         /// <summary>
-        /// Init VRAM
+        /// Starts a new, empty store in a new temporary file
         /// </summary>
-        public static void InitializeVramWriting()
+        public static void InitializeStore()
         {
             if (fs != null)
             {
