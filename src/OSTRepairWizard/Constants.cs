@@ -45,7 +45,7 @@ namespace OSTRepairWizard
         /// Lower-case markers searched for in an HTML body wrapped in RTF.
         /// </summary>
         public const string htmlElement = "<html";
-        public const string bodyHTMLend = "<body";
+        public const string bodyElement = "<body";
         public const string table = "<table";
         public const string tr = "<tr";
         public const string StyleElement = "<style";

@@ -6,7 +6,7 @@ namespace OSTRepairWizard.RTFConversion
 {
     /// <summary>
     /// Rebuilds the HTML as the text before the styles, then the cleaned style text, then
-    /// everything after _styleEnd. It falls back to the bodyHTMLend marker when no html element is
+    /// everything after _styleEnd. It falls back to the bodyElement marker when no html element is
     /// found.
     /// </summary>
     public class SmartRTFToHTML
@@ -59,10 +59,10 @@ namespace OSTRepairWizard.RTFConversion
                 {
                     #region HTML HAS STYLE PROPERTIES ALONE
                     // With neither an html element nor styles, the text is taken from the first
-                    // bodyHTMLend match to the end.
+                    // bodyElement match to the end.
                     if (string.IsNullOrEmpty(_styleManipulator._styleString))
                     {
-                        _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.bodyHTMLend);//Top Values
+                        _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.bodyElement);//Top Values
                         if (_htmlLocations.Count > 0)
                         {
                             topArray = _SubArrayFunc(_htmlLocations[0]);
@@ -73,7 +73,7 @@ namespace OSTRepairWizard.RTFConversion
                     }
                     else
                     {
-                        _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.bodyHTMLend);//Style Properties + Top Values
+                        _htmlLocations = ConstantFunctions._PatternMatch(_rtf, Constants.bodyElement);//Style Properties + Top Values
                         if (_htmlLocations.Count > 0)
                         {
                             htmlStart = _htmlLocations[0];
