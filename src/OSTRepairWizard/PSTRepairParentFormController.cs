@@ -254,15 +254,15 @@ namespace OSTRepairWizard
 						else if(pstItemType == PSTRepairItemType.Appointment)
 						{
 							// Appointment
-							PSTRepairAppointmentReader appointmentTime = new PSTRepairAppointmentReader(pstFolderItems.EmailItems[i]);
-							string start = appointmentTime.GetAppointmentStartDate;
-							string end = appointmentTime.GetAppointmentEndDate;
-							string subject = appointmentTime.GetAppointmentSubject;
-							string location = appointmentTime.GetAppointmentLocation;
-							string modifiedDate = appointmentTime.GetAppointmentModifiedDate;
+							PSTRepairAppointmentReader appointment = new PSTRepairAppointmentReader(pstFolderItems.EmailItems[i]);
+							string start = appointment.GetAppointmentStartDate;
+							string end = appointment.GetAppointmentEndDate;
+							string subject = appointment.GetAppointmentSubject;
+							string location = appointment.GetAppointmentLocation;
+							string modifiedDate = appointment.GetAppointmentModifiedDate;
 							eachItem = new PSTRepairCustomListItem(start, end, subject, location, modifiedDate, PSTRepairItemType.Appointment);
 							eachItem.Name = pstItemName;
-							eachItem._Appointment = appointmentTime;
+							eachItem._Appointment = appointment;
 							listItemsAdd.Add(eachItem);
 						}
 						else if(pstItemType == PSTRepairItemType.Task)
