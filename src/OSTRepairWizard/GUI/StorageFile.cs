@@ -14,7 +14,7 @@ namespace OSTRepairWizard.GUI
     public class StorageFile
     {
         private static string filenameStore = null;
-        private static SortedDictionary<string, offset> dictOffset = null;
+        private static SortedDictionary<string, RecordRange> dictOffset = null;
         private static long offsetCount = 0;
         private static int Counter = 0;
         private static FileStream fs = null;
@@ -68,7 +68,7 @@ namespace OSTRepairWizard.GUI
             // deletable.
             filenameStore = Path.GetTempFileName();
             fs = File.Open(filenameStore, FileMode.Create,FileAccess.ReadWrite);
-            dictOffset = new SortedDictionary<string, offset>();
+            dictOffset = new SortedDictionary<string, RecordRange>();
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace OSTRepairWizard.GUI
         {
             try
             {
-                offset offsetOfRecord = new offset();
+                RecordRange offsetOfRecord = new RecordRange();
 
                 dictOffset.TryGetValue(index, out offsetOfRecord);
 
@@ -152,7 +152,7 @@ namespace OSTRepairWizard.GUI
         {
             try
             {
-                offset offSaveRecord = new offset();
+                RecordRange offSaveRecord = new RecordRange();
                 // New records are always appended at the current end of the file, so earlier
                 // ranges stay valid.
                 offSaveRecord._begin = StorageFile.fs.Length;
@@ -238,7 +238,7 @@ namespace OSTRepairWizard.GUI
             catch { }
         }
 
-        private struct offset
+        private struct RecordRange
         {
             public long _begin;
             public long _end;
