@@ -480,44 +480,44 @@ namespace OSTRepairWizard
         }
 
         /// <summary>
-        /// Despite the names, "min" holds whole hours and "hour" holds the leftover minutes. Days
+        /// "hours" holds whole hours and "leftoverMinutes" the leftover minutes. Days
         /// count as 8 hours and weeks as 40 hours. Examples: 3360 gives "1.4 weeks", 1440 gives
         /// "3.0 days", 120 gives "2.0 Hours", 90 gives "90 Min", 15 gives "15 Min", 0 gives "0".
         /// </summary>
         private string GetTimeValues(double minutes)
         {
-            double min = 0.0, hour = 0.0;
+            double hours = 0.0, leftoverMinutes = 0.0;
             // The cast truncates any fractional minutes before the division and remainder.
-            min = ((int)minutes / 60);
-            hour = ((int)minutes % 60);
+            hours = ((int)minutes / 60);
+            leftoverMinutes = ((int)minutes % 60);
 
-            if (hour == 0 && min >= 56)
+            if (leftoverMinutes == 0 && hours >= 56)
             {
                 // The divisor is 2400 minutes, which is 40 hours.
                 double multiWeek = minutes / (60 * 40);
                 return multiWeek.ToString(".0####") + "\u0020weeks";
             }
-            else if (hour == 0 || min < 56)
+            else if (leftoverMinutes == 0 || hours < 56)
             {
-                if (hour == 0 && min >= 8 && min <= 56)
+                if (leftoverMinutes == 0 && hours >= 8 && hours <= 56)
                 {
-                    double time1 = min / 8;
+                    double time1 = hours / 8;
                     return time1.ToString(".0####") + "\u0020days";
                 }
-                else if (hour != 0 && min >= 8 && min < 56)
+                else if (leftoverMinutes != 0 && hours >= 8 && hours < 56)
                 {
                     double time2 = minutes / 60.0;
                     return time2.ToString(".0####") + "\u0020Hours";
                 }
-                else if (hour == 0 && min >= 1 && min < 8)
+                else if (leftoverMinutes == 0 && hours >= 1 && hours < 8)
                 {
-                    return min.ToString(".0####") + "\u0020Hours";
+                    return hours.ToString(".0####") + "\u0020Hours";
                 }
-                else if (hour != 0 && min >= 1 && min < 8)
+                else if (leftoverMinutes != 0 && hours >= 1 && hours < 8)
                 {
                     return (minutes) + "\u0020Min";
                 }
-                return (hour == 0 || min != 0) ? (minutes).ToString() : (minutes) + "\u0020Min"; 
+                return (leftoverMinutes == 0 || hours != 0) ? (minutes).ToString() : (minutes) + "\u0020Min"; 
             }
             else
             {
