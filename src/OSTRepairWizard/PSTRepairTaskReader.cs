@@ -642,43 +642,38 @@ namespace OSTRepairWizard
         /// <returns>time</returns>
         private string ReturnTimeString(double timeInMiniute)
         {
-            double dollar = 0;
-            double cents = 0;
-            // Integer division and remainder on the truncated value; "dollar" is whole hours and
-            // "cents" the leftover minutes.
-            dollar = (int)timeInMiniute / 60;
-            cents = (int)timeInMiniute % 60;
-            if (cents == 0 && dollar >= 56.0)
+            double hours = 0;
+            double leftoverMinutes = 0;
+            // Integer division and remainder on the truncated value: whole hours and leftover minutes.
+            hours = (int)timeInMiniute / 60;
+            leftoverMinutes = (int)timeInMiniute % 60;
+            if (leftoverMinutes == 0 && hours >= 56.0)
             {
-                dollar = timeInMiniute / 2400;
-                return dollar.ToString("#.###") + " wks";
+                return (timeInMiniute / 2400).ToString("#.###") + " wks";
             }
-            if (cents != 0 && dollar >= 56.0)
+            if (leftoverMinutes != 0 && hours >= 56.0)
             {
-                dollar = timeInMiniute / 480;
-                return dollar.ToString("#.###") + " days";
+                return (timeInMiniute / 480).ToString("#.###") + " days";
             }
-            if (cents == 0 && dollar >= 8.0 && dollar < 56.0)
+            if (leftoverMinutes == 0 && hours >= 8.0 && hours < 56.0)
             {
-                dollar = dollar / 8;
-                return dollar.ToString("#.###") + " days";
+                return (hours / 8).ToString("#.###") + " days";
             }
-            if (cents != 0 && dollar >= 8.0 && dollar < 56.0)
+            if (leftoverMinutes != 0 && hours >= 8.0 && hours < 56.0)
             {
-                dollar = timeInMiniute / 60;
-                return dollar.ToString("#.###") + " hrs";
+                return (timeInMiniute / 60).ToString("#.###") + " hrs";
             }
-            if (cents == 0 && dollar >= 1.0 && dollar < 8.0)
+            if (leftoverMinutes == 0 && hours >= 1.0 && hours < 8.0)
             {
-                return dollar.ToString("#.###") + " hrs";
+                return hours.ToString("#.###") + " hrs";
             }
-            if (cents != 0 && dollar >= 1.0 && dollar < 8.0)
+            if (leftoverMinutes != 0 && hours >= 1.0 && hours < 8.0)
             {
                 return timeInMiniute + " mins";
             }
             // Reached for values under 60 minutes: whole zero prints "0", any other value prints
             // with " mins" below.
-            if (cents == 0 || dollar != 0)
+            if (leftoverMinutes == 0 || hours != 0)
             {
                 return timeInMiniute.ToString();
             }
