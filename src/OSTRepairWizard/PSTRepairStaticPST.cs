@@ -58,7 +58,6 @@ namespace OSTRepairWizard
             // The identifier sits 8 bytes into a 16-byte trailer at the end of the array. Position
             // is reset to 0 afterwards, so callers read from the start again.
             arrayObj.Position = arrayObj.array.Length - 16; // holds start of offset item
-            long identifier;
 
             switch (pstType)
             {
@@ -66,7 +65,7 @@ namespace OSTRepairWizard
                     arrayObj.Position = arrayObj.Position + 8;
                     long identifier64 = BitConverter.ToInt64(arrayObj.ReadBytes(8), 0);
                     arrayObj.Position = 0;
-		            return identifier = identifier64;
+		            return identifier64;
 
 	            case PSTRepairType.ThirtyTwo:
                     arrayObj.Position = arrayObj.Position + 8;
@@ -74,11 +73,10 @@ namespace OSTRepairWizard
                     // long.
                     int identifier32 = BitConverter.ToInt32(arrayObj.ReadBytes(4), 0);
                     arrayObj.Position = 0;
-		            long tempIdentifier32 = identifier32;
-                    return identifier = tempIdentifier32;
+                    return identifier32;
 				// Unknown PST types yield identifier 0.
 				default:
-					return identifier = 0;
+					return 0;
             }
         }
 
