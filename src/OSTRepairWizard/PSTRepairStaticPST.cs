@@ -86,7 +86,7 @@ namespace OSTRepairWizard
         /// </summary>
         public static DateTime GetPSTDateTimeValue(byte[] array)
         {
-            DateTime deleteddate = new DateTime();
+            DateTime localDateTime = new DateTime();
             DateTime eventTime = new DateTime();
 
             if (array != null)
@@ -106,12 +106,12 @@ namespace OSTRepairWizard
                 if (eventTime != new DateTime(1970, 1, 1))
                 {
                     // Date.net supported MIN value '1/1/1970 12:00:00 AM'
-                    deleteddate = eventTime.ToLocalTime();
-                    return deleteddate;
+                    localDateTime = eventTime.ToLocalTime();
+                    return localDateTime;
                 }
             }
 
-            return deleteddate;
+            return localDateTime;
         }
 
         /// <summary>
