@@ -30,7 +30,7 @@ namespace OSTRepairWizard
 
         private int EmailSenderEmail = 0x65;
 
-        private int EmailSender11 = 0x76;
+        private int EmailRecipientAddress = 0x76;
 
         private int EmailTo = 0xe04;
 
@@ -921,14 +921,14 @@ namespace OSTRepairWizard
             {
                 //declare and initilize variables to the values of the recepient
                 string recepientName = GetEmailItemString(EmailTo);
-                // The EmailSender11 property (0x76) is used as the recipient address. When it is
+                // EmailRecipientAddress (0x76) gives the recipient address. When it is
                 // missing, only the name is returned and there are no angle brackets.
-                string recepientType = GetEmailItemString(EmailSender11);
+                string recepientAddress = GetEmailItemString(EmailRecipientAddress);
                 string toEmail = null;
-                if (recepientType != null)
+                if (recepientAddress != null)
                 {
-                    recepientType = "<" + recepientType + ">";
-                    toEmail = recepientName + "  " + recepientType;
+                    recepientAddress = "<" + recepientAddress + ">";
+                    toEmail = recepientName + "  " + recepientAddress;
                 }
                 else
                 {
