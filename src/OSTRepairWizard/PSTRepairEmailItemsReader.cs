@@ -23,8 +23,7 @@ namespace OSTRepairWizard
         public PSTRepairMessageItems msgObj;
 
         /// <summary>
-        /// Property identifiers looked up as keys in the BC table; GetSenderName uses the same
-        /// value 0xc1a as a literal.
+        /// Property identifiers looked up as keys in the BC table.
         /// </summary>
         private int EmailSenderName = 0xc1a;
 
@@ -102,7 +101,7 @@ namespace OSTRepairWizard
                 try
                 {
                     //return the sender name of the email
-                    return GetEmailItemString(0xc1a);
+                    return GetEmailItemString(EmailSenderName);
                 }
                 catch
                 {
