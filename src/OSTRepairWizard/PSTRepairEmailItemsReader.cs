@@ -214,7 +214,7 @@ namespace OSTRepairWizard
                             // 7C reader is given a zero offset and size.
                             if (msgObj.PstObj.PstTableBlocks.TryGetValue(lDescItem.offsetItemIdentifier, out pstTableBlock))
                             {
-                                offsetItem.dataOffset = (long)pstTableBlock.startOffset;
+                                offsetItem.dataOffset = pstTableBlock.startOffset;
                                 offsetItem.identifier = lDescItem.offsetItemIdentifier;
                                 // The block size is cast to short, so a data size above 32767
                                 // wraps to a negative value.
@@ -257,7 +257,7 @@ namespace OSTRepairWizard
                                             _64Bit_OffsetItem offsetItem1 = new _64Bit_OffsetItem();
                                             if (msgObj.PstObj.PstTableBlocks.TryGetValue(lDescItem1.offsetItemIdentifier, out pstTableBlock1))
                                             {
-                                                offsetItem1.dataOffset = (long)pstTableBlock1.startOffset;
+                                                offsetItem1.dataOffset = pstTableBlock1.startOffset;
                                                 offsetItem1.identifier = lDescItem1.offsetItemIdentifier;
                                                 offsetItem1.size = (short)pstTableBlock1.dataSize;
                                                 //create an object of the pst repair all tables items list
