@@ -145,7 +145,7 @@ namespace OSTRepairWizard
                     if (string.IsNullOrEmpty(appModifiedDate))
                     {
                         appModifiedDate = GetDateTimeValue(0x3008);
-                        return (string.IsNullOrEmpty(appModifiedDate)) ? appModifiedDate : appModifiedDate;
+                        return appModifiedDate;
                     }
                     return appModifiedDate;
                 }
@@ -170,7 +170,7 @@ namespace OSTRepairWizard
                 if(string.IsNullOrEmpty(repeat))
                 {
                     repeat = GetLocationValue(0x8036);
-                    return (string.IsNullOrEmpty(repeat)) ? repeat : repeat;
+                    return repeat;
                 }
 
                 return repeat;
@@ -361,7 +361,7 @@ namespace OSTRepairWizard
                 if (GetIntValue(0x804b) <= 0)
                 {
                     remonderValueString = GetTimeValues(GetIntValue(0x8053));
-                    return ((string.IsNullOrEmpty(remonderValueString)) ? remonderValueString : remonderValueString);
+                    return remonderValueString;
                 }
                 return remonderValueString;
             }
