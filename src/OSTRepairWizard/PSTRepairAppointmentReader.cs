@@ -105,22 +105,22 @@ namespace OSTRepairWizard
             {
                 string result = null;
 
-                string ans1 = GetLocationValue(0x8023);
+                string ans1 = GetStringValue(0x8023);
                 result = ans1;
 
-                string ans2 = GetLocationValue(0x802c);
+                string ans2 = GetStringValue(0x802c);
                 if (ans2.Length > result.Length)
                 {
                     result = ans2;
                 }
 
-                string ans3 = GetLocationValue(0x800e);
+                string ans3 = GetStringValue(0x800e);
                 if (ans3.Length > result.Length)
                 {
                     result = ans3;
                 }
 
-                string ans4 = GetLocationValue(0x8016);
+                string ans4 = GetStringValue(0x8016);
                 if (ans4.Length > result.Length)
                 {
                     result = ans4;
@@ -156,7 +156,7 @@ namespace OSTRepairWizard
 
         public string GetAppointmentNotes
         {
-            get { return GetLocationValue(0x1000); }
+            get { return GetStringValue(0x1000); }
         }
 
         /// <summary>
@@ -166,10 +166,10 @@ namespace OSTRepairWizard
         {
             get
             {
-                string repeat = GetLocationValue(0x802e);
+                string repeat = GetStringValue(0x802e);
                 if(string.IsNullOrEmpty(repeat))
                 {
-                    repeat = GetLocationValue(0x8036);
+                    repeat = GetStringValue(0x8036);
                     return repeat;
                 }
 
@@ -290,7 +290,7 @@ namespace OSTRepairWizard
 
         public string GetAppointmentSubject
         {
-            get { return GetLocationValue(0x0070); }
+            get { return GetStringValue(0x0070); }
         }
 
         public string GetBusyStatusGUI
@@ -451,7 +451,7 @@ namespace OSTRepairWizard
         /// Returns the text of a property, or an empty string when it is missing or fails to
         /// decode.
         /// </summary>
-        private string GetLocationValue(int identifier)
+        private string GetStringValue(int identifier)
         {
             try
             {
@@ -538,7 +538,7 @@ namespace OSTRepairWizard
                 {
                     int intValue = GetIntValue(indexValueOnly[i]);
                     string stringValue = intValue.ToString();
-                    string textValue = GetLocationValue(indexValueOnly[i]);
+                    string textValue = GetStringValue(indexValueOnly[i]);
                     if (values.tableData != null)
                     {
                         if (values.tableData.Length == 8)
