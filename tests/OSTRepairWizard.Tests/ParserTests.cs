@@ -12,7 +12,7 @@ namespace OSTRepairWizard.Tests
     /// <summary>
     /// The parser read as the export reads it: the scan of MainWindow.FillTree (file mode), then
     /// ConvertPstMails' reload through PSTRepairParentFormController, then per folder node
-    /// PSTRepairMessageItems and the item readers, as MainWindow.5 and _PSTNodeClickDisplay do.
+    /// PSTRepairMessageItems and the item readers, as MainWindow.FolderExport and _PSTNodeClickDisplay do.
     /// </summary>
     public class ParserTests : IDisposable
     {
@@ -69,7 +69,7 @@ namespace OSTRepairWizard.Tests
             }
         }
 
-        /// <summary>The folder's items as MainWindow.5 reads them for the node whose text starts with name.</summary>
+        /// <summary>The folder's items as MainWindow.FolderExport reads them for the node whose text starts with name.</summary>
         PSTRepairMessageItems Items(PSTRepairCustomTreeNode tree, string name)
         {
             var node = (PSTRepairCustomTreeNode)All(tree.Nodes).First(n => n.Text.StartsWith(name));
