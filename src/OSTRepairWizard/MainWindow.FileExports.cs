@@ -827,7 +827,7 @@ namespace OSTRepairWizard
                             // Only this exporter records the bare file name in a field. It is set
                             // only when the path contains a backslash, so a path without one
                             // leaves the previous value in place.
-                            c596fb152415c8b0e42238610a8863871 = fileName;
+                            sourceFileName = fileName;
                         }
 
                         string eMLspecifiedLocation = OutputTextBox.Text + @"\" + fileName;

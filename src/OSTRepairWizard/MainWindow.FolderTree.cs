@@ -96,16 +96,16 @@ namespace OSTRepairWizard
                 node = this.strOut;
                 if (!folderInfo.HasSubFolders)
                 {
-                    cfc65b383fa1e35a4333bd3789c36d75f = string.Empty;
+                    parentFolderName = string.Empty;
                 }
                 else
                 {
-                    cfc65b383fa1e35a4333bd3789c36d75f = folderInfo.DisplayName;
+                    parentFolderName = folderInfo.DisplayName;
                     // A folder named exactly "Root - Mailbox" is treated like a folder without
                     // subfolders here, leaving the field empty.
-                    if (cfc65b383fa1e35a4333bd3789c36d75f == "Root - Mailbox")
+                    if (parentFolderName == "Root - Mailbox")
                     {
-                        cfc65b383fa1e35a4333bd3789c36d75f = string.Empty;
+                        parentFolderName = string.Empty;
                     }
 
                     foreach (FolderInfo info in folderInfo.GetSubFolders())
@@ -242,7 +242,7 @@ namespace OSTRepairWizard
 
                     if (FolderTreeView.Nodes.Count > 0)
                     {
-                        c746c00382f01be8d102a357293e7e00c = FolderTreeView.Nodes[0].FullPath;
+                        treeRootPath = FolderTreeView.Nodes[0].FullPath;
 
                         FolderTreeView.ExpandAll();
                         FolderTreeView.SelectedNode = FolderTreeView.Nodes[0];
@@ -252,7 +252,7 @@ namespace OSTRepairWizard
                     {
                         // With an empty tree the source directory stands in for the first node's
                         // path.
-                        c746c00382f01be8d102a357293e7e00c = strSourceDirectory;
+                        treeRootPath = strSourceDirectory;
                         FolderTreeView.ExpandAll();
                         FolderTreeView.Focus();
                     }
@@ -329,7 +329,7 @@ namespace OSTRepairWizard
 
         private void cmbPrepareSelectPath_SelectedIndexChanged(object sender, EventArgs e)
         {
-            c3fb6d782d90bdb61a5dd799283927e33 = SourceComboBox.SelectedIndex;
+            splitSizeIndex = SourceComboBox.SelectedIndex;
         }
 
         private void chkBoxTest_CheckedChanged(object sender, EventArgs e)

@@ -23,16 +23,16 @@ namespace OSTRepairWizard
 		private string strDominoContactFile;
 		private string strOffice365RootPath;
 		private FolderInfo rootFolderInfo;
-		private string c596fb152415c8b0e42238610a8863871;
-		private ExchangeFolderInfo c97686077eccd77e2b9b122832bb9d348;
+		private string sourceFileName;
+		private ExchangeFolderInfo office365SourceFolder;
 		// Output store of ConvertToPst and its split state, read by CheckPstSize.
-		private PersonalStorage c0320b9cca02a8ce394d8d70d3e7d5d0c;
-		private string c7241ccf62b488ba347a7c3b7e91c340d;
-		private string ccc3b1d7962fda7790c21848c6ea408c4;
-		private string cf8620c0c4542d3f11f55a67ebe4ea3bc;
-		private string cf52600e35630cbc143d3f251ff94819e;
-		private int cf024e6e756332acac51fff7bcaad22ed;
-		private bool cb56fb8df7211923eca44038441abe1d5;
+		private PersonalStorage outputPst;
+		private string pstBasePath;
+		private string currentPstPath;
+		private string pstBaseDisplayName;
+		private string currentSourceFile;
+		private int pstSplitCount;
+		private bool pstWasSplit;
 
 		private void ConvertToNsf()
 		{
@@ -186,7 +186,7 @@ namespace OSTRepairWizard
 						if (filenameindex != -1)
 						{
 							fileName = srcMboxFiles[jj].ToString().Substring(filenameindex + 1);
-							c596fb152415c8b0e42238610a8863871 = fileName;
+							sourceFileName = fileName;
 							fileName = fileName.Substring(0, fileName.Length - 4);
 						}
 						string folderToCreate = (OutputTextBox.Text.ToString() + StringTable.GetString(138) + fileName);
@@ -196,10 +196,10 @@ namespace OSTRepairWizard
 						// One server folder is created per source file, named after the file
 						// without its extension. It is created under the root URI, and writes for
 						// that file go into it.
-						c97686077eccd77e2b9b122832bb9d348 = iewsClient.CreateFolder(rootUri, folderToCreate);
-						cf52600e35630cbc143d3f251ff94819e = srcMboxFiles[jj].ToString();
+						office365SourceFolder = iewsClient.CreateFolder(rootUri, folderToCreate);
+						currentSourceFile = srcMboxFiles[jj].ToString();
 						//source file
-						ReadFolderStructureAdvance(11, parentFormController._PstObj.PstTree, null, null, "", srcMboxFiles[jj].ToString(), "", c97686077eccd77e2b9b122832bb9d348, srcMboxFiles[jj].ToString());
+						ReadFolderStructureAdvance(11, parentFormController._PstObj.PstTree, null, null, "", srcMboxFiles[jj].ToString(), "", office365SourceFolder, srcMboxFiles[jj].ToString());
 					}
 					catch
 					{
@@ -209,9 +209,9 @@ namespace OSTRepairWizard
 						return;
 					}
 				}
-				if (c0320b9cca02a8ce394d8d70d3e7d5d0c != null)
+				if (outputPst != null)
 				{
-					c0320b9cca02a8ce394d8d70d3e7d5d0c.Dispose();
+					outputPst.Dispose();
 				}
 				string delete;
 				if (isRestore)
@@ -248,11 +248,11 @@ namespace OSTRepairWizard
 				bool flag = !this.UseSourceCheckBox.Checked;
 				if (flag)
 				{
-					this.c7241ccf62b488ba347a7c3b7e91c340d = this.OutputTextBox.Text;
-					this.ccc3b1d7962fda7790c21848c6ea408c4 = this.c7241ccf62b488ba347a7c3b7e91c340d;
-					this.cf8620c0c4542d3f11f55a67ebe4ea3bc = this.saveDialog.FileName;
-					this.c0320b9cca02a8ce394d8d70d3e7d5d0c = PersonalStorage.Create(this.OutputTextBox.Text.Trim(), FileFormatVersion.Unicode);
-					this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Store.ChangeDisplayName(this.cf8620c0c4542d3f11f55a67ebe4ea3bc);
+					this.pstBasePath = this.OutputTextBox.Text;
+					this.currentPstPath = this.pstBasePath;
+					this.pstBaseDisplayName = this.saveDialog.FileName;
+					this.outputPst = PersonalStorage.Create(this.OutputTextBox.Text.Trim(), FileFormatVersion.Unicode);
+					this.outputPst.Store.ChangeDisplayName(this.pstBaseDisplayName);
 				}
 				string failedFiles = string.Empty;
 				for (int jj = 0; jj < srcMboxFiles.Count; jj++)
@@ -277,9 +277,9 @@ namespace OSTRepairWizard
 						{
 							// In split mode, any previous store is disposed before the next file's
 							// store is created, so only one store is open at a time.
-							if (this.c0320b9cca02a8ce394d8d70d3e7d5d0c != null)
+							if (this.outputPst != null)
 							{
-								this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Dispose();
+								this.outputPst.Dispose();
 							}
 							string namepath = this.OutputTextBox.Text.Substring(0, this.OutputTextBox.Text.Length - 4);
 							namepath = namepath + StringTable.GetString(578) + fileName + StringTable.GetString(7844);
@@ -300,26 +300,26 @@ namespace OSTRepairWizard
 							string newDisplayName = this.saveDialog.FileName + StringTable.GetString(578) + fileName;
 							// Both path fields are reset so that a size split continues from this
 							// file's name.
-							this.c7241ccf62b488ba347a7c3b7e91c340d = namepath;
-							this.ccc3b1d7962fda7790c21848c6ea408c4 = this.c7241ccf62b488ba347a7c3b7e91c340d;
-							this.cf8620c0c4542d3f11f55a67ebe4ea3bc = newDisplayName;
-							this.c0320b9cca02a8ce394d8d70d3e7d5d0c = PersonalStorage.Create(namepath.Trim(), FileFormatVersion.Unicode);
-							this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Store.ChangeDisplayName(newDisplayName);
-							folderInfo_Write = this.c0320b9cca02a8ce394d8d70d3e7d5d0c.RootFolder;
+							this.pstBasePath = namepath;
+							this.currentPstPath = this.pstBasePath;
+							this.pstBaseDisplayName = newDisplayName;
+							this.outputPst = PersonalStorage.Create(namepath.Trim(), FileFormatVersion.Unicode);
+							this.outputPst.Store.ChangeDisplayName(newDisplayName);
+							folderInfo_Write = this.outputPst.RootFolder;
 						}
 						else
 						{
 							try
 							{
-								folderInfo_Write = this.c0320b9cca02a8ce394d8d70d3e7d5d0c.RootFolder.AddSubFolder(fileName);
+								folderInfo_Write = this.outputPst.RootFolder.AddSubFolder(fileName);
 							}
 							catch
 							{
 								fileName = fileName + StringTable.GetString(578) + jj.ToString();
-								folderInfo_Write = this.c0320b9cca02a8ce394d8d70d3e7d5d0c.RootFolder.AddSubFolder(fileName);
+								folderInfo_Write = this.outputPst.RootFolder.AddSubFolder(fileName);
 							}
 						}
-						cf52600e35630cbc143d3f251ff94819e = srcMboxFiles[jj].ToString();
+						currentSourceFile = srcMboxFiles[jj].ToString();
 						//source file
 						ReadFolderStructureAdvance(0, parentFormController._PstObj.PstTree, null, folderInfo_Write, "", srcMboxFiles[jj].ToString(), "", null, srcMboxFiles[jj].ToString());
 					}
@@ -328,9 +328,9 @@ namespace OSTRepairWizard
 						failedFiles += Environment.NewLine + srcMboxFiles[jj] + " (" + ex.Message + ")";
 					}
 				}
-				if (c0320b9cca02a8ce394d8d70d3e7d5d0c != null)
+				if (outputPst != null)
 				{
-					c0320b9cca02a8ce394d8d70d3e7d5d0c.Dispose();
+					outputPst.Dispose();
 				}
 				string delete;
 				if (isRestore)
@@ -390,26 +390,26 @@ namespace OSTRepairWizard
 				// The byte size of the current output file is compared against the limit picked
 				// below. The path is kept in step with the file being written, so after a split it
 				// points at the newest file.
-				long fileSize = new FileInfo(ccc3b1d7962fda7790c21848c6ea408c4).Length;
+				long fileSize = new FileInfo(currentPstPath).Length;
 				// The limits are binary gigabytes: 2 GB = 2 * 1024^3 = 2147483648, 5 GB =
 				// 5368709120, 10 GB = 10737418240. Any selector value other than 0, 1 or 2 keeps
 				// the 2 GB default.
 				long maxSize = 2147483648;
-				bool flag = c3fb6d782d90bdb61a5dd799283927e33 == 0;
+				bool flag = splitSizeIndex == 0;
 				if (flag)
 				{
 					maxSize = 2147483648;
 				}
 				else
 				{
-					bool flag2 = c3fb6d782d90bdb61a5dd799283927e33 == 1;
+					bool flag2 = splitSizeIndex == 1;
 					if (flag2)
 					{
 						maxSize = 5368709120;
 					}
 					else
 					{
-						bool flag3 = c3fb6d782d90bdb61a5dd799283927e33 == 2;
+						bool flag3 = splitSizeIndex == 2;
 						if (flag3)
 						{
 							maxSize = 10737418240;
@@ -424,30 +424,30 @@ namespace OSTRepairWizard
 					// Once over the limit, the open store is disposed and a numbered sibling file
 					// is created. The counter only ever increases, so each split gets a new
 					// suffix.
-					cb56fb8df7211923eca44038441abe1d5 = true;
-					cf024e6e756332acac51fff7bcaad22ed++;
-					this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Dispose();
-					string NewPstName = c7241ccf62b488ba347a7c3b7e91c340d;
+					pstWasSplit = true;
+					pstSplitCount++;
+					this.outputPst.Dispose();
+					string NewPstName = pstBasePath;
 					// Four characters are removed, which takes off the extension. This assumes the
 					// base path ends in a four-character extension such as ".pst".
 					NewPstName = NewPstName.Remove(NewPstName.Length - 4, 4);
-					NewPstName = NewPstName + StringTable.GetString(11069) + cf024e6e756332acac51fff7bcaad22ed.ToString() + StringTable.GetString(7844);
-					ccc3b1d7962fda7790c21848c6ea408c4 = NewPstName;
-					this.c0320b9cca02a8ce394d8d70d3e7d5d0c = PersonalStorage.Create(NewPstName, FileFormatVersion.Unicode);
-					string NewDisplayName = cf8620c0c4542d3f11f55a67ebe4ea3bc + StringTable.GetString(11069) + cf024e6e756332acac51fff7bcaad22ed.ToString();
-					this.c0320b9cca02a8ce394d8d70d3e7d5d0c.Store.ChangeDisplayName(NewDisplayName);
+					NewPstName = NewPstName + StringTable.GetString(11069) + pstSplitCount.ToString() + StringTable.GetString(7844);
+					currentPstPath = NewPstName;
+					this.outputPst = PersonalStorage.Create(NewPstName, FileFormatVersion.Unicode);
+					string NewDisplayName = pstBaseDisplayName + StringTable.GetString(11069) + pstSplitCount.ToString();
+					this.outputPst.Store.ChangeDisplayName(NewDisplayName);
 					string fileName = string.Empty;
-					int filenameindex = cf52600e35630cbc143d3f251ff94819e.LastIndexOf('\\');
+					int filenameindex = currentSourceFile.LastIndexOf('\\');
 					if (filenameindex != -1)
 					{
-						fileName = cf52600e35630cbc143d3f251ff94819e.Substring(filenameindex + 1);
+						fileName = currentSourceFile.Substring(filenameindex + 1);
 						fileName = fileName.Substring(0, fileName.Length - 4);
 					}
 					// A failure here is swallowed, and folderInfo_Write then still refers to the
 					// folder in the disposed store.
 					try
 					{
-						FolderInfo folderInfo = this.c0320b9cca02a8ce394d8d70d3e7d5d0c.RootFolder.AddSubFolder(fileName);
+						FolderInfo folderInfo = this.outputPst.RootFolder.AddSubFolder(fileName);
 						folderInfo_Write = folderInfo;
 						this.rootFolderInfo = folderInfo_Write;
 					}

@@ -80,9 +80,9 @@ namespace OSTRepairWizard
         private TreeNode PstRootNode;
         private TreeNode strOut;
         // Size-split selection read by CheckPstSize, and the walk state of the tree builders.
-        private int c3fb6d782d90bdb61a5dd799283927e33;
-        private string c746c00382f01be8d102a357293e7e00c;
-        private string cfc65b383fa1e35a4333bd3789c36d75f;
+        private int splitSizeIndex;
+        private string treeRootPath;
+        private string parentFolderName;
 
         private void HandleHelpLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
