@@ -440,35 +440,35 @@ namespace OSTRepairWizard
                                     //Get Selected Index
                                     if ((OperationType == 2) || (OperationType == 3))
                                     {
-                                        WorkerThread = new Thread(TopToNormal);
+                                        WorkerThread = new Thread(ExportToEml);
                                     }
                                     else if (OperationType == 1)
                                     {
-                                        WorkerThread = new Thread(SubToNormal);
+                                        WorkerThread = new Thread(ExportToMsg);
                                     }
                                     else if (OperationType == 4)
                                     {
-                                        WorkerThread = new Thread(CYToNormal);
+                                        WorkerThread = new Thread(ExportToPdf);
                                     }
                                     else if (OperationType == 5)
                                     {
-                                        WorkerThread = new Thread(HTMLtoNormal);
+                                        WorkerThread = new Thread(ExportToMbox);
                                     }
                                     else if ((OperationType == 6) || (OperationType == 7))
                                     {
-                                        WorkerThread = new Thread(NamedFolderToNormal);
+                                        WorkerThread = new Thread(ExportToHtmlOrMhtml);
                                     }
                                     else if (OperationType == 8)
                                     {
-                                        WorkerThread = new Thread(ORXToNormal);
+                                        WorkerThread = new Thread(ExportToText);
                                     }
                                     else if (OperationType == 9)
                                     {
-                                        WorkerThread = new Thread(XPSToPDF);
+                                        WorkerThread = new Thread(ExportToDocx);
                                     }
                                     else if (OperationType == 10)
                                     {
-                                        WorkerThread = new Thread(XLStoPDF);
+                                        WorkerThread = new Thread(ExportToRtf);
                                     }
                                     else if (OperationType == 13)
                                     {
@@ -481,7 +481,7 @@ namespace OSTRepairWizard
 
                                         DirectoryInfo dInfo = Directory.CreateDirectory(OutputTextBox.Text);
 
-                                        WorkerThread = new Thread(GZToNormal);
+                                        WorkerThread = new Thread(ExportToTarGz);
                                     }
                                     else if (OperationType == 14)
                                     {
@@ -503,7 +503,7 @@ namespace OSTRepairWizard
                                             DirectoryInfo dInfo = Directory.CreateDirectory(OutputFilePath);
 
                                             OutputTextBox.Text = OutputFilePath;
-                                            WorkerThread = new Thread(ExecuteB);
+                                            WorkerThread = new Thread(AppendToMboxFiles);
                                         }
                                     }
                                     //Execute Method .......

@@ -19,7 +19,7 @@ namespace OSTRepairWizard
         /// Exports each source mailbox through ReadFolderStructureAdvance in mode 2. The sibling
         /// methods below follow the same loop and differ only in the mode number and extra setup.
         /// </summary>
-        private void TopToNormal()
+        private void ExportToEml()
         {
             
             try
@@ -122,9 +122,9 @@ namespace OSTRepairWizard
         }
 
         /// <summary>
-        /// Same flow as TopToNormal, but uses export mode 1.
+        /// Same flow as ExportToEml, but uses export mode 1.
         /// </summary>
-        private void SubToNormal()
+        private void ExportToMsg()
         {
            
             try
@@ -204,9 +204,9 @@ namespace OSTRepairWizard
             }
         }
         /// <summary>
-        /// Same flow as TopToNormal, but uses export mode 5.
+        /// Same flow as ExportToEml, but uses export mode 5.
         /// </summary>
-        private void CYToNormal()
+        private void ExportToPdf()
         {
             
             try
@@ -284,9 +284,9 @@ namespace OSTRepairWizard
         }
 
         /// <summary>
-        /// Same flow as TopToNormal, but uses export mode 6.
+        /// Same flow as ExportToEml, but uses export mode 6.
         /// </summary>
-        private void ORXToNormal()
+        private void ExportToText()
         {
             
             try
@@ -363,10 +363,10 @@ namespace OSTRepairWizard
             }
         }
         /// <summary>
-        /// PDF export through Word (mode 7). Word must be started before any file is converted and
+        /// DOCX export through Word (mode 7). Word must be started before any file is converted and
         /// closed after the loop, so it is started once for the whole batch.
         /// </summary>
-        private void XPSToPDF()
+        private void ExportToDocx()
         {
             try
             {
@@ -482,9 +482,9 @@ namespace OSTRepairWizard
         }
 
         /// <summary>
-        /// Same Word-based flow as XPSToPDF, but uses export mode 8.
+        /// Same Word-based flow as ExportToDocx, but uses export mode 8.
         /// </summary>
-        private void XLStoPDF()
+        private void ExportToRtf()
         {
             try
             {
@@ -591,9 +591,9 @@ namespace OSTRepairWizard
         }
 
         /// <summary>
-        /// Same flow as TopToNormal, but uses export mode 4.
+        /// Same flow as ExportToEml, but uses export mode 4.
         /// </summary>
-        private void HTMLtoNormal()
+        private void ExportToMbox()
         {
             try
             {
@@ -670,7 +670,7 @@ namespace OSTRepairWizard
         /// exporters, it always writes into a per-file subfolder, because that subfolder becomes
         /// the archive root and is deleted once the archive is written.
         /// </summary>
-        private void GZToNormal()
+        private void ExportToTarGz()
         {
            
             try
@@ -803,7 +803,7 @@ namespace OSTRepairWizard
         /// file, whatever the same-folder checkbox says. It then runs ReadFolderStructureAdvance in
         /// mode 3.
         /// </summary>
-        private void NamedFolderToNormal()
+        private void ExportToHtmlOrMhtml()
         {
             try
             {

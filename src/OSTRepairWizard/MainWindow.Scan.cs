@@ -15,7 +15,7 @@ namespace OSTRepairWizard
         /// destination in Explorer. A failure on one file is shown and the rest still run; a
         /// failure in the summary part ends silently.
         /// </summary>
-        void ExecuteB()
+        void AppendToMboxFiles()
         {
             try
             {

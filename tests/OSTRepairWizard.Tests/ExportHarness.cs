@@ -50,7 +50,7 @@ namespace OSTRepairWizard.Tests
         /// <summary>
         /// Source step: folder mode, the source folder typed in; Next until the scan has filled the tree.
         /// windowsPath: the folder is typed with a backslash before "source", so the file path holds one as on
-        /// Windows (bodies such as ExecuteB name their output after the text past the last backslash); Mono's
+        /// Windows (bodies such as AppendToMboxFiles name their output after the text past the last backslash); Mono's
         /// FileInfo.FullName turns it into '/', so the scanned file's location gets the typed form back.
         /// </summary>
         public void Scan(bool windowsPath = false)

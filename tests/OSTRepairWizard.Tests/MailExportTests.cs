@@ -228,7 +228,7 @@ namespace OSTRepairWizard.Tests
                 h.Scan(true);
                 h.Check("Inbox");
                 // the output folder typed under the mailbox file, so the file's folder cannot be made
-                h.Export(14, 0, Path.Combine(h.MailboxPath, "out"), "ExecuteB");
+                h.Export(14, 0, Path.Combine(h.MailboxPath, "out"), "AppendToMboxFiles");
                 // the folder's error, then the summary
                 Assert.Equal(2, h.Messages.Distinct().Count());
                 Assert.DoesNotContain("Destination folder", h.Messages[0]);
@@ -237,14 +237,14 @@ namespace OSTRepairWizard.Tests
 
         /// <summary>
         /// Index 14 writes under the profile folder; its blank hidden names leave HandleNextClick no valid file name,
-        /// so the test starts ExecuteB, the thread HandleNextClick names for it, on the typed output folder, twice.
+        /// so the test starts AppendToMboxFiles, the thread HandleNextClick names for it, on the typed output folder, twice.
         /// </summary>
         [Fact]
         public void MboxAppendExportAddsToTheFolderMboxOnEachRun()
         {
-            using (var h = Exported(14, 0, "ExecuteB"))
+            using (var h = Exported(14, 0, "AppendToMboxFiles"))
             {
-                h.Export(14, 0, null, "ExecuteB");
+                h.Export(14, 0, null, "AppendToMboxFiles");
                 string inbox = Assert.Single(Written(h, "Inbox (1)"));
                 Assert.EndsWith(Path.Combine("mailbox.ost.sbd", "Top of Personal Folders_MBOX", "Inbox (1)"), inbox);
                 using (var stream = File.OpenRead(inbox))
