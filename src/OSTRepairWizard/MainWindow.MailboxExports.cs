@@ -155,8 +155,7 @@ namespace OSTRepairWizard
 					DialogResult dialogResult3 = TopMostMessageBox.Show(delete, messageCaption);
 				}
 				// The output folder is opened only if it exists.
-				bool flag = Directory.Exists(text);
-				if (flag)
+				if (Directory.Exists(text))
 				{
 					Process process = Process.Start(StringTable.GetString(11831), text);
 				}
@@ -245,8 +244,7 @@ namespace OSTRepairWizard
 			{
 				// With per-file splitting off, a single output store is created up front, and each
 				// source file becomes a subfolder of its root.
-				bool flag = !this.UseSourceCheckBox.Checked;
-				if (flag)
+				if (!this.UseSourceCheckBox.Checked)
 				{
 					this.pstBasePath = this.OutputTextBox.Text;
 					this.currentPstPath = this.pstBasePath;
@@ -291,8 +289,7 @@ namespace OSTRepairWizard
 								namepath = this.OutputTextBox.Text.Substring(0, this.OutputTextBox.Text.Length - 4);
 								fileName = baseFileName + StringTable.GetString(578) + i.ToString();
 								namepath = namepath + StringTable.GetString(578) + fileName + StringTable.GetString(7844);
-								bool flag3 = File.Exists(namepath);
-								if (!flag3)
+								if (!File.Exists(namepath))
 								{
 									break;
 								}
@@ -367,8 +364,7 @@ namespace OSTRepairWizard
 					delete = (StringTable.GetString(11593));
 					DialogResult dialogResult = TopMostMessageBox.Show(delete, messageCaption);
 				}
-				bool flag4 = Directory.Exists(dirNameonly);
-				if (flag4)
+				if (Directory.Exists(dirNameonly))
 				{
 					Process process = Process.Start(StringTable.GetString(11831), dirNameonly);
 				}
@@ -395,22 +391,19 @@ namespace OSTRepairWizard
 				// 5368709120, 10 GB = 10737418240. Any selector value other than 0, 1 or 2 keeps
 				// the 2 GB default.
 				long maxSize = 2147483648;
-				bool flag = splitSizeIndex == 0;
-				if (flag)
+				if (splitSizeIndex == 0)
 				{
 					maxSize = 2147483648;
 				}
 				else
 				{
-					bool flag2 = splitSizeIndex == 1;
-					if (flag2)
+					if (splitSizeIndex == 1)
 					{
 						maxSize = 5368709120;
 					}
 					else
 					{
-						bool flag3 = splitSizeIndex == 2;
-						if (flag3)
+						if (splitSizeIndex == 2)
 						{
 							maxSize = 10737418240;
 						}
@@ -418,8 +411,7 @@ namespace OSTRepairWizard
 				}
 				// The check runs after writing, so a file can go past the limit by whatever was
 				// added since the last check.
-				bool flag4 = fileSize > maxSize;
-				if (flag4)
+				if (fileSize > maxSize)
 				{
 					// Once over the limit, the open store is disposed and a numbered sibling file
 					// is created. The counter only ever increases, so each split gets a new
@@ -465,13 +457,11 @@ namespace OSTRepairWizard
 						while (iIndex2 != -1)
 						{
 							iIndex2 = StrPath.IndexOf('\\');
-							bool flag5 = iIndex2 != -1;
-							if (flag5)
+							if (iIndex2 != -1)
 							{
 								string strNewFolder = StrPath.Substring(0, iIndex2);
 								FolderInfo folderInfo_Search = folderInfo_Write.GetSubFolder(strNewFolder);
-								bool flag6 = folderInfo_Search == null;
-								if (flag6)
+								if (folderInfo_Search == null)
 								{
 
 									folderInfo_Write = folderInfo_Write.AddSubFolder(strNewFolder);
@@ -485,22 +475,19 @@ namespace OSTRepairWizard
 							else
 							{
 								FolderInfo folderInfo_Search = folderInfo_Write.GetSubFolder(StrPath);
-								bool flag7 = folderInfo_Search == null;
-								if (flag7)
+								if (folderInfo_Search == null)
 								{
 									// Only the leaf segment gets a container class chosen by the
 									// image index, 3 or 2; intermediate segments are plain
 									// folders.
-									bool flag8 = iImageIndex == 3;
-									if (flag8)
+									if (iImageIndex == 3)
 									{
 										FolderInfo folderInfo = folderInfo_Write.AddSubFolder(StrPath, StringTable.GetString(12013));
 										folderInfo_Write = folderInfo;
 									}
 									else
 									{
-										bool flag9 = iImageIndex == 2;
-										if (flag9)
+										if (iImageIndex == 2)
 										{
 											FolderInfo folderInfo = folderInfo_Write.AddSubFolder(StrPath, StringTable.GetString(12036));
 											folderInfo_Write = folderInfo;
@@ -562,28 +549,23 @@ namespace OSTRepairWizard
 					// The body is chosen in priority order: HTML first (with the plain text
 					// alongside), then RTF placed into the HTML body, then trimmed plain text.
 					string text = FormatBody(emailReader.GetHTMLBody());
-					bool flag = !string.IsNullOrEmpty(text);
-					if (flag)
+					if (!string.IsNullOrEmpty(text))
 					{
 						mailMessage.HtmlBody = text;
 						mailMessage.Body = emailReader.GetTextBody();
 					}
-					bool flag2 = string.IsNullOrEmpty(text);
-					if (flag2)
+					if (string.IsNullOrEmpty(text))
 					{
 						text = FormatBody(emailReader.GetRTFBody());
-						bool flag3 = text != null;
-						if (flag3)
+						if (text != null)
 						{
 							mailMessage.HtmlBody = text;
 						}
 					}
-					bool flag4 = string.IsNullOrEmpty(text);
-					if (flag4)
+					if (string.IsNullOrEmpty(text))
 					{
 						text = FormatBody(emailReader.GetTextBody());
-						bool flag5 = text != null;
-						if (flag5)
+						if (text != null)
 						{
 							text = text.Trim();
 							text = text.Replace(StringTable.GetString(12067), StringTable.GetString(12076));
@@ -627,8 +609,7 @@ namespace OSTRepairWizard
 						string fileName = temporaryFiles.CreateTemporaryFile(pstrepairEmailAttachments.GetAttachmentData(), pstrepairEmailAttachments.GetAttachmentFileName());
 						try
 						{
-							bool flag6 = File.Exists(fileName);
-							if (flag6)
+							if (File.Exists(fileName))
 							{
 								mailMessage.Attachments.Add(new Attachment(fileName));
 							}
