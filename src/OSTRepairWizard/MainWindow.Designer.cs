@@ -155,7 +155,7 @@ namespace OSTRepairWizard
             this.browseFilesButton.Location = new System.Drawing.Point(560, 38);
             this.browseFilesButton.Size = new System.Drawing.Size(88, 24);
             this.browseFilesButton.Text = "Files...";
-            this.browseFilesButton.Click += new System.EventHandler(this.buttonBrowse);
+            this.browseFilesButton.Click += new System.EventHandler(this.OnBrowseFilesClicked);
             //
             // FoldersPage
             //
@@ -176,7 +176,7 @@ namespace OSTRepairWizard
             this.StopButton.Size = new System.Drawing.Size(88, 24);
             this.StopButton.Text = "Stop";
             this.StopButton.Visible = false;
-            this.StopButton.Click += new System.EventHandler(this.button1_Click);
+            this.StopButton.Click += new System.EventHandler(this.OnStopClicked);
             //
             // OutputPage
             //
@@ -235,7 +235,7 @@ namespace OSTRepairWizard
             "M-D-Y_Subject_From",
             "Y-M-D_From_Subject",
             "Number"});
-            this.OptionComboBox.SelectedIndexChanged += new System.EventHandler(this.OnSourceIndexChanged2);
+            this.OptionComboBox.SelectedIndexChanged += new System.EventHandler(this.OnFileNameFormatChanged);
             this.outputLabel.Location = new System.Drawing.Point(16, 56);
             this.outputLabel.Size = new System.Drawing.Size(120, 20);
             this.outputLabel.Text = "Output:";
@@ -244,7 +244,7 @@ namespace OSTRepairWizard
             this.browseButton.Location = new System.Drawing.Point(544, 54);
             this.browseButton.Size = new System.Drawing.Size(88, 24);
             this.browseButton.Text = "Browse...";
-            this.browseButton.Click += new System.EventHandler(this.OnBrowseClick2);
+            this.browseButton.Click += new System.EventHandler(this.OnBrowseOutputClicked);
             this.folderLabel.Location = new System.Drawing.Point(16, 88);
             this.folderLabel.Size = new System.Drawing.Size(120, 20);
             this.folderLabel.Text = "Email:";
@@ -263,7 +263,7 @@ namespace OSTRepairWizard
             this.sourceCheckBox.Location = new System.Drawing.Point(16, 152);
             this.sourceCheckBox.Size = new System.Drawing.Size(300, 20);
             this.sourceCheckBox.Text = "Save next to the source";
-            this.sourceCheckBox.CheckedChanged += new System.EventHandler(this.btnSource_Click);
+            this.sourceCheckBox.CheckedChanged += new System.EventHandler(this.OnNextToSourceChanged);
             this.runCheckBox.Location = new System.Drawing.Point(332, 152);
             this.runCheckBox.Size = new System.Drawing.Size(300, 20);
             this.runCheckBox.Text = "All files in one folder";
@@ -273,7 +273,7 @@ namespace OSTRepairWizard
             this.verifyCheckBox.Location = new System.Drawing.Point(16, 216);
             this.verifyCheckBox.Size = new System.Drawing.Size(300, 20);
             this.verifyCheckBox.Text = "Split by size";
-            this.verifyCheckBox.CheckedChanged += new System.EventHandler(this.chkBoxTest_CheckedChanged);
+            this.verifyCheckBox.CheckedChanged += new System.EventHandler(this.OnSplitBySizeChanged);
             this.SourceComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.SourceComboBox.Location = new System.Drawing.Point(332, 216);
             this.SourceComboBox.Size = new System.Drawing.Size(120, 21);
@@ -282,7 +282,7 @@ namespace OSTRepairWizard
             "2 GB",
             "5 GB",
             "10 GB"});
-            this.SourceComboBox.SelectedIndexChanged += new System.EventHandler(this.cmbPrepareSelectPath_SelectedIndexChanged);
+            this.SourceComboBox.SelectedIndexChanged += new System.EventHandler(this.OnSplitSizeChanged);
             this.progressBar.Location = new System.Drawing.Point(16, 320);
             this.progressBar.Size = new System.Drawing.Size(616, 20);
             this.progressBar.Visible = false;
@@ -305,7 +305,7 @@ namespace OSTRepairWizard
             //
             this.openFileDialog1.Multiselect = true;
             this.openFileDialog1.Filter = "Outlook data files (*.ost;*.pst)|*.ost;*.pst|All files (*.*)|*.*";
-            this.ScanWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker1_DoWork);
+            this.ScanWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.OnScanWorkerDoWork);
             this.ProcessWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.OnWorkerDoWork);
             //
             // MainWindow

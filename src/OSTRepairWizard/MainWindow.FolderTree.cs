@@ -272,7 +272,7 @@ namespace OSTRepairWizard
         /// Runs on the worker thread. Exceptions from FillTree are swallowed, so the completed
         /// event never sees an error. BindTree then shows the result on the UI thread.
         /// </summary>
-        private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        private void OnScanWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -285,7 +285,7 @@ namespace OSTRepairWizard
             BindTree();
         }
 
-        private void buttonBrowse(object sender, EventArgs e)
+        private void OnBrowseFilesClicked(object sender, EventArgs e)
         {
             try
             {
@@ -316,7 +316,7 @@ namespace OSTRepairWizard
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void OnStopClicked(object sender, EventArgs e)
         {
             MessageBoxButtons buttons = MessageBoxButtons.YesNo;
             DialogResult result2 = MessageBox.Show("Are you sure you want to cancel the process?", messageCaption, buttons, MessageBoxIcon.Question);
@@ -327,12 +327,12 @@ namespace OSTRepairWizard
                 blStopButton = false;
         }
 
-        private void cmbPrepareSelectPath_SelectedIndexChanged(object sender, EventArgs e)
+        private void OnSplitSizeChanged(object sender, EventArgs e)
         {
             splitSizeIndex = SourceComboBox.SelectedIndex;
         }
 
-        private void chkBoxTest_CheckedChanged(object sender, EventArgs e)
+        private void OnSplitBySizeChanged(object sender, EventArgs e)
         {
             // The path combo is usable only while the test box is checked. Its index is stored
             // whatever the state.

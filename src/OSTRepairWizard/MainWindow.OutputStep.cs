@@ -197,7 +197,7 @@ namespace OSTRepairWizard
         /// Types 0 and 12 write a single file, so they use the save dialog. Every other type writes
         /// into a new folder under the chosen path.
         /// </summary>
-        private void OnBrowseClick2(object sender, EventArgs e)
+        private void OnBrowseOutputClicked(object sender, EventArgs e)
         {                    
             if (OperationType != 0 && OperationType != 12)
             {             

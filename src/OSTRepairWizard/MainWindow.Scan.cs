@@ -677,7 +677,7 @@ namespace OSTRepairWizard
             {
             }
         }
-        private void btnSource_Click(object sender, EventArgs e)
+        private void OnNextToSourceChanged(object sender, EventArgs e)
         {
             if (sourceCheckBox.Visible == true)
             {

@@ -524,7 +524,7 @@ namespace OSTRepairWizard
             }
 
         }
-        private void OnSourceIndexChanged2(object sender, EventArgs e)
+        private void OnFileNameFormatChanged(object sender, EventArgs e)
         {
             // Stores the selected option index as is; -1 means nothing is selected.
             fileNameFormat = OptionComboBox.SelectedIndex;
