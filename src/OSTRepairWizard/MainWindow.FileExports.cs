@@ -54,7 +54,7 @@ namespace OSTRepairWizard
                         // When this box is checked, every mailbox writes straight into the output
                         // folder with no per-file subfolder. Same-named messages from different
                         // mailboxes then share one folder.
-                        if (runCheckBox.Checked)
+                        if (oneFolderCheckBox.Checked)
                             eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
@@ -149,7 +149,7 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (runCheckBox.Checked)
+                        if (oneFolderCheckBox.Checked)
                             eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
@@ -231,7 +231,7 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (runCheckBox.Checked)
+                        if (oneFolderCheckBox.Checked)
                             eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
@@ -311,7 +311,7 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (runCheckBox.Checked)
+                        if (oneFolderCheckBox.Checked)
                             eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
@@ -419,7 +419,7 @@ namespace OSTRepairWizard
                         }
                         
                         string eMLspecifiedLocation = string.Empty;
-                        if (runCheckBox.Checked)
+                        if (oneFolderCheckBox.Checked)
                             eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
@@ -532,7 +532,7 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (runCheckBox.Checked)
+                        if (oneFolderCheckBox.Checked)
                             eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {
@@ -617,7 +617,7 @@ namespace OSTRepairWizard
                         }
 
                         string eMLspecifiedLocation = string.Empty;
-                        if (runCheckBox.Checked)
+                        if (oneFolderCheckBox.Checked)
                             eMLspecifiedLocation = OutputTextBox.Text;
                         else
                         {

@@ -510,7 +510,7 @@ namespace OSTRepairWizard
                             {
                                 break;
                             }
-                            if (verifyCheckBox.Checked)
+                            if (splitBySizeCheckBox.Checked)
                             {
                                 // When split output is on, the target is checked before each item.
                                 // The folder reference is passed by ref so that the item can be

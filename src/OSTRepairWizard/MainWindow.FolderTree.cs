@@ -329,17 +329,17 @@ namespace OSTRepairWizard
 
         private void OnSplitSizeChanged(object sender, EventArgs e)
         {
-            splitSizeIndex = SourceComboBox.SelectedIndex;
+            splitSizeIndex = splitSizeComboBox.SelectedIndex;
         }
 
         private void OnSplitBySizeChanged(object sender, EventArgs e)
         {
-            // The path combo is usable only while the test box is checked. Its index is stored
+            // The size list is usable only while the split box is checked. Its index is stored
             // whatever the state.
-            if (verifyCheckBox.Checked == true)
-                SourceComboBox.Enabled = true;
+            if (splitBySizeCheckBox.Checked == true)
+                splitSizeComboBox.Enabled = true;
             else
-                SourceComboBox.Enabled = false;
+                splitSizeComboBox.Enabled = false;
         }
 
         private void AddRootNodeToTree()

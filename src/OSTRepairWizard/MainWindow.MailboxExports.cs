@@ -244,7 +244,7 @@ namespace OSTRepairWizard
 			{
 				// With per-file splitting off, a single output store is created up front, and each
 				// source file becomes a subfolder of its root.
-				if (!this.UseSourceCheckBox.Checked)
+				if (!this.filePerSourceCheckBox.Checked)
 				{
 					this.pstBasePath = this.OutputTextBox.Text;
 					this.currentPstPath = this.pstBasePath;
@@ -271,7 +271,7 @@ namespace OSTRepairWizard
 						}
 						FolderInfo folderInfo_Write = null;
 						//destination file
-						if (this.UseSourceCheckBox.Checked)
+						if (this.filePerSourceCheckBox.Checked)
 						{
 							// In split mode, any previous store is disposed before the next file's
 							// store is created, so only one store is open at a time.
@@ -341,7 +341,7 @@ namespace OSTRepairWizard
 				string toput = this.OutputTextBox.Text.Trim();
 				// In either split mode the message shows the base path with its extension
 				// replaced, because several files were written.
-				if (this.UseSourceCheckBox.Checked || this.verifyCheckBox.Checked)
+				if (this.filePerSourceCheckBox.Checked || this.splitBySizeCheckBox.Checked)
 				{
 
 					toput = toput.Substring(0, toput.Length - 4);

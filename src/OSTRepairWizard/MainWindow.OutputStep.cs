@@ -172,9 +172,9 @@ namespace OSTRepairWizard
                         outputLabel.Visible = false;
                         OutputTextBox.Visible = false;
                         browseButton.Visible = false;
-                        folderLabel.Visible = true;
+                        emailLabel.Visible = true;
                         FirstInputTextBox.Visible = true;
-                        fileLabel.Visible = true;
+                        passwordLabel.Visible = true;
                         SecondInputTextBox.Visible = true;
                         FirstInputTextBox.Enabled = true;
                         SecondInputTextBox.Enabled = true;
@@ -289,7 +289,7 @@ namespace OSTRepairWizard
                 SecondaryComboBox.Items.RemoveAt(4);
             }
             
-            this.SourceComboBox.SelectedIndex = 0;
+            this.splitSizeComboBox.SelectedIndex = 0;
             return true;
         }
 

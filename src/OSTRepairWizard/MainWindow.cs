@@ -14,8 +14,8 @@ namespace OSTRepairWizard
     {
         private System.Windows.Forms.TextBox DirectoryTextBox;
         private System.Windows.Forms.GroupBox ProgressGroupBox;
-        private System.Windows.Forms.CheckBox UseSourceCheckBox;
-        private System.Windows.Forms.ComboBox SourceComboBox;
+        private System.Windows.Forms.CheckBox filePerSourceCheckBox;
+        private System.Windows.Forms.ComboBox splitSizeComboBox;
         private List<FolderInfoClass> folderInfoList = new List<FolderInfoClass>();
         private string messageCaption;
         private System.ComponentModel.IContainer Components;
@@ -29,13 +29,13 @@ namespace OSTRepairWizard
         private System.Windows.Forms.Button ActionButton;
         private System.Windows.Forms.Button StopButton;
         private System.Windows.Forms.CheckBox sourceCheckBox;
-        private System.Windows.Forms.CheckBox verifyCheckBox;
-        private System.Windows.Forms.CheckBox runCheckBox;
+        private System.Windows.Forms.CheckBox splitBySizeCheckBox;
+        private System.Windows.Forms.CheckBox oneFolderCheckBox;
         private System.Windows.Forms.ComboBox SecondaryComboBox;
         private System.Windows.Forms.ComboBox OptionComboBox;
         private System.Windows.Forms.Label outputLabel;
-        private System.Windows.Forms.Label folderLabel;
-        private System.Windows.Forms.Label fileLabel;
+        private System.Windows.Forms.Label emailLabel;
+        private System.Windows.Forms.Label passwordLabel;
         private System.Windows.Forms.Label statusLabel;
         private System.Windows.Forms.Label lblStatusInfo;
         private System.Windows.Forms.SaveFileDialog saveDialog;
@@ -332,9 +332,9 @@ namespace OSTRepairWizard
                 outputLabel.Visible = true;
                 OutputTextBox.Visible = true;
                 browseButton.Visible = true;
-                folderLabel.Visible = false;
+                emailLabel.Visible = false;
                 FirstInputTextBox.Visible = false;
-                fileLabel.Visible = false;
+                passwordLabel.Visible = false;
                 SecondInputTextBox.Visible = false;
                 sourceCheckBox.Visible = false;
                 OptionComboBox.Enabled = false;
@@ -355,28 +355,28 @@ namespace OSTRepairWizard
 
                 OutputTextBox.Text = OutputTextBox.Text + StringTable.GetString(706) + strFileName + StringTable.GetString(7844);
 
-                verifyCheckBox.Enabled = true;
-                UseSourceCheckBox.Enabled = true;
-                SourceComboBox.Enabled = true;
-                runCheckBox.Enabled = false;
+                splitBySizeCheckBox.Enabled = true;
+                filePerSourceCheckBox.Enabled = true;
+                splitSizeComboBox.Enabled = true;
+                oneFolderCheckBox.Enabled = false;
 
             }
 
             else
             {
-                // The run check box is enabled here but turned off again for 11, 12 and 14, so
+                // The one-folder check box is enabled here but turned off again for 11, 12 and 14, so
                 // only the remaining indexes leave it usable.
-                runCheckBox.Enabled = true;
-                verifyCheckBox.Enabled = false;
-                UseSourceCheckBox.Enabled = false;
-                SourceComboBox.Enabled = false;
+                oneFolderCheckBox.Enabled = true;
+                splitBySizeCheckBox.Enabled = false;
+                filePerSourceCheckBox.Enabled = false;
+                splitSizeComboBox.Enabled = false;
                 if (index == 11)
                 {
                     ModeName = StringTable.GetString(1827);
                     sourceCheckBox.Visible = false;
-                    folderLabel.Visible = true;
+                    emailLabel.Visible = true;
                     FirstInputTextBox.Visible = true;
-                    fileLabel.Visible = true;
+                    passwordLabel.Visible = true;
                     SecondInputTextBox.Visible = true;
                     outputLabel.Visible = false;
                     OptionComboBox.Enabled = false;
@@ -387,7 +387,7 @@ namespace OSTRepairWizard
                     DateTime d = DateTime.Now;
                     string currDateTime = d.ToString(StringTable.GetString(1794));
                     OutputTextBox.Text = currDateTime;
-                    runCheckBox.Enabled = false;
+                    oneFolderCheckBox.Enabled = false;
 
                 }
                 else if (index == 12)
@@ -396,11 +396,11 @@ namespace OSTRepairWizard
                     saveDialog.InitialDirectory = OutputTextBox.Text;
                     saveDialog.Filter = StringTable.GetString(7853);
                     sourceCheckBox.Visible = false;
-                    folderLabel.Visible = false;
+                    emailLabel.Visible = false;
                     FirstInputTextBox.Visible = false;
                     OutputTextBox.Visible = true;
                     browseButton.Visible = true;
-                    fileLabel.Visible = false;
+                    passwordLabel.Visible = false;
                     SecondInputTextBox.Visible = false;
                     outputLabel.Visible = true;
                     OptionComboBox.Enabled = false;
@@ -412,15 +412,15 @@ namespace OSTRepairWizard
                     saveDialog.FileName = strFileName;
 
                     OutputTextBox.Text = OutputTextBox.Text + StringTable.GetString(706) + strFileName + StringTable.GetString(7884);
-                    runCheckBox.Enabled = false;
+                    oneFolderCheckBox.Enabled = false;
                 }
                 else
                 {
                     OutputTextBox.Visible = true;
                     browseButton.Visible = true;
-                    fileLabel.Visible = false;
+                    passwordLabel.Visible = false;
                     SecondInputTextBox.Visible = false;
-                    folderLabel.Visible = false;
+                    emailLabel.Visible = false;
                     FirstInputTextBox.Visible = false;
                     outputLabel.Visible = true;
                     OptionComboBox.Enabled = true;
@@ -429,7 +429,7 @@ namespace OSTRepairWizard
                     // is found.
                     if (index == 14)
                     {
-                        runCheckBox.Enabled = false;
+                        oneFolderCheckBox.Enabled = false;
                         OptionComboBox.Enabled = false;
                         sourceCheckBox.Visible = false;
                         IsReady = false;

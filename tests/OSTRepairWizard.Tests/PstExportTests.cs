@@ -114,7 +114,7 @@ namespace OSTRepairWizard.Tests
                 string file = h.Root + "\\Mailbox.pst";
                 Scan(h);
                 h.Check("Inbox");
-                h.Get<CheckBox>("UseSourceCheckBox").Checked = true;
+                h.Get<CheckBox>("filePerSourceCheckBox").Checked = true;
                 ExportToPst(h, file);
 
                 // each named after the chosen file (its last four characters off) and the source file, numbered from 0
@@ -155,8 +155,8 @@ namespace OSTRepairWizard.Tests
                 string file = h.Root + "\\Mailbox.pst";
                 Scan(h);
                 h.Check("Inbox");
-                h.Get<CheckBox>("verifyCheckBox").Checked = true;
-                h.Get<ComboBox>("SourceComboBox").SelectedIndex = 0;
+                h.Get<CheckBox>("splitBySizeCheckBox").Checked = true;
+                h.Get<ComboBox>("splitSizeComboBox").SelectedIndex = 0;
                 ExportToPst(h, file);
 
                 Assert.True(new FileInfo(file).Length > 2147483648L);
