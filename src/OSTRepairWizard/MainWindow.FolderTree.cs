@@ -22,11 +22,11 @@ namespace OSTRepairWizard
 
                 string text = treeNodes.Text;
 
-                FolderDFiles(text, node, newNode.itemsType);
+                AddFolderPathNodes(text, node, newNode.itemsType);
 
                 // The field is read after the call above, and the children below are attached to
                 // that value, not to the node passed in.
-                TreeNode treeNode = this.strOut;
+                TreeNode treeNode = this.lastAddedNode;
                 treeNode.Tag = newNode.treeItem.Identifier.ToString();
 
                 try
@@ -90,10 +90,10 @@ namespace OSTRepairWizard
                     values = new object[] { "Empty DisplayName", "\t", folderInfo.ContentCount, " Items." };
                 }
 
-                // The folder's node is added under the incoming node; Add1 leaves it in the field,
+                // The folder's node is added under the incoming node; AddFolderNode leaves it in the field,
                 // and every subfolder is given that node.
-                this.FolderTreeView.Invoke(new Add(Add1), new object[] { node, string.Concat(values), 6, 6 });
-                node = this.strOut;
+                this.FolderTreeView.Invoke(new Add(AddFolderNode), new object[] { node, string.Concat(values), 6, 6 });
+                node = this.lastAddedNode;
                 if (!folderInfo.HasSubFolders)
                 {
                     parentFolderName = string.Empty;

@@ -54,8 +54,8 @@ namespace OSTRepairWizard
                                 // An empty file with the bare source name is created next to the
                                 // folder, but only when the folder did not exist yet. Its stream is
                                 // closed straight away, so the file is not left open.
-                                text5 = OutputTextBox.Text + "\\" + strFileName;
-                                System.IO.FileStream strmFile2 = System.IO.File.Create(text5);
+                                emptyFilePath = OutputTextBox.Text + "\\" + strFileName;
+                                System.IO.FileStream strmFile2 = System.IO.File.Create(emptyFilePath);
                                 strmFile2.Close();
                             }
                         }
@@ -203,28 +203,28 @@ namespace OSTRepairWizard
             }
         }
         /// <summary>
-        /// Runs on the UI thread through Invoke. The new node is left in strOut, which callers read
+        /// Runs on the UI thread through Invoke. The new node is left in lastAddedNode, which callers read
         /// right after Invoke returns. The first node ever added goes at the root and is selected,
         /// and treeNodes is ignored then.
         /// </summary>
-        public void Add1(TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void AddFolderNode(TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
             lblStatusInfo.Text = strSource + "...";
             if (FolderTreeView.Nodes.Count == 0)
             {
-                strOut = FolderTreeView.Nodes.Add(strSource, strSource, iImage, yImage);
+                lastAddedNode = FolderTreeView.Nodes.Add(strSource, strSource, iImage, yImage);
                 FolderTreeView.SelectedNode = FolderTreeView.Nodes[0];
                 FolderTreeView.Focus();
             }
             else
-                strOut = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                lastAddedNode = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
             FolderTreeView.ExpandAll();
         }
         /// <summary>
         /// A null node only updates the panel text; FillTree and EnumerateFilesInFolder use that to
         /// show the file name before its tree is built.
         /// </summary>
-        public void AddTree1(TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void AddFileTree(TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
             ProgressGroupBox.Text = strSource + "...";
             if (treeNodes != null)
@@ -257,9 +257,9 @@ namespace OSTRepairWizard
                         {
                             strFileName = strFilePath.ToString().Substring(intIndex + 1);
                         }
-                        // strOut is read here but trnNode is not used afterwards.
-                        TreeNode trnNode = strOut;
-                        object objInvoker = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { null, strFileName, 0, 0 });
+                        // lastAddedNode is read here but trnNode is not used afterwards.
+                        TreeNode trnNode = lastAddedNode;
+                        object objInvoker = this.FolderTreeView.Invoke(new AddTree(AddFileTree), new object[] { null, strFileName, 0, 0 });
                         FileStream file = null;
                         try
                         {
@@ -289,7 +289,7 @@ namespace OSTRepairWizard
                             objPstObjectNode.reader.Dispose();
                             objPstObjectNode.pstFile.pstObj.PstTree.Text = strFilePath;
                             PSTRepairCustomTreeNode treeNode = objPstObjectNode.pstFile.pstObj.PstTree;
-                            object result = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { treeNode, strSourceDirectory, 0, 0 });
+                            object result = this.FolderTreeView.Invoke(new AddTree(AddFileTree), new object[] { treeNode, strSourceDirectory, 0, 0 });
                             if (objPstObjectNode != null)
                             {
                                 filesList.Add(objPstObjectNode);
@@ -361,7 +361,7 @@ namespace OSTRepairWizard
         /// Walks a '/'-separated folder path, adding a tree node for each missing level under
         /// ParentTreeNode. Each level reuses the node if its name is already a key.
         /// </summary>
-        void FolderDFiles(String strTempFolder, TreeNode ParentTreeNode, PSTRepairItemType currentELItem)
+        void AddFolderPathNodes(String strTempFolder, TreeNode ParentTreeNode, PSTRepairItemType currentELItem)
         {
             try
             {
@@ -436,10 +436,10 @@ namespace OSTRepairWizard
                     TreeNode expectedNode = null;
                     if (!ParentTreeNode.Nodes.ContainsKey(parentKey))
                     {
-                        // Add1 runs on the UI thread and stores the new node in strOut, which is
+                        // AddFolderNode runs on the UI thread and stores the new node in lastAddedNode, which is
                         // read right after Invoke returns.
-                        object objInvoker1 = this.FolderTreeView.Invoke(new Add(Add1), new object[] { ParentTreeNode, parentKey, imageIndex, selectedImageIndex });
-                        expectedNode = strOut;
+                        object objInvoker1 = this.FolderTreeView.Invoke(new Add(AddFolderNode), new object[] { ParentTreeNode, parentKey, imageIndex, selectedImageIndex });
+                        expectedNode = lastAddedNode;
                     }
                     else
                         expectedNode = ParentTreeNode.Nodes[parentKey];
@@ -553,7 +553,7 @@ namespace OSTRepairWizard
                                     if (strLastCharacter == ".lost")
                                         strFileName = strFileName.Replace(".lost", "");
                                 }
-                                object objInvoker1 = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { null, strFileName, 0, 0 });
+                                object objInvoker1 = this.FolderTreeView.Invoke(new AddTree(AddFileTree), new object[] { null, strFileName, 0, 0 });
                                 FileStream file = null;
                                 try
                                 {
@@ -586,7 +586,7 @@ namespace OSTRepairWizard
                                     blStopButton = false;
                                     objPstObjectNode.pstFile.pstObj.PstTree.Text = sourceFilePath;
                                     PSTRepairCustomTreeNode treeNode = objPstObjectNode.pstFile.pstObj.PstTree;
-                                    object result = this.FolderTreeView.Invoke(new AddTree(AddTree1), new object[] { treeNode, strSourceDirectory, 0, 0 });
+                                    object result = this.FolderTreeView.Invoke(new AddTree(AddFileTree), new object[] { treeNode, strSourceDirectory, 0, 0 });
                                     if (objPstObjectNode != null)
                                     {
                                         filesList.Add(objPstObjectNode);

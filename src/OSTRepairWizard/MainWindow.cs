@@ -63,7 +63,7 @@ namespace OSTRepairWizard
         private string strFilePath;
         private string strRestorePath;
         private string strDateTime;
-        private string text5;
+        private string emptyFilePath;
         private string progressErrorPrefix = string.Empty;
         private string SearchPattern = "*";
         private bool sourceSelected;
@@ -78,7 +78,7 @@ namespace OSTRepairWizard
         private List<PSTRepairFileStructure> filesList;
         private PSTRepairParentFormController parentFormController = new PSTRepairParentFormController();
         private TreeNode PstRootNode;
-        private TreeNode strOut;
+        private TreeNode lastAddedNode;
         // Size-split selection read by CheckPstSize, and the walk state of the tree builders.
         private int splitSizeIndex;
         private string treeRootPath;

@@ -95,7 +95,7 @@ namespace OSTRepairWizard.Tests
             using (var h = new ExportHarness(SampleMailboxes.OneEmail()))
             {
                 TreeNode store = h.Tree.Nodes.Add("store");
-                typeof(MainWindow).GetMethod("FolderDFiles", BindingFlags.Instance | BindingFlags.NonPublic)
+                typeof(MainWindow).GetMethod("AddFolderPathNodes", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(h.Window, new object[] { "Top/Inbox/Reports", store, PSTRepairItemType.Email });
 
                 Assert.Equal(new[] { "store", "store\\Top", "store\\Top\\Inbox", "store\\Top\\Inbox\\Reports" },
