@@ -685,7 +685,7 @@ namespace OSTRepairWizard
                                         {
                                             string fileName = string.Empty;
                                             string fileWhole = string.Empty;
-                                            fileName = getSubjectFileNameForMailExtractor(mm, i);
+                                            fileName = BuildFileName(mm, i);
                                             fileWhole = folderPath + '\\' + fileName + ".msg";
 
                                             // The name-collision pattern used for each file
@@ -730,7 +730,7 @@ namespace OSTRepairWizard
                                                 string fileName = string.Empty;
                                                 string fileWhole = string.Empty;
 
-                                                fileName = getSubjectFileNameForMailExtractor(mm, i);
+                                                fileName = BuildFileName(mm, i);
                                                 fileWhole = folderPath + '\\' + fileName + ".multipart";
 
                                                 if (File.Exists(fileWhole))
@@ -774,7 +774,7 @@ namespace OSTRepairWizard
 
                                                     string fileName = string.Empty;
                                                     string fileWhole = string.Empty;
-                                                    fileName = getSubjectFileNameForMailExtractor(mm, i);
+                                                    fileName = BuildFileName(mm, i);
                                                     fileWhole = folderPath + '\\' + fileName + ".html";
 
                                                     if (File.Exists(fileWhole))
@@ -919,7 +919,7 @@ namespace OSTRepairWizard
                                         {
                                             string fileName = string.Empty;
                                             string fileWhole = string.Empty;
-                                            fileName = getSubjectFileNameForMailExtractor(mm, i);
+                                            fileName = BuildFileName(mm, i);
                                             fileWhole = folderPath + '\\' + fileName + ".eml";
 
                                             if (File.Exists(fileWhole))
@@ -1091,7 +1091,7 @@ namespace OSTRepairWizard
                                                 File.WriteAllBytes(fileWholeHtml, Encoding.UTF8.GetBytes(htmlTohtmlDataFormat));
 
                                                 string strPdfName1 = string.Empty;
-                                                strPdfName1 = getSubjectFileNameForMailExtractor(messageHtml, i);
+                                                strPdfName1 = BuildFileName(messageHtml, i);
                                                 string strPdfName = folderPath + '\\' + strPdfName1 + ".pdf";
 
                                                 if (File.Exists(strPdfName))
@@ -1421,7 +1421,7 @@ namespace OSTRepairWizard
                                                 File.WriteAllBytes(fileWholeHtml, Encoding.UTF8.GetBytes(htmlTohtmlDataFormat));
 
                                                 string strPdfName1 = string.Empty;
-                                                strPdfName1 = getSubjectFileNameForMailExtractor(messageHtml, i);
+                                                strPdfName1 = BuildFileName(messageHtml, i);
                                                 string strPdfName = folderPath + '\\' + strPdfName1 + ".txt";
 
                                                 if (File.Exists(strPdfName))
@@ -1603,7 +1603,7 @@ namespace OSTRepairWizard
                                                 File.WriteAllBytes(fileLocationHTML, Encoding.UTF8.GetBytes(htmlTohtmlDataFormat));
 
                                                 string strPdfName1 = string.Empty;
-                                                strPdfName1 = getSubjectFileNameForMailExtractor(messageHtml, i);
+                                                strPdfName1 = BuildFileName(messageHtml, i);
                                                 string strPdfName = folderPath + '\\' + strPdfName1 + ".docx";
 
                                                 if (File.Exists(strPdfName))
@@ -1783,7 +1783,7 @@ namespace OSTRepairWizard
                                                 File.WriteAllBytes(fileLocationHTML, Encoding.UTF8.GetBytes(htmlTohtmlDataFormat));
 
                                                 string strPdfName1 = string.Empty;
-                                                strPdfName1 = getSubjectFileNameForMailExtractor(messageHtml, i);
+                                                strPdfName1 = BuildFileName(messageHtml, i);
                                                 string strPdfName = folderPath + '\\' + strPdfName1 + ".rtf";
 
                                                 if (File.Exists(strPdfName))
@@ -1855,7 +1855,7 @@ namespace OSTRepairWizard
                                             }
                                             else
                                             {
-                                                fileName = getSubjectFileNameForMailExtractor(mm, i);
+                                                fileName = BuildFileName(mm, i);
                                                 fileWhole = folderPath + '\\' + fileName + ".eml";
 
                                                 if (File.Exists(fileWhole))

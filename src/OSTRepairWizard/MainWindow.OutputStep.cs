@@ -297,7 +297,7 @@ namespace OSTRepairWizard
         /// Builds an output name from the message in the layout picked by fileNameFormat. An
         /// unknown format returns an empty string.
         /// </summary>
-        private string getSubjectFileNameForMailExtractor(Aspose.Email.MailMessage msg, int saveAs)
+        private string BuildFileName(Aspose.Email.MailMessage msg, int saveAs)
         {
             string subfolder = string.Empty;
             string MailSubject = string.Empty;
