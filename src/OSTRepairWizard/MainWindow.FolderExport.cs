@@ -137,22 +137,21 @@ namespace OSTRepairWizard
                     // form as the strings in ListSelectedPath.
                     strTreePath += "\\" + varcurrent;
 
-                    bool mySwitch = false;
+                    bool onSelectedPath = false;
                     for (int i = 0; i < ListSelectedPath.Count; i++)
                     {
                         // A substring test is used here, so a node is processed when any selected
                         // path contains it. This is how the ancestors of a selected folder get
                         // created in the target even when they were not selected themselves.
-                        mySwitch = ListSelectedPath[i].ToLower().Contains(strTreePath.ToLower());
-                        if (mySwitch)
+                        onSelectedPath = ListSelectedPath[i].ToLower().Contains(strTreePath.ToLower());
+                        if (onSelectedPath)
                         {
                             if (iSavingType == 0 || iSavingType == 11)
                             {
                                 // For the mailbox-file and online targets, address-list folders
                                 // are never recreated, even when they are selected.
-                                bool varUndesirable1 = (current.ToLower() == "global address list") || (current.ToLower() == "offline address books") || (current.ToLower() == "system address list");
-                                if (varUndesirable1)
-                                    mySwitch = false;
+                                if ((current.ToLower() == "global address list") || (current.ToLower() == "offline address books") || (current.ToLower() == "system address list"))
+                                    onSelectedPath = false;
                             }
                             break;
                         }
@@ -163,7 +162,7 @@ namespace OSTRepairWizard
                     // and only for nodes that were selected exactly.
                     if (iSavingType == 0)
                     {
-                        if (mySwitch)
+                        if (onSelectedPath)
                         {
                             if (bMaintainFolderHierarchy)
                             {
@@ -282,7 +281,7 @@ namespace OSTRepairWizard
                     }
                     else if (iSavingType == 11)
                     {
-                        if (mySwitch)
+                        if (onSelectedPath)
                         {
                             try
                             {
@@ -331,7 +330,7 @@ namespace OSTRepairWizard
                                 folderPath = folderPath + '\\' + current;
                             }
                         }
-                        if (mySwitch)
+                        if (onSelectedPath)
                         {
                             try
                             {
@@ -435,14 +434,14 @@ namespace OSTRepairWizard
                             }
                         }
                     }
-                    bool tempSwitch = false;
+                    bool isSelected = false;
                     // Unlike the containment test above, items are read only when the node's path
                     // is exactly one of the selected paths.
                     for (int i = 0; i < ListSelectedPath.Count; i++)
                     {
                         if (ListSelectedPath[i].ToLower() == strTreePath.ToLower())
                         {
-                            tempSwitch = true;
+                            isSelected = true;
                             break;
                         }
                     }
@@ -451,7 +450,7 @@ namespace OSTRepairWizard
 
                     try
                     {
-                        if (tempSwitch)
+                        if (isSelected)
                         {
                             PSTRepairCustomTreeNode tNode = (PSTRepairCustomTreeNode)treeNode;
                             // Reads this folder's items from the shared storage object through the
@@ -469,7 +468,7 @@ namespace OSTRepairWizard
                     }
                     catch { }
 
-                    if (items != null && items.EmailItems != null && items.EmailItems.Count > 0 && tempSwitch)
+                    if (items != null && items.EmailItems != null && items.EmailItems.Count > 0 && isSelected)
                     {
                         // Type 4 opens one mbox file per folder, named after the folder's last
                         // segment. Example: "D:\Out\Inbox" gives "D:\Out\Inbox\Inbox.mbox".
