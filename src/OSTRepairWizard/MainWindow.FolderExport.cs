@@ -567,7 +567,7 @@ namespace OSTRepairWizard
                                             {
                                                 try
                                                 {
-                                                    string uniqueID = folderInfo_Write.AddMapiMessageItem((IMapiMessageItem)maContact);
+                                                    string uniqueID = folderInfo_Write.AddMapiMessageItem(maContact);
                                                 }
                                                 catch { }
                                             }
@@ -609,7 +609,7 @@ namespace OSTRepairWizard
                                             {
                                                 if (iSavingType == 0)
                                                 {
-                                                    string uniqueID = folderInfo_Write.AddMapiMessageItem((IMapiMessageItem)maApp);
+                                                    string uniqueID = folderInfo_Write.AddMapiMessageItem(maApp);
                                                 }
                                                 else if (iSavingType == 11)
                                                 {

@@ -60,7 +60,7 @@ namespace OSTRepairWizard
                     // UI thread with the same value.
                     MainWindow.TotalCountHandler myDelegate = new MainWindow.TotalCountHandler(this.UpdateProgressStatus);
                     object[] params1 = new object[1];
-                    params1[0] = (object)i;
+                    params1[0] = i;
                     objArray = params1;
                     Object objFoo = this.Invoke(myDelegate, objArray);
                 }
@@ -76,7 +76,7 @@ namespace OSTRepairWizard
                 {
                     MainWindow.TotalCountHandler myDelegate = new MainWindow.TotalCountHandler(this.UpdateProgressStatus);                    
                     object[] params1 = new object[1];
-                    params1[0] = (object)i;
+                    params1[0] = i;
                     objArray = params1;
                     Object objFoo = this.Invoke(myDelegate, objArray);                                       
                 }
