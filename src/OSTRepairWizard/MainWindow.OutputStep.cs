@@ -414,7 +414,7 @@ namespace OSTRepairWizard
         /// Signs in to Office 365 over EWS with the typed address and password and then starts the
         /// export thread. Every failure path shows a message and calls ResetControls.
         /// </summary>
-        public void Office365Option()
+        public void SignInToOffice365()
         {
             string messageboxtitle;
             MessageBoxButtons messageboxbutton;
@@ -515,14 +515,14 @@ namespace OSTRepairWizard
 
         /// <summary>
         /// Runs the sign-in off the UI thread so the form stays responsive while EWS connects.
-        /// Office365Option already handles its own errors, so this catch only absorbs anything left
+        /// SignInToOffice365 already handles its own errors, so this catch only absorbs anything left
         /// over.
         /// </summary>
         private void OnWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
-                Office365Option();
+                SignInToOffice365();
             }
             catch
             {

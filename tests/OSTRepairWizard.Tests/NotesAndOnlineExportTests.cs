@@ -192,7 +192,7 @@ namespace OSTRepairWizard.Tests
         }
 
         /// <summary>
-        /// Saving type 11, the online mailbox (list index 11): Next runs ProcessWorker -> Office365Option -> StartWorker ->
+        /// Saving type 11, the online mailbox (list index 11): Next runs ProcessWorker -> SignInToOffice365 -> StartWorker ->
         /// ExportToExchange with the EWS stand-in, pointed at a local mailbox folder by EWS_LOCAL_MAILBOX.
         /// </summary>
         [Fact]
