@@ -78,15 +78,15 @@ namespace OSTRepairWizard
             this.lblStatusInfo = new System.Windows.Forms.Label();
             this.StopButton = new System.Windows.Forms.Button();
             this.mainPanel = new System.Windows.Forms.Panel();
-            this.SecondaryComboBox = new System.Windows.Forms.ComboBox();
-            this.OptionComboBox = new System.Windows.Forms.ComboBox();
+            this.OutputTypeComboBox = new System.Windows.Forms.ComboBox();
+            this.FileNameFormatComboBox = new System.Windows.Forms.ComboBox();
             this.outputLabel = new System.Windows.Forms.Label();
             this.OutputTextBox = new System.Windows.Forms.TextBox();
             this.browseButton = new System.Windows.Forms.Button();
             this.emailLabel = new System.Windows.Forms.Label();
-            this.FirstInputTextBox = new System.Windows.Forms.TextBox();
+            this.EmailTextBox = new System.Windows.Forms.TextBox();
             this.passwordLabel = new System.Windows.Forms.Label();
-            this.SecondInputTextBox = new System.Windows.Forms.TextBox();
+            this.PasswordTextBox = new System.Windows.Forms.TextBox();
             this.sourceCheckBox = new System.Windows.Forms.CheckBox();
             this.oneFolderCheckBox = new System.Windows.Forms.CheckBox();
             this.filePerSourceCheckBox = new System.Windows.Forms.CheckBox();
@@ -182,15 +182,15 @@ namespace OSTRepairWizard
             //
             this.OutputPage.Controls.Add(this.mainPanel);
             this.mainPanel.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.mainPanel.Controls.Add(this.SecondaryComboBox);
-            this.mainPanel.Controls.Add(this.OptionComboBox);
+            this.mainPanel.Controls.Add(this.OutputTypeComboBox);
+            this.mainPanel.Controls.Add(this.FileNameFormatComboBox);
             this.mainPanel.Controls.Add(this.outputLabel);
             this.mainPanel.Controls.Add(this.OutputTextBox);
             this.mainPanel.Controls.Add(this.browseButton);
             this.mainPanel.Controls.Add(this.emailLabel);
-            this.mainPanel.Controls.Add(this.FirstInputTextBox);
+            this.mainPanel.Controls.Add(this.EmailTextBox);
             this.mainPanel.Controls.Add(this.passwordLabel);
-            this.mainPanel.Controls.Add(this.SecondInputTextBox);
+            this.mainPanel.Controls.Add(this.PasswordTextBox);
             this.mainPanel.Controls.Add(this.sourceCheckBox);
             this.mainPanel.Controls.Add(this.oneFolderCheckBox);
             this.mainPanel.Controls.Add(this.filePerSourceCheckBox);
@@ -198,12 +198,12 @@ namespace OSTRepairWizard
             this.mainPanel.Controls.Add(this.splitSizeComboBox);
             this.mainPanel.Controls.Add(this.progressBar);
             this.mainPanel.Controls.Add(this.statusLabel);
-            this.SecondaryComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.SecondaryComboBox.Location = new System.Drawing.Point(16, 16);
-            this.SecondaryComboBox.Size = new System.Drawing.Size(300, 21);
+            this.OutputTypeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.OutputTypeComboBox.Location = new System.Drawing.Point(16, 16);
+            this.OutputTypeComboBox.Size = new System.Drawing.Size(300, 21);
             // One item an output type; the index is OperationType and picks the export in
             // HandleNextClick.
-            this.SecondaryComboBox.Items.AddRange(new object[] {
+            this.OutputTypeComboBox.Items.AddRange(new object[] {
             "PST",
             "MSG",
             "EML",
@@ -219,12 +219,12 @@ namespace OSTRepairWizard
             "Notes database (NSF)",
             "EML and VCS (tar.gz)",
             "MBOX (added to the mail profile)"});
-            this.SecondaryComboBox.SelectedIndexChanged += new System.EventHandler(this.OnModeChanged);
-            this.OptionComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.OptionComboBox.Location = new System.Drawing.Point(332, 16);
-            this.OptionComboBox.Size = new System.Drawing.Size(300, 21);
+            this.OutputTypeComboBox.SelectedIndexChanged += new System.EventHandler(this.OnModeChanged);
+            this.FileNameFormatComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.FileNameFormatComboBox.Location = new System.Drawing.Point(332, 16);
+            this.FileNameFormatComboBox.Size = new System.Drawing.Size(300, 21);
             // The file-name formats of BuildFileName, in the order of its cases.
-            this.OptionComboBox.Items.AddRange(new object[] {
+            this.FileNameFormatComboBox.Items.AddRange(new object[] {
             "Subject_D-M-Y",
             "From_Subject_Y-M-D",
             "From_Subject_D-M-Y",
@@ -235,7 +235,7 @@ namespace OSTRepairWizard
             "M-D-Y_Subject_From",
             "Y-M-D_From_Subject",
             "Number"});
-            this.OptionComboBox.SelectedIndexChanged += new System.EventHandler(this.OnFileNameFormatChanged);
+            this.FileNameFormatComboBox.SelectedIndexChanged += new System.EventHandler(this.OnFileNameFormatChanged);
             this.outputLabel.Location = new System.Drawing.Point(16, 56);
             this.outputLabel.Size = new System.Drawing.Size(120, 20);
             this.outputLabel.Text = "Output:";
@@ -249,17 +249,17 @@ namespace OSTRepairWizard
             this.emailLabel.Size = new System.Drawing.Size(120, 20);
             this.emailLabel.Text = "Email:";
             this.emailLabel.Visible = false;
-            this.FirstInputTextBox.Location = new System.Drawing.Point(136, 88);
-            this.FirstInputTextBox.Size = new System.Drawing.Size(400, 20);
-            this.FirstInputTextBox.Visible = false;
+            this.EmailTextBox.Location = new System.Drawing.Point(136, 88);
+            this.EmailTextBox.Size = new System.Drawing.Size(400, 20);
+            this.EmailTextBox.Visible = false;
             this.passwordLabel.Location = new System.Drawing.Point(16, 120);
             this.passwordLabel.Size = new System.Drawing.Size(120, 20);
             this.passwordLabel.Text = "Password:";
             this.passwordLabel.Visible = false;
-            this.SecondInputTextBox.Location = new System.Drawing.Point(136, 120);
-            this.SecondInputTextBox.Size = new System.Drawing.Size(400, 20);
-            this.SecondInputTextBox.PasswordChar = '*';
-            this.SecondInputTextBox.Visible = false;
+            this.PasswordTextBox.Location = new System.Drawing.Point(136, 120);
+            this.PasswordTextBox.Size = new System.Drawing.Size(400, 20);
+            this.PasswordTextBox.PasswordChar = '*';
+            this.PasswordTextBox.Visible = false;
             this.sourceCheckBox.Location = new System.Drawing.Point(16, 152);
             this.sourceCheckBox.Size = new System.Drawing.Size(300, 20);
             this.sourceCheckBox.Text = "Save next to the source";
@@ -424,8 +424,8 @@ namespace OSTRepairWizard
                             string _strDateTime = dt.ToString(StringTable.GetString(1794));
                             OutputTextBox.Text = _strDateTime;
                             ActionButton.Text = StringTable.GetString(1685);
-                            FirstInputTextBox.Enabled = false;
-                            SecondInputTextBox.Enabled = false;
+                            EmailTextBox.Enabled = false;
+                            PasswordTextBox.Enabled = false;
                             ProcessWorker.RunWorkerAsync();
                         }
                         else
@@ -485,7 +485,7 @@ namespace OSTRepairWizard
                                     }
                                     else if (OperationType == 14)
                                     {
-                                        OptionComboBox.Enabled = false;
+                                        FileNameFormatComboBox.Enabled = false;
                                         if (!IsReady)
                                         {
                                             string msg = StringTable.GetString(1889);
@@ -511,8 +511,8 @@ namespace OSTRepairWizard
                                     {
                                         ActionButton.Text = StringTable.GetString(1685);
                                         browseButton.Enabled = false;
-                                        OptionComboBox.Enabled = false;
-                                        SecondaryComboBox.Enabled = false;
+                                        FileNameFormatComboBox.Enabled = false;
+                                        OutputTypeComboBox.Enabled = false;
                                         WorkerThread.Start();
                                     }
                                 }
@@ -526,8 +526,8 @@ namespace OSTRepairWizard
                                     if (WorkerThread != null)
                                     {
                                         ActionButton.Text = StringTable.GetString(1685);
-                                        OptionComboBox.Enabled = false;
-                                        SecondaryComboBox.Enabled = false;
+                                        FileNameFormatComboBox.Enabled = false;
+                                        OutputTypeComboBox.Enabled = false;
                                         WorkerThread.Start();
                                     }
                                 }

@@ -155,29 +155,29 @@ namespace OSTRepairWizard
                     statusLabel.Visible = false;
                     ActionButton.Text = StringResources.StringTable.GetString(10722);
                     CancelRequested = false;
-                    SecondaryComboBox.Enabled = true;
+                    OutputTypeComboBox.Enabled = true;
                     // Operation types 0, 5 and 12 do not use the option list, so it stays disabled
                     // for them.
                     if (OperationType == 0 || OperationType == 5 || OperationType == 12)
-                        OptionComboBox.Enabled = false;
+                        FileNameFormatComboBox.Enabled = false;
                     else
-                        OptionComboBox.Enabled = true;
+                        FileNameFormatComboBox.Enabled = true;
                     // Type 11 is the cloud sign-in mode. The client is dropped so the next run
                     // signs in again, and the credential boxes replace the output path controls.
                     if (OperationType == 11)
                     {
                         Client = null;
                         ModeName = StringResources.StringTable.GetString(1827);
-                        OptionComboBox.Enabled = false;
+                        FileNameFormatComboBox.Enabled = false;
                         outputLabel.Visible = false;
                         OutputTextBox.Visible = false;
                         browseButton.Visible = false;
                         emailLabel.Visible = true;
-                        FirstInputTextBox.Visible = true;
+                        EmailTextBox.Visible = true;
                         passwordLabel.Visible = true;
-                        SecondInputTextBox.Visible = true;
-                        FirstInputTextBox.Enabled = true;
-                        SecondInputTextBox.Enabled = true;
+                        PasswordTextBox.Visible = true;
+                        EmailTextBox.Enabled = true;
+                        PasswordTextBox.Enabled = true;
                     }
                     OutputTextBox.Enabled = true;
                     browseButton.Enabled = true;
@@ -251,10 +251,10 @@ namespace OSTRepairWizard
         private bool InitializeOptions()
         {
             fileNameFormat = 0;
-            OptionComboBox.SelectedIndex = 0;
-            SecondaryComboBox.SelectedIndex = 0;
+            FileNameFormatComboBox.SelectedIndex = 0;
+            OutputTypeComboBox.SelectedIndex = 0;
             OperationType = 0;                          
-            OptionComboBox.Enabled = false;
+            FileNameFormatComboBox.Enabled = false;
             OutputTextBox.Text = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
             saveDialog.InitialDirectory = OutputTextBox.Text;
             ModeName = StringResources.StringTable.GetString(2105);
@@ -269,24 +269,24 @@ namespace OSTRepairWizard
             // the list. A restricted trial removes nothing.
             if (restrictedMode == true && this.isTrialMode == false)
             {
-                SecondaryComboBox.Items.RemoveAt(11);
-                SecondaryComboBox.Items.RemoveAt(11);
-                SecondaryComboBox.Items.RemoveAt(11);
-                SecondaryComboBox.Items.RemoveAt(11);
+                OutputTypeComboBox.Items.RemoveAt(11);
+                OutputTypeComboBox.Items.RemoveAt(11);
+                OutputTypeComboBox.Items.RemoveAt(11);
+                OutputTypeComboBox.Items.RemoveAt(11);
             }
             else if (restrictedMode == false)
             {
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
-                SecondaryComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
+                OutputTypeComboBox.Items.RemoveAt(4);
             }
             
             this.splitSizeComboBox.SelectedIndex = 0;
@@ -422,7 +422,7 @@ namespace OSTRepairWizard
             {
                 // Whitespace-only input counts as empty. The credentials themselves are passed on
                 // untrimmed.
-                if (FirstInputTextBox.Text.Trim() == string.Empty || SecondInputTextBox.Text.Trim() == string.Empty)
+                if (EmailTextBox.Text.Trim() == string.Empty || PasswordTextBox.Text.Trim() == string.Empty)
                 {
                     messageboxtitle = "Please Enter Office365/Exchange Email / Password";
                     messageboxbutton = MessageBoxButtons.OK;
@@ -435,13 +435,13 @@ namespace OSTRepairWizard
                     try
                     {                        
                         UpdateProgress(-1);
-                        NetworkCredential nc = new NetworkCredential(this.FirstInputTextBox.Text, this.SecondInputTextBox.Text, "");
+                        NetworkCredential nc = new NetworkCredential(this.EmailTextBox.Text, this.PasswordTextBox.Text, "");
                         Client=EWSClient.GetEWSClient(@"https://outlook.office365.com/EWS/Exchange.asmx", nc);                        
                         // Folder paths from this client use '/' as the separator.
                         Client.UseSlashAsFolderSeparator = true;
                         // This call makes a real request, so wrong credentials usually throw here
                         // rather than at GetEWSClient.
-                        mailboxInfo = Client.GetMailboxInfo(FirstInputTextBox.Text);                        
+                        mailboxInfo = Client.GetMailboxInfo(EmailTextBox.Text);                        
                         if (Client == null)
                         {
                             messageboxtitle = "Invalid Email ID/Password";
@@ -494,8 +494,8 @@ namespace OSTRepairWizard
                     {
                         this.ActionButton.Text = StringResources.StringTable.GetString(1685);
                         this.browseButton.Enabled = false;
-                        this.FirstInputTextBox.Enabled = false;
-                        this.SecondInputTextBox.Enabled = false;
+                        this.EmailTextBox.Enabled = false;
+                        this.PasswordTextBox.Enabled = false;
                     }
                     WorkerThread.Start();                       
                 }

@@ -23,16 +23,16 @@ namespace OSTRepairWizard
         private System.Windows.Forms.Panel mainPanel;
         private System.Windows.Forms.TreeView FolderTreeView;
         private System.Windows.Forms.TextBox OutputTextBox;
-        private System.Windows.Forms.TextBox FirstInputTextBox;
-        private System.Windows.Forms.TextBox SecondInputTextBox;
+        private System.Windows.Forms.TextBox EmailTextBox;
+        private System.Windows.Forms.TextBox PasswordTextBox;
         private System.Windows.Forms.Button browseButton;
         private System.Windows.Forms.Button ActionButton;
         private System.Windows.Forms.Button StopButton;
         private System.Windows.Forms.CheckBox sourceCheckBox;
         private System.Windows.Forms.CheckBox splitBySizeCheckBox;
         private System.Windows.Forms.CheckBox oneFolderCheckBox;
-        private System.Windows.Forms.ComboBox SecondaryComboBox;
-        private System.Windows.Forms.ComboBox OptionComboBox;
+        private System.Windows.Forms.ComboBox OutputTypeComboBox;
+        private System.Windows.Forms.ComboBox FileNameFormatComboBox;
         private System.Windows.Forms.Label outputLabel;
         private System.Windows.Forms.Label emailLabel;
         private System.Windows.Forms.Label passwordLabel;
@@ -324,7 +324,7 @@ namespace OSTRepairWizard
             OutputTextBox.Text = "";
             browseButton.Enabled = true;
             sourceCheckBox.Checked = false;
-            OperationType = SecondaryComboBox.SelectedIndex;
+            OperationType = OutputTypeComboBox.SelectedIndex;
             int index = OperationType;
 
             if (index == 0)
@@ -333,11 +333,11 @@ namespace OSTRepairWizard
                 OutputTextBox.Visible = true;
                 browseButton.Visible = true;
                 emailLabel.Visible = false;
-                FirstInputTextBox.Visible = false;
+                EmailTextBox.Visible = false;
                 passwordLabel.Visible = false;
-                SecondInputTextBox.Visible = false;
+                PasswordTextBox.Visible = false;
                 sourceCheckBox.Visible = false;
-                OptionComboBox.Enabled = false;
+                FileNameFormatComboBox.Enabled = false;
                 OutputTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 // The dialog opens on the desktop folder. This is set before the file name is
                 // appended to the text box.
@@ -375,11 +375,11 @@ namespace OSTRepairWizard
                     ModeName = StringTable.GetString(1827);
                     sourceCheckBox.Visible = false;
                     emailLabel.Visible = true;
-                    FirstInputTextBox.Visible = true;
+                    EmailTextBox.Visible = true;
                     passwordLabel.Visible = true;
-                    SecondInputTextBox.Visible = true;
+                    PasswordTextBox.Visible = true;
                     outputLabel.Visible = false;
-                    OptionComboBox.Enabled = false;
+                    FileNameFormatComboBox.Enabled = false;
                     OutputTextBox.Visible = false;
                     browseButton.Visible = false;
                     // The output box is hidden in this mode but still carries the timestamp as its
@@ -397,13 +397,13 @@ namespace OSTRepairWizard
                     saveDialog.Filter = StringTable.GetString(7853);
                     sourceCheckBox.Visible = false;
                     emailLabel.Visible = false;
-                    FirstInputTextBox.Visible = false;
+                    EmailTextBox.Visible = false;
                     OutputTextBox.Visible = true;
                     browseButton.Visible = true;
                     passwordLabel.Visible = false;
-                    SecondInputTextBox.Visible = false;
+                    PasswordTextBox.Visible = false;
                     outputLabel.Visible = true;
-                    OptionComboBox.Enabled = false;
+                    FileNameFormatComboBox.Enabled = false;
                     ModeName = StringTable.GetString(2105);
                     DateTime d = DateTime.Now;
                     string currDateTime = d.ToString(StringTable.GetString(1794));
@@ -419,18 +419,18 @@ namespace OSTRepairWizard
                     OutputTextBox.Visible = true;
                     browseButton.Visible = true;
                     passwordLabel.Visible = false;
-                    SecondInputTextBox.Visible = false;
+                    PasswordTextBox.Visible = false;
                     emailLabel.Visible = false;
-                    FirstInputTextBox.Visible = false;
+                    EmailTextBox.Visible = false;
                     outputLabel.Visible = true;
-                    OptionComboBox.Enabled = true;
+                    FileNameFormatComboBox.Enabled = true;
                     // Index 14 takes its output from a folder under the roaming application-data
                     // directory instead of a user choice. IsReady stays false unless that folder
                     // is found.
                     if (index == 14)
                     {
                         oneFolderCheckBox.Enabled = false;
-                        OptionComboBox.Enabled = false;
+                        FileNameFormatComboBox.Enabled = false;
                         sourceCheckBox.Visible = false;
                         IsReady = false;
                         browseButton.Visible = false;
@@ -481,12 +481,12 @@ namespace OSTRepairWizard
                     {
                         if (index==5 || index==13)
                         {
-                            OptionComboBox.Enabled = false;
+                            FileNameFormatComboBox.Enabled = false;
                             sourceCheckBox.Visible = false;
                         }
                         else
                         {
-                            OptionComboBox.Enabled = true;
+                            FileNameFormatComboBox.Enabled = true;
                             sourceCheckBox.Visible = true;
                         }
 
@@ -527,7 +527,7 @@ namespace OSTRepairWizard
         private void OnFileNameFormatChanged(object sender, EventArgs e)
         {
             // Stores the selected option index as is; -1 means nothing is selected.
-            fileNameFormat = OptionComboBox.SelectedIndex;
+            fileNameFormat = FileNameFormatComboBox.SelectedIndex;
         }
 
         /// <summary>

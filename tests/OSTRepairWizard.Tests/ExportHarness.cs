@@ -88,8 +88,8 @@ namespace OSTRepairWizard.Tests
         public void Export(int outputType, int fileNameOption = 0, string output = null, string body = null)
         {
             while (Get<int>("CurrentStep") < 4) Next();
-            Get<ComboBox>("SecondaryComboBox").SelectedIndex = outputType;
-            var option = Get<ComboBox>("OptionComboBox");
+            Get<ComboBox>("OutputTypeComboBox").SelectedIndex = outputType;
+            var option = Get<ComboBox>("FileNameFormatComboBox");
             if (option.Items.Count > fileNameOption) option.SelectedIndex = fileNameOption;
             if (output != null || outputType != 14 || body != null) Get<TextBox>("OutputTextBox").Text = output ?? Output;
             Thread thread;

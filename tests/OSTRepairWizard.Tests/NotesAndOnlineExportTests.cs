@@ -105,7 +105,7 @@ namespace OSTRepairWizard.Tests
                 h.Scan();
                 h.Check("Inbox");
                 h.Next();
-                h.Get<ComboBox>("SecondaryComboBox").SelectedIndex = 12;
+                h.Get<ComboBox>("OutputTypeComboBox").SelectedIndex = 12;
                 h.Get<TextBox>("OutputTextBox").Text = h.Output;
 
                 // ConvertToNsf up to its version check (its Replace of the blank entry 11075 is what throws).
@@ -161,7 +161,7 @@ namespace OSTRepairWizard.Tests
                 h.Scan();
                 h.Check("Inbox");
                 h.Next();
-                h.Get<ComboBox>("SecondaryComboBox").SelectedIndex = 12;
+                h.Get<ComboBox>("OutputTypeComboBox").SelectedIndex = 12;
                 h.Get<TextBox>("OutputTextBox").Text = h.Output;
                 var thread = new Thread((ThreadStart)Delegate.CreateDelegate(typeof(ThreadStart), h.Window, "ConvertToNsf"));
                 Set(h, "WorkerThread", thread);
@@ -232,8 +232,8 @@ namespace OSTRepairWizard.Tests
             {
                 h.Scan();
                 h.Check(folders);
-                h.Get<TextBox>("FirstInputTextBox").Text = "bob@example.com";
-                h.Get<TextBox>("SecondInputTextBox").Text = "secret";
+                h.Get<TextBox>("EmailTextBox").Text = "bob@example.com";
+                h.Get<TextBox>("PasswordTextBox").Text = "secret";
                 h.Export(11);
                 var worker = h.Get<BackgroundWorker>("ProcessWorker");
                 Wait(h, () => worker.IsBusy || (h.Get<Thread>("WorkerThread") != null && h.Get<Thread>("WorkerThread").IsAlive));

@@ -45,7 +45,7 @@ namespace OSTRepairWizard.Tests
         static void ExportToPst(ExportHarness h, string file)
         {
             while (h.Get<int>("CurrentStep") < 4) h.Next();
-            h.Get<ComboBox>("SecondaryComboBox").SelectedIndex = 0;
+            h.Get<ComboBox>("OutputTypeComboBox").SelectedIndex = 0;
             h.Get<SaveFileDialog>("saveDialog").FileName = file;
             h.Get<TextBox>("OutputTextBox").Text = file;
             var thread = new Thread(() => typeof(MainWindow).GetMethod("ConvertToPst", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(h.Window, null));

@@ -22,7 +22,7 @@ namespace OSTRepairWizard.Tests
                 Assert.True(h.Get<bool>("isTrialMode"));
                 Assert.True(h.Get<bool>("restrictedMode"));
                 Assert.True(h.Get<bool>("isDemoVersion"));
-                Assert.Equal(15, h.Get<ComboBox>("SecondaryComboBox").Items.Count);
+                Assert.Equal(15, h.Get<ComboBox>("OutputTypeComboBox").Items.Count);
                 Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" + h.Get<SaveFileDialog>("saveDialog").FileName + ".msg",
                     h.Get<TextBox>("OutputTextBox").Text);
             }
