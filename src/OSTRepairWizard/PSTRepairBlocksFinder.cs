@@ -518,7 +518,7 @@ namespace OSTRepairWizard
         /// older-layout block size. Example: 100 -&gt; 112 -&gt; 128; 52 -&gt; 64 stays 64. A value
         /// of zero or less is returned unchanged.
         /// </summary>
-        private int getNextMultilpe(int value)
+        private int get32BitBlockSize(int value)
         {
             int result = value;
             if(result > 0)
@@ -535,10 +535,10 @@ namespace OSTRepairWizard
         }
 
         /// <summary>
-        /// Same as getNextMultilpe but with a 16-byte trailer, as used by the newer layout.
+        /// Same as get32BitBlockSize but with a 16-byte trailer, as used by the newer layout.
         /// Example: 100 -&gt; 116 -&gt; 128; 48 -&gt; 64 stays 64.
         /// </summary>
-        private int getNextMultilpe1(int value)
+        private int get64BitBlockSize(int value)
         {
             int result = value;
             if (result > 0)
@@ -854,9 +854,9 @@ namespace OSTRepairWizard
                     if (PSTRepairReader.PstType == PSTRepairType.SixtyFour)
                     {
                         // Newer layout: 8-byte entries plus an 8-byte header. Example: 10 items ->
-                        // 88 -> getNextMultilpe1 -> 128.
+                        // 88 -> get64BitBlockSize -> 128.
                         int multiplier1 = itemCount * 8 + 8;
-                        int multiplier = getNextMultilpe1(multiplier1);
+                        int multiplier = get64BitBlockSize(multiplier1);
                         if (ReadPST64BitArrayBlocks(
                             multiplier,
                             position,
@@ -872,9 +872,9 @@ namespace OSTRepairWizard
                     else if (PSTRepairReader.PstType == PSTRepairType.ThirtyTwo)
                     {
                         // Older layout: 4-byte entries plus an 8-byte header. Example: 10 items ->
-                        // 48 -> getNextMultilpe -> 64, so nothing is skipped.
+                        // 48 -> get32BitBlockSize -> 64, so nothing is skipped.
                         int multiplier1 = itemCount * 4 + 8;
-                        int multiplier = getNextMultilpe(multiplier1);
+                        int multiplier = get32BitBlockSize(multiplier1);
                         if (ReadPST32BitArrayBlocks(multiplier, position, multiplier1))//size of itemSize
                         {
                             blockCounter += multiplier - 64;
@@ -931,7 +931,7 @@ namespace OSTRepairWizard
                             if (lltype <= 8176
                                && lltype > 0)
                             {
-                                int multiplier1 = getNextMultilpe1(lltype);
+                                int multiplier1 = get64BitBlockSize(lltype);
                                 if (ReadSmallBDataBlockItems(position, multiplier1))
                                 {
                                     retValue = true;
@@ -956,7 +956,7 @@ namespace OSTRepairWizard
                             long blockLength = BitConverter.ToInt64(bCTableArray, bCOffset + 8);
                             if (blockLength % 2 == 0 && blockLength > 0)
                             {
-                                int multiplier1 = getNextMultilpe1(lltype);
+                                int multiplier1 = get64BitBlockSize(lltype);
                                 if (ReadCompress(position,
                                     multiplier1,
                                     blockLength))
@@ -985,7 +985,7 @@ namespace OSTRepairWizard
                             if (lltype <= 8176
                                 && lltype > 0)
                             {
-                                int multiplier1 = getNextMultilpe1(lltype);
+                                int multiplier1 = get64BitBlockSize(lltype);
                                 if (ReadSmallBDataBlockItems64Bit(position,
                                    multiplier1,
                                    arrayReader))
@@ -1017,7 +1017,7 @@ namespace OSTRepairWizard
                             if (lltype <= 8180
                                 && lltype > 0)
                             {
-                                int multiplier1 = getNextMultilpe(lltype);
+                                int multiplier1 = get32BitBlockSize(lltype);
 
                                 if (ReadSmallBDataBlockItemsSimple(position, multiplier1, arrayReader))
                                 {
@@ -1039,7 +1039,7 @@ namespace OSTRepairWizard
                             int blockLength = BitConverter.ToInt32(bCTableArray, bCOffset + 4);
                             if (blockLength % 2 == 0 && blockLength > 0)
                             {
-                                int multiplier1 = getNextMultilpe(lltype);
+                                int multiplier1 = get32BitBlockSize(lltype);
                                 if (ReadBDataBlockItems(position, multiplier1, blockLength))
                                 {
 
@@ -1069,7 +1069,7 @@ namespace OSTRepairWizard
                             if (lltype <= 8180
                                 && lltype > 0)
                             {
-                                int multiplier1 = getNextMultilpe(lltype);
+                                int multiplier1 = get32BitBlockSize(lltype);
                                 if (ReadSmallBDataBlockItemsCompressed(position, multiplier1, arrayReader))
                                 {
                                     // Skips the rest of the block after it is recorded.
@@ -1157,7 +1157,7 @@ namespace OSTRepairWizard
                             int multiplier1 = itemCount * 24 + 8;
                             if (BitConverter.ToInt32(array, 4) == 0 && multiplier1 <= 8176)
                             {
-                                int multiplier = getNextMultilpe1(multiplier1);
+                                int multiplier = get64BitBlockSize(multiplier1);
                                 if (ReadPST64BitBDataBlocks(
                                     position,
                                     multiplier,
@@ -1174,11 +1174,11 @@ namespace OSTRepairWizard
                         {
 
                             // Older layout: 12-byte entries plus 4. Example: 3 items -> 40 ->
-                            // getNextMultilpe -> 64.
+                            // get32BitBlockSize -> 64.
                             int multiplier1 = itemCount * 12 + 4;
                             if (multiplier1 <= 8180 && multiplier1 > 0)
                             {
-                                int multiplier = getNextMultilpe(multiplier1);
+                                int multiplier = get32BitBlockSize(multiplier1);
                                 if (ReadPST32BitBDataBlocks(
                                     position,
                                     multiplier,
@@ -1264,7 +1264,7 @@ namespace OSTRepairWizard
                     // already found, so blocks overlapping earlier data are skipped.
                     if ((position - lltype) >= pstObj.LastOffsetFound)
                     {
-                        int multiplier = getNextMultilpe1(lltype);
+                        int multiplier = get64BitBlockSize(lltype);
                         ReadOtherBlockItem(multiplier, position, multiplier1);
                         return true;
                     }
@@ -1286,7 +1286,7 @@ namespace OSTRepairWizard
                 {
                     if ((position - lltype) >= pstObj.LastOffsetFound)
                     {
-                        int multiplier = getNextMultilpe(lltype);
+                        int multiplier = get32BitBlockSize(lltype);
                         ReadOtherBlockItem(multiplier, position, multiplier1);
                         return true;
                     }
