@@ -72,6 +72,15 @@ namespace OSTRepairWizard.Tests
                 if (names.Any(x => n.Text.StartsWith(x))) n.Checked = true;
         }
 
+        /// <summary>
+        /// Mono's file dialogs open in the folder they were last closed in, kept in the user's settings; one that is
+        /// gone leaves them refusing every save or pick, so a test's dialog opens in its own folder.
+        /// </summary>
+        public static void OpenDialogsIn(string folder)
+        {
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", folder });
+        }
+
         public static IEnumerable<TreeNode> All(TreeNodeCollection nodes)
         {
             foreach (TreeNode n in nodes)

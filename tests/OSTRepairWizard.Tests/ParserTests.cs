@@ -221,9 +221,7 @@ namespace OSTRepairWizard.Tests
         {
             var table = new SortedDictionary<int, _BC_LeafTableEntries> { { 0x3A40, new _BC_LeafTableEntries { itemIdentifier = 0x3A40, itemDataType = 2, tableData = new byte[] { 7, 1 } } } };
             string csv = Path.Combine(dir, "items.csv");
-            // Mono's dialog opens in the folder it was last closed in, kept in the user's settings; one that is gone
-            // leaves it refusing every save, so it opens in this test's folder
-            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", dir });
+            ExportHarness.OpenDialogsIn(dir);
             var timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {

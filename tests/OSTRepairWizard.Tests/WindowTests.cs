@@ -111,9 +111,7 @@ namespace OSTRepairWizard.Tests
                 h.Next();
                 // The user types the file's full path in the open dialog and presses its Open button.
                 var dialog = h.Get<OpenFileDialog>("openFileDialog1");
-                // Mono's dialog opens in the folder it was last closed in, kept in the user's settings; one that is gone
-                // leaves it refusing every pick, so it opens in the source folder
-                typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", h.Source });
+                ExportHarness.OpenDialogsIn(h.Source);
                 var timer = new Timer { Interval = 100 };
                 timer.Tick += delegate
                 {
